@@ -1,0 +1,12 @@
+/*
+ * Empty model type with only a parameterless constructor.
+ */
+using Avalonia;
+
+namespace Views
+{
+    public class PlaceholderModel
+    {
+        public PlaceholderModel() { }
+    }
+}

@@ -1,0 +1,14 @@
+namespace DiscordWebhookHelper
+{
+    public class FooterContent
+    {
+
+        public string Text;
+        public ImageContent Image;
+
+        public FooterContent(string text)
+        {
+            Text = text;
+        }
+    }
+}
