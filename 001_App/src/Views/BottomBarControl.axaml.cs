@@ -54,7 +54,7 @@ public partial class ScriptParametersView : UserControl
     public void UpdateEditors()
     {
         ignoreChanged = true;
-        scriptEditor.SetSelectedScriptPath(data.Settings.Script);
+        scriptEditor.SelectedScriptPath = data.Settings.Script;
         subscriptEditor.SetText(data.Settings.Script);
         subscriptEditor.SetQuery(data.Settings.Subscript);
         ignoreChanged = false;
@@ -70,7 +70,7 @@ public partial class ScriptParametersView : UserControl
     {
         ignoreChanged = true;
         parametersPanel.Children.Clear();
-        IEnumerable<ScriptParameter> parameters = MainWindow.Current2.ScriptParameterService.B().A(data.Settings.Script, ScriptParameterCondition.Translation);
+        IEnumerable<ScriptParameter> parameters = MainWindow.Current2.ScriptParameterService.Runner.GetParameters(data.Settings.Script, ScriptParameterCondition.Translation);
         foreach (ScriptParameter parameter in parameters.Where(QualifiesForGUI).ToList())
         {
             string? presetValue = data.Settings.ScriptParameters.ContainsKey(parameter.ParameterID)
@@ -84,8 +84,8 @@ public partial class ScriptParametersView : UserControl
     
     public void OnApplyClicked(object? sender, RoutedEventArgs e)
     {
-        data.Settings.Script = scriptEditor.GetSelectedScriptPath();
-        subscriptEditor.SetText(scriptEditor.GetSelectedScriptPath());
+        data.Settings.Script = scriptEditor.SelectedScriptPath;
+        subscriptEditor.SetText(scriptEditor.SelectedScriptPath);
         RefreshPanels();
     }
 
@@ -103,7 +103,7 @@ public partial class ScriptParametersView : UserControl
         {
             if (hasScript)
             {
-                hubWindow.SelectTab(hasHubData ? ScriptHubView.HubTab.ScriptHub : ScriptHubView.HubTab.MyScripts);
+                hubWindow.SelectTab(hasHubData ? ScriptHubView.HubTab.Browse : ScriptHubView.HubTab.Local);
                 ControlExtensions2.RunAfterDelay(10, () => hubWindow.ApplyOptions(hasHubData
                     ? new ScriptSource(hubData!)
                     : new ScriptSource(Path.Combine(MainWindow.ScriptsDirectoryPath, data.Settings.Script!))));
@@ -115,7 +115,7 @@ public partial class ScriptParametersView : UserControl
     private void OnScriptLoaded(ScriptSource source)
     {
         ScriptHubView.CloseInstance();
-        scriptEditor.SetSelectedScriptPath(source.GetScriptContent());
+        scriptEditor.SelectedScriptPath = source.GetScriptContent();
     }
 
     public void OnSubscriptChanged(object? sender, RoutedEventArgs e)

@@ -1,7 +1,8 @@
 /*
- * Shows error text in a read-only, wrapping text box inside a scroll viewer, with a small image on
- * top whose pointer release copies that text to the main window's clipboard. The layout is built
- * in code, and InitializeComponent, called by the constructor, finds the text box again by name.
+ * Shows the file and the error in a read-only, wrapping text box inside a scroll viewer, with a
+ * small image on top whose pointer release copies that text to the main window's clipboard. The
+ * layout is built in code, and InitializeComponent, called by the constructor, finds the text box
+ * again by name.
  * ShowReportPopup opens a centred popup menu and keeps it, so HideReportPopup can close it later.
  */
 using System;
@@ -39,6 +40,7 @@ namespace Views
         public ErrorReportView(FileInfo file, Exception exception)
         {
             this.InitializeComponent(true);
+            this.detailsTextBox.Text = file?.FullName + Environment.NewLine + exception;
         }
 
         public PopupMenu ShowReportPopup()

@@ -96,9 +96,9 @@ namespace Views
         return;
       }
 
-      this.OnSettingChanged();
       this.translation.Settings.ExecutionHoldDuration =
           this.DurationBox.GetValue()!.Value;
+      this.OnSettingChanged();
     }
 
     private void OnSettingChanged()
@@ -161,7 +161,7 @@ namespace Views
               .MIDI:
           if (this.translation.Settings
                   .ExecutionMIDIType ==
-              TranslationExecutionMIDIType.NOTE &&
+              TranslationMidiEventType.NOTE &&
               this.translation.Settings
                   .ExecutionHoldModeEnabled)
           {

@@ -3,7 +3,7 @@
  * that the constructor creates. ShowAt runs a fixed sequence: apply content from ContentFactory,
  * hide empty sections, size the width to the measured text, open the host if it is closed, then
  * position it. Related-topic links are TextBlocks in TagPanel whose Tag holds the target key. A
- * click on one passes that key to ProcessHelper.LaunchExternalTarget.
+ * click on one passes that key to ProcessHelper.StartProcess.
  */
 using Avalonia.Controls;
 using AvaloniaEdit;
@@ -217,7 +217,7 @@ public partial class HoverPopupView : UserControl
             return;
         }
 
-        ProcessHelper.LaunchExternalTarget(target, ResourceKeys.a());
+        ProcessHelper.StartProcess(target, ResourceKeys.a());
     }
 
     #endregion // Private Methods

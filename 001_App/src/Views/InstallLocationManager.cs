@@ -35,7 +35,7 @@ namespace Views
         /// cleared only when RemoveIncorrectLocationCopy succeeds, so a failed delete is tried
         /// again on the next check.
         /// </summary>
-        private static void CheckInstallLocation()
+        public static void CheckInstallLocation()
         {
             if (Environment.ProcessPath == null)
             {
@@ -223,7 +223,7 @@ namespace Views
                 else if (OperatingSystem.IsMacOS())
                 {
                     // The bundle path is built from ProcessPath plus three ResourceKeys.fm()
-                    // segments. It is saved as the old location, then passed to h.A together with
+                    // segments. It is saved as the old location, then passed to CopyDirectory together with
                     // a target folder named by ResourceKeys.fN().
                     var appBundle = new DirectoryInfo(Path.Combine(Environment.ProcessPath, ResourceKeys.fm(), ResourceKeys.fm(), ResourceKeys.fm()));
                     var targetDir = new DirectoryInfo(Path.Combine(ProgramFilesDir.FullName, ResourceKeys.fN()));
@@ -233,7 +233,7 @@ namespace Views
                         targetDir.Create();
                     }
 
-                    h.A(appBundle, targetDir, true);
+                    App.Updater.FileOperations.CopyDirectory(appBundle, targetDir, true);
                 }
 
                 return true;

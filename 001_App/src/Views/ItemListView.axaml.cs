@@ -59,11 +59,15 @@ public partial class ItemListView : UserControl
 
     private void OnClickProfilePlus(object? sender, RoutedEventArgs e)
     {
-        // Null-conditional because AddPanelItem returns null when the translation limit blocks
-        // creation.
+        // Skipped when AddPanelItem returns null because the translation limit blocks creation;
+        // otherwise the new rule starts the tutorial at its first step.
         Translation? column = AddPanelItem();
 
-        column?.InputHandler.ProfileSettings.Change(1);
+        if (column != null)
+        {
+            column.Settings.TutorialStep = 1;
+            BindingHelper.Tutorial(column);
+        }
     }
 
     private void OnClickUpgradeToPlus(object? sender, RoutedEventArgs e)

@@ -16,6 +16,7 @@ using App.Views;
 using App.Views2;
 using CyviTra.Common.APIHandling;
 using CyviTra.Common.Services;
+using A.j;
 using CyviTra.Language;
 using LicenseManager = App.Views.LicenseManager;
 

@@ -113,7 +113,7 @@ public partial class LicenseView : UserControl
         // window is assigned.
         if (LicenseWindowInstance != null)
             LicenseWindowInstance.Close();
-        LicenseWindowInstance = new FloatingWindow(this, ResourceKeys.LM(), useAsModalWindow: true, allowResizing: true);
+        LicenseWindowInstance = new FloatingWindow(this, ResourceKeys.LM(), true, true);
 
         LicenseWindowInstance.Closed += delegate (object? s, EventArgs d) { LicenseWindowInstance = null; };
 

@@ -73,6 +73,7 @@ namespace Views
             programNumberSlider.SetValue(midiNumber);
 
             channelSelector.SetSelectedChannel(formState.Settings.ExecutionMIDIChannel);
+            holdModeCheck.IsChecked = formState.Settings.ExecutionHoldModeEnabled;
             // With no stored device the selector shows its label, which the device handler later
             // treats as the default device.
             deviceSelector.SelectedDevice = formState.Settings.ExecutionMIDIDevice != null ? formState.Settings.ExecutionMIDIDevice : deviceSelector.Label;

@@ -93,7 +93,7 @@ public partial class MidiSettingsView : UserControl
         // null-conditional skips a monitor that closed before the task ran. The channel is shown
         // one-based (channel 0 prints as 1), and the last number is the milliseconds between the
         // message timestamp and now.
-        Task.Factory.StartNew(() => _monitorWin?.AppendLine(ResourceKeys.sr() + mm.Timestamp.ToShortTimeString() + ResourceKeys.ts() + mm.Event.EventType.ToString() + ResourceKeys.BH() + mm.Data1.ToString() + ResourceKeys.BH() + mm.Data2.ToString() + ResourceKeys.tT() + mm.Device.a().Replace(ResourceKeys.BH(), ResourceKeys.Cb()) + ResourceKeys.tt() + (mm.Channel + 1).ToString() + ResourceKeys.tU() + mm.IsHandled.ToString() + ResourceKeys.tu() + DateTime.Now.Subtract(mm.Timestamp).TotalMilliseconds.ToString() + ResourceKeys.tV()));
+        Task.Factory.StartNew(() => _monitorWin?.AppendLine(ResourceKeys.sr() + mm.Timestamp.ToShortTimeString() + ResourceKeys.ts() + mm.Event.EventType.ToString() + ResourceKeys.BH() + mm.Data1.ToString() + ResourceKeys.BH() + mm.Data2.ToString() + ResourceKeys.tT() + mm.Device.GetName().Replace(ResourceKeys.BH(), ResourceKeys.Cb()) + ResourceKeys.tt() + (mm.Channel + 1).ToString() + ResourceKeys.tU() + mm.IsHandled.ToString() + ResourceKeys.tu() + DateTime.Now.Subtract(mm.Timestamp).TotalMilliseconds.ToString() + ResourceKeys.tV()));
     }
 
 	private void MidiDeviceManager_MessageDispatched(object? sender, EventArgs e)

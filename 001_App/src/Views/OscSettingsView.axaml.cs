@@ -41,7 +41,7 @@ public partial class OscSettingsView : UserControl
 
     private void PrintAllOscDebug_Click(object? sender, RoutedEventArgs e)
     {
-        new DebugLogWindow(ResourceKeys.Nw(), new List<CyviTra.DebugCategory>() { CyviTra.DebugCategory.OscIn }).Reload();
+        new DebugLogWindow(ResourceKeys.Nw(), new List<CyviTra.DebugCategory>() { CyviTra.DebugCategory.CMSIn, CyviTra.DebugCategory.CMS }).Reload();
     }
 
     private void MaxOscEventsPerSecond_Changed(object? sender, RoutedEventArgs e)

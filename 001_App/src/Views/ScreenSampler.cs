@@ -34,7 +34,7 @@ namespace Views
             }
             else if (OperatingSystem.IsMacOS())
             {
-                return q.A(rect);
+                return App.Input.ScreenCapture.CaptureRegion(rect);
             }
             throw new NotImplementedException(ResourceKeys.fL());
         }

@@ -18,6 +18,7 @@ using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Interactivity;
 using Avalonia.Threading;
+using LicenseManager = App.Views.LicenseManager;
 
 namespace Views
 {
@@ -39,7 +40,7 @@ namespace Views
             // it.
             newPanel.Settings.PanelIndex = ModifierRegistry.GetPanelIndex(SelectedItem) + 1;
             RebuildItems();
-            newPanel.Schedule(0);
+            ((ScheduledTask)newPanel).Schedule(0);
         }
         private void AddMessagePanel(object sender, RoutedEventArgs e)
         {
@@ -71,6 +72,7 @@ namespace Views
                 if (element.GetType() == typeof(ModifierFolder))
                 {
                     ModifierFolder messagePanel = (ModifierFolder)element;
+                    ItemsPanel.Children.Add(messagePanel.Binding);
                     // A folder's modifiers are drawn when it is expanded or when licence
                     // enforcement is off.
                     if (messagePanel.Settings.IsExpanded || !LicenseManager.EnforceLicense)

@@ -107,7 +107,7 @@ namespace Views
 
             // Subscribing here lets the configure button appear or hide as configuration
             // parameters for this script are registered or removed.
-            MainWindow.Current2.ScriptParameterService.AddChangedHandler(ScriptParameters_Changed);
+            MainWindow.Current2.ScriptParameterService.AddScanCompleted(ScriptParameters_Changed);
 
             // Runs before the update check is started, so the check's result is applied on top of
             // the reset state this call sets.
@@ -142,7 +142,7 @@ namespace Views
             // Configure shows only for installed scripts with at least one parameter under the
             // Configuration condition, keyed by the script's file path. For example, a script with
             // two such parameters shows it and one with none does not.
-            ConfigureButton.IsVisible                    = installed && MainWindow.Current2.ScriptParameterService.GetRegistry().GetParameters(ScriptHub2.GetScriptFilePath(m_ExistingScriptData), ScriptParameterCondition.Configuration).Count > 0;
+            ConfigureButton.IsVisible                    = installed && MainWindow.Current2.ScriptParameterService.Runner.GetParameters(ScriptHub2.GetScriptFilePath(m_ExistingScriptData), ScriptParameterCondition.Configuration).Count > 0;
             RemoveButton.IsVisible                       = installed;
         }
 
@@ -211,7 +211,7 @@ namespace Views
             // lookup RefreshState uses for the button's visibility.
             var scriptID = ScriptHub2.GetScriptFilePath(m_ExistingScriptData);
 
-            var parameters = MainWindow.Current2.ScriptParameterService.GetRegistry().GetParameters(scriptID, ScriptParameterCondition.Configuration);
+            var parameters = MainWindow.Current2.ScriptParameterService.Runner.GetParameters(scriptID, ScriptParameterCondition.Configuration);
             // If the parameters are gone by the time the button is clicked, a message box is shown
             // instead of an empty dialog.
             if (parameters.Count == 0)

@@ -1,7 +1,7 @@
 /*
  * Wraps an AvaloniaEdit TextEditor that LoadLayout builds in code and InitializeComponent then
- * finds again by name, so InitializeComponent must run before any other member, since nearly every
- * method dereferences the editor field. Typed text reaches OnEditorTextInput, which may re-indent
+ * finds again by name; the constructor runs it first, since nearly every method dereferences the
+ * editor field, then adds the syntax colorizer and applies the theme from the settings. Typed text reaches OnEditorTextInput, which may re-indent
  * the caret's line. The suppressAutoEdit flag is raised while the control edits the document
  * itself, so those edits are not taken as user input. ApplyEditorTheme reads the scheme, font
  * family and font size from the current settings and pushes them onto the editor together.
@@ -78,7 +78,18 @@ namespace Views
 
         public ScriptEditorControl()
         {
+            InitializeComponent();
+            this.lineStates = new LineStateMap(this.editor.Document);
+            this.editor.TextArea.TextView.LineTransformers.Add(new BrushColorizer(null, () => ScriptExplorerView.ExplorerState));
+            this.editor.TextArea.TextEntered += this.OnEditorTextInput;
+            SetupContextMenu();
+            ApplyEditorTheme();
+            // Font, size and colour changes on the scripting settings page reach the editors on screen.
+            this.AttachedToVisualTree += (_, _) => App.Views2.ScriptSettingsView.SettingsChanged += this.OnSettingsChanged;
+            this.DetachedFromVisualTree += (_, _) => App.Views2.ScriptSettingsView.SettingsChanged -= this.OnSettingsChanged;
         }
+
+        void OnSettingsChanged(object sender, EventArgs e) => ApplyEditorTheme();
         
         /// <summary>
         /// While this is true, OnEditorTextInput makes no automatic edits.
@@ -176,7 +187,7 @@ namespace Views
             // tooltip's own popup.
             if (
                 this.activePopup?.positioner?.IsOpen() == true
-                && this.activePopup.IsHoverActive() == false
+                && this.activePopup.IsHoverActive == false
                 && this.activePopup.positioner.IsPointerNear(3) == false
                 && ControlExtensions2.IsControlVisible(this.activePopup) == true
             )
@@ -380,6 +391,9 @@ namespace Views
             this.editor.TextArea.Caret.CaretBrush = (IBrush)theme.GetBrush(HighlightProperty.Caret);
             this.editor.TextArea.SelectionBrush = (IBrush)theme.GetBrush(HighlightProperty.Selection);
             this.editor.TextArea.TextView.LinkTextForegroundBrush = (IBrush)theme.GetBrush(HighlightProperty.String);
+            foreach (BrushColorizer colorizer in this.editor.TextArea.TextView.LineTransformers.OfType<BrushColorizer>())
+                colorizer.ThemeProvider = () => theme;
+            this.editor.TextArea.TextView.Redraw();
             this.editor.UpdateLayout();
         }
 
@@ -421,7 +435,7 @@ namespace Views
             
             var documentLine = this.editor.Document.GetLineByNumber(textViewPosition.Value.Line);
             
-            return (this.lineStates.A(documentLine.LineNumber))?.A(textViewPosition.Value.Location.Column - 1);
+            return (this.lineStates.A(documentLine.LineNumber))?.FindSegment(textViewPosition.Value.Location.Column - 1);
         }
 
         /// <summary>
@@ -441,8 +455,7 @@ namespace Views
         }
         
         /// <summary>
-        /// The constructor does nothing itself, so this must be called or editor stays null. With
-        /// loadXaml false, it only looks up an editor already registered in the name scope.
+        /// With loadXaml false, it only looks up an editor already registered in the name scope.
         /// </summary>
         public void InitializeComponent(bool loadXaml = true)
         {
@@ -500,7 +513,7 @@ namespace Views
         /// type.
         /// </summary>
         private static readonly ScriptEditorTooltip tooltip = new(static () =>
-            ScriptExplorerView.ExplorerState()
+            ScriptExplorerView.ExplorerState
         );
         
         void OnCopyClick(object? s, RoutedEventArgs d) {

@@ -73,6 +73,28 @@ namespace Views
 
         public ScriptExplorerView()
         {
+            Instance = this;
+            InitializeComponent();
+            Workspace = new DocumentManager(ScriptToolbarControl);
+            Workspace.ActiveChanged += Workspace_CurrentDocumentChanged;
+            ScriptToolbarControl.EntryClicked += DocumentActivate;
+            ScriptToolbarControl.EntryActionRequested += DocumentClose;
+            AppMainWindow.TabChanging += OnTabChanged;
+            Directory.CreateDirectory(AppMainWindow.ScriptsDirectoryPath);
+            ExplorerGridView(SettingsManager.CurrentSettings.ScriptExplorerVisible);
+            ToolbarGridView(SettingsManager.CurrentSettings.ScriptDebugBarVisible);
+            RefreshFiletree();
+            OpenFile();
+            UriRouter.ScriptRequested += OnScriptRequested;
+        }
+
+        private void OnScriptRequested(object o, EventArgs p)
+        {
+            // The hub ID of a shared script follows the script prefix in the link's host; the
+            // install prompt opens for a script the hub knows.
+            var data = ScriptHub2.FetchScript(((Uri)o).Host.Substring(ResourceKeys.ScriptHostPrefix().Length), false);
+            if (data != null)
+                new ScriptInfoView(data);
         }
 
         private void OnKeyDown(object o, KeyEventArgs e)
@@ -167,7 +189,7 @@ namespace Views
                     // there; then the original document is closed and the copy is opened, so the
                     // editor now points at the new file.
                     ScriptDocument copy = new ScriptDocument(f);
-                    copy.Document.SetText(document.Document.GetText());
+                    copy.Document.SetEditorText(document.Document.GetEditorText());
                     copy.Save();
                     Workspace.CloseDocument(document, true, true);
                     Workspace.Open(copy.File);
@@ -203,7 +225,7 @@ namespace Views
             string scriptPath = Workspace.GetActive().GetDisplayPath();
             // Only parameters under the Configuration condition count; with none, the user sees a
             // message box in place of an empty dialog.
-            if (AppMainWindow.Instance.ProModule.GetParameterStore().GetParameters(scriptPath, ScriptParameterCondition.Configuration).Count == 0)
+            if (AppMainWindow.Instance.ProModule.Runner.GetParameters(scriptPath, ScriptParameterCondition.Configuration).Count == 0)
             {
                 MessageBoxWindow.Create(ResourceKeys.NoScriptParametersMessage(), ResourceKeys.NoScriptParametersTitle(), [MessageBoxResult.Ok], null);
                 return;
@@ -222,30 +244,30 @@ namespace Views
         {
             // The edit commands act on the editor of the active document and do nothing when no
             // document is open.
-            Workspace.GetActive()?.Document.Editor.Undo();
+            Workspace.GetActive()?.Document.editor.Undo();
         }
         private void OnMenuEditRedoClick(object? o, RoutedEventArgs e)
         {
-            Workspace.GetActive()?.Document.Editor.Redo();
+            Workspace.GetActive()?.Document.editor.Redo();
         }
         private void OnMenuEditCutClick(object? o, RoutedEventArgs e)
         {
-            Workspace.GetActive()?.Document.Editor.Cut();
+            Workspace.GetActive()?.Document.editor.Cut();
         }
         private void OnMenuEditCopyClick(object? o, RoutedEventArgs e)
         {
-            Workspace.GetActive()?.Document.Editor.Copy();
+            Workspace.GetActive()?.Document.editor.Copy();
         }
         private void OnMenuEditPasteClick(object? o, RoutedEventArgs e)
         {
-            Workspace.GetActive()?.Document.Editor.Paste();
+            Workspace.GetActive()?.Document.editor.Paste();
         }
         private void OnMenuRunVerifyClick(object? o, RoutedEventArgs e)
         {
             // Runs the script as it is now known to the runner, with no input data, marked as a
             // manual run; the editor's unsaved text is not written first.
             Dictionary<string, object?> data = new Dictionary<string, object?>();
-            AppMainWindow.Instance.ProModule.Execute(Workspace.GetActive().GetDisplayPath(), data, ResourceKeys.ManualExecutionSource(), ScriptTriggerType.Manual);
+            AppMainWindow.Instance.ProModule.ExecuteScriptWithTrigger(Workspace.GetActive().GetDisplayPath(), data, ResourceKeys.ManualExecutionSource(), ScriptTriggerType.Manual);
         }
         private void OnMenuRunCommitClick(object? o, RoutedEventArgs e)
         {
@@ -254,7 +276,7 @@ namespace Views
             SaveActiveScript();
             RefreshFiletree();
             Dictionary<string, object?> data = new Dictionary<string, object?>();
-            AppMainWindow.Instance.ProModule.Execute(Workspace.GetActive().GetDisplayPath(), data, ResourceKeys.ManualExecutionSource(), ScriptTriggerType.Manual);
+            AppMainWindow.Instance.ProModule.ExecuteScriptWithTrigger(Workspace.GetActive().GetDisplayPath(), data, ResourceKeys.ManualExecutionSource(), ScriptTriggerType.Manual);
         }
         private void OnMenuRunStartDebugClick(object? o, RoutedEventArgs e)
         {
@@ -294,6 +316,8 @@ namespace Views
             SettingsManager.CurrentSettings.ScriptExplorerVisible = !SettingsManager.CurrentSettings.ScriptExplorerVisible;
             // The new value is stored in the settings before the layout changes, so the choice
             // lasts beyond this toggle.
+            AppMainWindow.TabChanging += OnTabChanged;
+            Directory.CreateDirectory(AppMainWindow.ScriptsDirectoryPath);
             ExplorerGridView(SettingsManager.CurrentSettings.ScriptExplorerVisible);
         }
         private void OnMenuViewScriptDebugBarClick(object? o, RoutedEventArgs e)
@@ -453,7 +477,7 @@ namespace Views
                 // FileRename.
                 string scriptName =
                     NameNormalizer.MakeRelativePath(file.FullName, new DirectoryInfo(AppMainWindow.ScriptsDirectoryPath).FullName).Substring(1);
-                AppMainWindow.Instance.ProModule.Execute(scriptName, null, ResourceKeys.ManualExecutionSource(), ScriptTriggerType.Manual);
+                AppMainWindow.Instance.ProModule.ExecuteScriptWithTrigger(scriptName, null, ResourceKeys.ManualExecutionSource(), ScriptTriggerType.Manual);
             });
             // The label adds a shortcut hint that depends on the platform, checked each time the
             // menu is built.
@@ -498,7 +522,7 @@ namespace Views
             {
                 string scriptName =
                     NameNormalizer.MakeRelativePath(document.File.FullName, new DirectoryInfo(AppMainWindow.ScriptsDirectoryPath).FullName).Substring(1);
-                AppMainWindow.Instance.ProModule.Execute(scriptName, null, ResourceKeys.ManualExecutionSource(), ScriptTriggerType.Manual);
+                AppMainWindow.Instance.ProModule.ExecuteScriptWithTrigger(scriptName, null, ResourceKeys.ManualExecutionSource(), ScriptTriggerType.Manual);
             });
             ControlExtensions2.AddMenuItem(menu, ResourceKeys.UIFiletreeClose(), () =>
             {
@@ -652,10 +676,10 @@ namespace Views
                 }
             };
             nameBox.Focus();
-            // Selects only the name part minus its last three characters; for a 30-character path
-            // with a 10-character name, the selection runs from 20 to 27.
+            // Selects only the name part without its extension; for a 30-character path with a
+            // 10-character name ending in ".cmidi", the selection runs from 20 to 24.
             nameBox.SelectionStart = file.FullName.Length - file.Name.Length;
-            nameBox.SelectionEnd = nameBox.SelectionStart + file.Name.Length - 3;
+            nameBox.SelectionEnd = nameBox.SelectionStart + file.Name.Length - file.Extension.Length;
         }
         private void FileRename(FileInfo file, string newPath)
         {
@@ -749,11 +773,14 @@ namespace Views
                     }
                     try
                     {
-                        // The file goes to the recycle bin through the Visual Basic file API with
-                        // its dialogs shown; any exception, including the one that API raises when
-                        // the user cancels its dialog, is swallowed, and the tree is refreshed
-                        // either way.
-                        FileSystem.DeleteFile(file.FullName, UIOption.AllDialogs, RecycleOption.SendToRecycleBin);
+                        // On Windows the file goes to the recycle bin through the Visual Basic file
+                        // API with its dialogs shown (elsewhere that API has no dialogs, and the file
+                        // is deleted); any exception, including the one that API raises when the
+                        // user cancels its dialog, is swallowed, and the tree is refreshed either way.
+                        if (OperatingSystem.IsWindows())
+                            FileSystem.DeleteFile(file.FullName, UIOption.AllDialogs, RecycleOption.SendToRecycleBin);
+                        else
+                            file.Delete();
                     }
                     catch (Exception)
                     {
@@ -792,9 +819,13 @@ namespace Views
                     }
                     try
                     {
-                        // The whole folder goes to the recycle bin; as with files, failures are
-                        // swallowed and the tree still refreshes.
-                        FileSystem.DeleteDirectory(dir.FullName, UIOption.AllDialogs, RecycleOption.SendToRecycleBin);
+                        // The whole folder goes to the recycle bin on Windows and is deleted
+                        // elsewhere; as with files, failures are swallowed and the tree still
+                        // refreshes.
+                        if (OperatingSystem.IsWindows())
+                            FileSystem.DeleteDirectory(dir.FullName, UIOption.AllDialogs, RecycleOption.SendToRecycleBin);
+                        else
+                            dir.Delete(true);
                     }
                     catch (Exception)
                     {

@@ -109,7 +109,7 @@ namespace Views
             {
                 MacDockPanel.IsVisible = false;
                 PermissionsPanel.IsVisible = false;
-                ToastNotifications.RegisterActivationHandlers(() =>
+                AudioControl.ToastNotifier.SubscribeActivated(() =>
                 {
                     MainWindow.Instance.ServerClient.StartUpdate(null);
                 }, () =>
@@ -322,7 +322,7 @@ namespace Views
                         SettingsView.LastUpdateCheck = DateTime.UtcNow;
                         if (OperatingSystem.IsWindows())
                         {
-                            ToastNotifications.ShowUpdateAvailable(MainWindow.Instance.ServerClient.LastResponse.NewVersion.Build, SettingsManager.CurrentSettings.BetaUpdates);
+                            AudioControl.ToastNotifier.ShowToast(MainWindow.Instance.ServerClient.LastResponse.NewVersion.Build, SettingsManager.CurrentSettings.BetaUpdates);
                         }
                     }
                 }
@@ -348,7 +348,7 @@ namespace Views
                 ProgressText.IsVisible = false;
                 if (SettingsManager.CurrentSettings.NotifyOnUpdate && OperatingSystem.IsWindows())
                 {
-                    ToastNotifications.ShowUpdateReady();
+                    AudioControl.ToastNotifier.ShowWelcomeToast();
                 }
             });
         }

@@ -248,7 +248,7 @@ public class TrayIconManager
         DateTime o = DateTime.Now;
         muteStartedAt = o;
         SettingsManager.CurrentSettings.PlayInstrument = false;
-        e.IsChecked = true;
+        e.Icon = LoadCheckIcon(true);
         _ = Task.Factory.StartNew(() =>
         {
             System.Threading.Thread.Sleep(d);
@@ -268,8 +268,7 @@ public class TrayIconManager
     }
     
     /// <summary>
-    /// Invoke waits until the setting and the check have changed on the UI thread before the
-    /// recording view is refreshed.
+    /// The setting, the check image and the recording view all change on the UI thread.
     /// </summary>
     public static void EnableInstrument(NativeMenuItem? d = null)
     {
@@ -279,9 +278,9 @@ public class TrayIconManager
             SettingsManager.CurrentSettings.PlayInstrument = true;
             if (d != null)
             {
-                d.IsChecked = false;
+                d.Icon = LoadCheckIcon(false);
             }
+            MidiRecordingView.Instance.RefreshSettings();
         }));
-        MidiRecordingView.Instance.RefreshSettings();
     }
 }

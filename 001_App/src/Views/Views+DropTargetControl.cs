@@ -16,6 +16,7 @@ using Avalonia.Media;
 using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Interactivity;
+using Avalonia.Platform;
 using CyviTra;
 
 namespace Views;

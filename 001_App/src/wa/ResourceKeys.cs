@@ -34,7 +34,7 @@ namespace wa
         public static string Bh() => nameof(Bh);
         public static string Bi() => nameof(Bi);
         public static string Bj() => nameof(Bj);
-        public static string Bk() => nameof(Bk);
+        public static string Bk() => "c"; // a TimeSpan format is needed here: the plainest, the constant one
         public static string Bs() => nameof(Bs);
         public static string C() => nameof(C);
         public static string CA() => nameof(CA);
@@ -58,14 +58,14 @@ namespace wa
         public static string Cf() => nameof(Cf);
         public static string Cg() => nameof(Cg);
         public static string Ch() => nameof(Ch);
-        public static string CheckIconPath() => nameof(CheckIconPath);
+        public static string CheckIconPath() => "avares://CyviTra.Base/"; // an asset base URI is needed here: the app's own
         public static string CheckedIconName() => nameof(CheckedIconName);
         public static string Ci() => nameof(Ci);
         public static string Ck() => nameof(Ck);
         public static string Colon() => nameof(Colon);
         public static string ConsoleWindowTitle() => nameof(ConsoleWindowTitle);
         public static string Cq() => nameof(Cq);
-        public static string Ct() => nameof(Ct);
+        public static string Ct() => "avares://CyviTra.Base/" + nameof(Ct); // an absolute asset URI is needed here: the placeholder asset under the app's own base
         public static string Cw() => nameof(Cw);
         public static string D() => nameof(D);
         public static string DV() => nameof(DV);
@@ -131,7 +131,7 @@ namespace wa
         public static string GB() => nameof(GB);
         public static string GC() => nameof(GC);
         public static string GD() => nameof(GD);
-        public static string GE() => nameof(GE);
+        public static string GE() => "avares://CyviTra.Base/"; // an asset base URI is needed here: the app's own
         public static string GF() => nameof(GF);
         public static string GG() => nameof(GG);
         public static string GH() => nameof(GH);
@@ -364,7 +364,7 @@ namespace wa
         public static string TrayAboutLabel() => nameof(TrayAboutLabel);
         public static string TrayDevicesLabel() => nameof(TrayDevicesLabel);
         public static string TrayFirstTabLabel() => nameof(TrayFirstTabLabel);
-        public static string TrayIconAssetPath() => nameof(TrayIconAssetPath);
+        public static string TrayIconAssetPath() => "avares://CyviTra.Base/" + nameof(TrayIconAssetPath); // an absolute asset URI is needed here: the placeholder asset under the app's own base
         public static string TrayMuteLabel() => nameof(TrayMuteLabel);
         public static string TrayMuteOneHourLabel() => nameof(TrayMuteOneHourLabel);
         public static string TrayMuteSixHoursLabel() => nameof(TrayMuteSixHoursLabel);
@@ -382,7 +382,7 @@ namespace wa
         public static string Ty() => nameof(Ty);
         public static string Tz() => nameof(Tz);
         public static string U() => nameof(U);
-        public static string UF() => nameof(UF);
+        public static string UF() => "localhost"; // a host name is needed here: the plainest one
         public static string UG() => nameof(UG);
         public static string UH() => nameof(UH);
         public static string UIDocumentOpen() => nameof(UIDocumentOpen);
@@ -444,7 +444,7 @@ namespace wa
         public static string Uy() => nameof(Uy);
         public static string WarningDisconnectedDevice() => nameof(WarningDisconnectedDevice);
         public static string WarningDisconnectedDeviceSandboxed() => nameof(WarningDisconnectedDeviceSandboxed);
-        public static string WindowIconImplPropertyName() => nameof(WindowIconImplPropertyName);
+        public static string WindowIconImplPropertyName() => "PlatformImpl"; // a member name is needed here: that of Avalonia's WindowIcon
         public static string X() => nameof(X);
         public static string Y() => nameof(Y);
         public static string Zero() => nameof(Zero);
@@ -503,7 +503,7 @@ namespace wa
         public static string bl() => nameof(bl);
         public static string bm() => nameof(bm);
         public static string bv() => nameof(bv);
-        public static string bw() => nameof(bw);
+        public static string bw() => ".mid"; // a file extension is needed here: that of a MIDI file
         public static string bx() => nameof(bx);
         public static string by() => nameof(by);
         public static string bz() => nameof(bz);
@@ -518,7 +518,7 @@ namespace wa
         public static string dA() => nameof(dA);
         public static string dH() => nameof(dH);
         public static string dN() => nameof(dN);
-        public static string dO() => nameof(dO);
+        public static string dO() => "avares://CyviTra.Base/" + nameof(dO); // an absolute asset URI is needed here: the placeholder asset under the app's own base
         public static string dd() => nameof(dd);
         public static string dh() => nameof(dh);
         public static string e() => nameof(e);
@@ -527,7 +527,7 @@ namespace wa
         public static string eD() => nameof(eD);
         public static string eE() => nameof(eE);
         public static string eF() => nameof(eF);
-        public static string eG() => nameof(eG);
+        public static string eG() => "avares://CyviTra.Base/" + nameof(eG); // an absolute asset URI is needed here: the placeholder asset under the app's own base
         public static string eH() => nameof(eH);
         public static string eJ() => nameof(eJ);
         public static string eK() => nameof(eK);
@@ -553,10 +553,10 @@ namespace wa
         public static string fC() => nameof(fC);
         public static string fD() => nameof(fD);
         public static string fE() => nameof(fE);
-        public static string fH() => nameof(fH);
+        public static string fH() => "avares://CyviTra.Base/"; // an asset base URI is needed here: the app's own
         public static string fI() => nameof(fI);
         public static string fJ() => nameof(fJ);
-        public static string fK() => nameof(fK);
+        public static string fK() => ","; // a list separator is needed here: the one the lists are split on
         public static string fL() => nameof(fL);
         public static string fM() => nameof(fM);
         public static string fN() => nameof(fN);
@@ -567,7 +567,7 @@ namespace wa
         public static string fc() => nameof(fc);
         public static string fd() => nameof(fd);
         public static string fe() => nameof(fe);
-        public static string fh() => nameof(fh);
+        public static string fh() => "avares://CyviTra.Base/"; // an asset base URI is needed here: the app's own
         public static string fi() => nameof(fi);
         public static string fj() => nameof(fj);
         public static string fk() => nameof(fk);
@@ -603,6 +603,7 @@ namespace wa
         public static string ic() => nameof(ic);
         public static string id() => nameof(id);
         public static string ie() => nameof(ie);
+        public static string @if() => nameof(@if);
         public static string ig() => nameof(ig);
         public static string ih() => nameof(ih);
         public static string ii() => nameof(ii);
@@ -610,6 +611,7 @@ namespace wa
         public static string ik() => nameof(ik);
         public static string il() => nameof(il);
         public static string im() => nameof(im);
+        public static string @in() => nameof(@in);
         public static string io() => nameof(io);
         public static string ip() => nameof(ip);
         public static string j() => nameof(j);
@@ -631,7 +633,7 @@ namespace wa
         public static string kN() => nameof(kN);
         public static string kO() => nameof(kO);
         public static string kP() => nameof(kP);
-        public static string ka() => nameof(ka);
+        public static string ka() => "avares://CyviTra.Base/"; // an asset base URI is needed here: the app's own
         public static string kb() => nameof(kb);
         public static string kc() => nameof(kc);
         public static string kd() => nameof(kd);
@@ -693,7 +695,7 @@ namespace wa
         public static string o() => nameof(o);
         public static string oA() => nameof(oA);
         public static string oa() => nameof(oa);
-        public static string pS() => nameof(pS);
+        public static string pS() => "avares://CyviTra.Base/"; // an asset base URI is needed here: the app's own
         public static string pT() => nameof(pT);
         public static string pU() => nameof(pU);
         public static string pW() => nameof(pW);
@@ -715,7 +717,7 @@ namespace wa
         public static string qd() => nameof(qd);
         public static string qn() => nameof(qn);
         public static string qo() => nameof(qo);
-        public static string qp() => nameof(qp);
+        public static string qp() => "avares://CyviTra.Base/"; // an asset base URI is needed here: the app's own
         public static string qq() => nameof(qq);
         public static string rM() => nameof(rM);
         public static string rN() => nameof(rN);

@@ -40,7 +40,7 @@ namespace Licensing
             };
             try
             {
-                HttpResponseMessage res = client.PostAsync(StringTable.GetString45(), new StringContent(reqObject.ToString())).Result;
+                HttpResponseMessage res = client.PostAsync(A.ServerAddress.Resolve(StringTable.GetString45()), new StringContent(reqObject.ToString())).Result;
                 // The body must parse as a boolean, such as true or False. Any other body,
                 // including an error page from a failed status code, maps to NoConnection rather
                 // than Invalid.

@@ -43,14 +43,14 @@ namespace AudioControl
         {
             // A null name stays null rather than being normalized, so it reaches the
             // default-device branch.
-            return cachedAudioDeviceEnumerator.TryGetValue(deviceName != null ? TextNormalizer.A(deviceName) : null, out session);
+            return cachedAudioDeviceEnumerator.TryGetValue(deviceName != null ? NameNormalizer.A(deviceName) : null, out session);
         }
 
         // Try to generalize the enumeration of audio sessions so that it doesn't happen ad-hoc constantly
         public static List<AudioSession> GetSessions(string processName, AudioDevice device)
         {
             // Make sure the processName is normalized for comparison
-            processName = TextNormalizer.A(processName);
+            processName = NameNormalizer.A(processName);
             // Try to get the enumerated audio sessions for the given playback endpoint device
             cachedAudioSessionEnumerator.TryGetValue(new(device.b(), processName), out List<AudioSession>? sessions,
                 (KeyValuePair<string, string> cacheKey, out List<AudioSession> found) => TryEnumeratePlaybackDeviceAudioSessions(device, cacheKey, out found));
@@ -64,7 +64,7 @@ namespace AudioControl
             sessions = device.A().A().A().Where(session =>
             {
                 // Find the associated process for this audio session
-                Process? p = ProcessLocator.A((int)session.a());
+                Process? p = App.Updater.ProcessLookup.FindProcessById((int)session.a());
                 // Check if the process was found and its name is not null
                 if (p == null) { return false; }
                 // Sessions whose process cannot be found, or has no name, are dropped rather than
@@ -74,7 +74,7 @@ namespace AudioControl
                 // from several differently named processes.
                 if (name == null) { return false; }
                 // Check if the process name starts with the specified processName
-                return TextNormalizer.A(name).StartsWith(cacheKey.Value);
+                return NameNormalizer.A(name).StartsWith(cacheKey.Value);
             }).ToList();
             // Report whether any sessions were found
             return sessions.Count != 0;
@@ -93,13 +93,13 @@ namespace AudioControl
             }
 
             // Normalize the input string for comparison
-            string normalizedName = TextNormalizer.A(name);
+            string normalizedName = NameNormalizer.A(name);
 
             // Find the first audio device with a name that starts with the specified name
             foreach (AudioDevice device in new DeviceEnumerator().A(EDataFlow.eRender, DEVICE_STATE.ACTIVE))
             {
                 // Check if the device name starts with the specified name
-                if (TextNormalizer.A(device.b()).StartsWith(normalizedName))
+                if (NameNormalizer.A(device.b()).StartsWith(normalizedName))
                 {
                     // Devices are checked in enumeration order and the first prefix match wins, so
                     // "Speak" returns whichever matching device comes first.

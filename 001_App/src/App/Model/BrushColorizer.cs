@@ -1,12 +1,13 @@
 /*
  * Holds a highlight context and a replaceable theme delegate for AvaloniaEdit's per-line
- * colorizing pass. The line hook does nothing yet, and the Colorize helper sets foreground and
- * background brushes on a range of a line.
+ * colorizing pass. Each line is split into pieces by LineStateMap.Parse, and the Colorize helper
+ * gives each piece the foreground brush of its colour role in the current theme.
  */
 using System;
 using Avalonia.Media;
 using AvaloniaEdit.Document;
 using AvaloniaEdit.Rendering;
+using CyviTra.Scripting.Highlighting;
 
 namespace App.Model;
 
@@ -24,6 +25,11 @@ internal class BrushColorizer(
 
     protected override void ColorizeLine(DocumentLine line)
     {
+        HighlightTheme? theme = ThemeProvider?.Invoke();
+        if (theme == null)
+            return;
+        foreach (HighlightContext segment in LineStateMap.Parse(CurrentContext.Document.GetText(line)))
+            Colorize(line, segment.Start, segment.Length, theme.GetBrush(LineStateMap.GetProperty(segment.Type)), null, FontStyle.Normal);
     }
 
     private void Colorize(
@@ -34,7 +40,7 @@ internal class BrushColorizer(
         // shifted by line.Offset.
         ChangeLinePart(
             line.Offset + startIndex,
-            line.Offset + length,
+            line.Offset + startIndex + length,
             element =>
             {
                 element.TextRunProperties.SetForegroundBrush(foreground);

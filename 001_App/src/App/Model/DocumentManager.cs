@@ -15,6 +15,7 @@ using App.Views;
 using App.Views2;
 using CyviTra.UI.Generic;
 using Views;
+using MainWindow = App.Views.MainWindow;
 
 namespace App.Model;
 
@@ -137,8 +138,8 @@ public class DocumentManager
 		if(!existing.IsSaved())
 		{
 			MessageBoxWindow.Create(
-				"Unsaved Changes",
 				"Do you with to continue?",
+				"Unsaved Changes",
 				new[] { MessageBoxResult.Yes, MessageBoxResult.No },
 				result =>
 				{

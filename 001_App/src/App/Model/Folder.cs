@@ -13,6 +13,7 @@ using System.Collections.Generic;
 using Avalonia.Media;
 using Views;
 using wa;
+using MainWindow = App.Views.MainWindow;
 
 namespace App.Model
 {
@@ -33,6 +34,10 @@ namespace App.Model
 		public TranslationFolderSettings Config = new TranslationFolderSettings();
 
 		public PropertyRowView bindings;
+
+		// The names the script page uses for the expanded state and the folder's row
+		public TranslationFolderSettings Expander => Config;
+		public PropertyRowView Header => bindings;
 
 		// Create a new folder, and add it to the main list
 		public Folder(int ID)

@@ -12,6 +12,7 @@ using CyviTra;
 using CyviTra.KBM;
 using SharpHook;
 using SharpHook.Data;
+using MouseButton = SharpHook.Data.MouseButton;
 
 namespace App.Model;
 

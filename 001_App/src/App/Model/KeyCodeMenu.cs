@@ -258,7 +258,7 @@ public class KeyCodeMenu
         ContextMenu cm = new();
         // The groups are created first and always in this order, so the top level shows all eight
         // submenus, including any group that ends up with no keys.
-        var
+        MenuItem
         modifiersMenu = ControlExtensions2.AddMenuItem(cm, wa.ResourceKeys.DV(), null),
         alphaNumericMenu = ControlExtensions2.AddMenuItem(cm, wa.ResourceKeys.sH(), null),
         numPadMenu = ControlExtensions2.AddMenuItem(cm, wa.ResourceKeys.sh(), null),

@@ -311,10 +311,10 @@ namespace App.Model
         public class DeviceSession
         {
             /// <summary>
-            /// Rate-limit state: the wall-clock second of the last counted event and how many
-            /// events were counted in it.
+            /// Rate-limit state: the wall-clock second (counted from year 1) of the last counted
+            /// event and how many events were counted in it.
             /// </summary>
-            int lastSecond = 0;
+            long lastSecond = 0;
             int eventCounter = 0;
             public bool IsRunning = true;
             public List<InputDeviceRef> OpenInputs = new List<InputDeviceRef>();
@@ -567,9 +567,9 @@ namespace App.Model
                 // Counts events per wall-clock second. E.g. with a limit of 3, the first three
                 // events in a second are counted and the fourth is logged and dropped. The first
                 // event in a new second resets the count to 1.
-                if (DateTime.Now.Second == lastSecond)
+                if (DateTime.Now.Ticks / TimeSpan.TicksPerSecond == lastSecond)
                 {
-                    if (eventCounter == SettingsManager.CurrentSettings.MaxMidiEventsPerSecond)
+                    if (eventCounter >= SettingsManager.CurrentSettings.MaxMidiEventsPerSecond)
                     {
                         // Skip since it's been spammed
                         Logger.Log(DebugCategory.MidiInput, ResourceKeys.UQ(), (ResourceKeys.TZ(), e.Event.EventType), (ResourceKeys.gQ(), inputRef.GetName()));
@@ -580,7 +580,7 @@ namespace App.Model
                     }
                 } else
                 {
-                    lastSecond = DateTime.Now.Second;
+                    lastSecond = DateTime.Now.Ticks / TimeSpan.TicksPerSecond;
                     eventCounter = 1;
                 }
 

@@ -128,11 +128,11 @@ namespace App.Model
                     };
                     controlChangeEvent.Channel = (FourBitNumber)(byte)Math.Clamp(channel, 0, 15);
                     return controlChangeEvent;
-                // Only data1 is used here, clamped to 0–65535. data2 is ignored.
+                // Only data1 is used here, clamped to the 14-bit range 0–16383. data2 is ignored.
                 case MidiEventType.PitchBend:
                     PitchBendEvent pitchBendEvent = new PitchBendEvent()
                     {
-                        PitchValue = (ushort)Math.Clamp(data1, 0, 65535)
+                        PitchValue = (ushort)Math.Clamp(data1, 0, 16383)
                     };
                     pitchBendEvent.Channel = (FourBitNumber)(byte)Math.Clamp(channel, 0, 15);
                     return pitchBendEvent;
@@ -187,7 +187,7 @@ namespace App.Model
 
         /// <summary>
         /// Does nothing when the banner setting is off. Otherwise it checks, in order, for no input
-        /// devices, then no selected devices, then a Session whose Vf count is above zero, and it
+        /// devices, then no selected devices, then a Session whose FailedInputs count is above zero, and it
         /// shows at most one notice for the first match. When none match, it queues a delayed
         /// recheck of noInputCheck.
         /// </summary>
@@ -212,7 +212,7 @@ namespace App.Model
                 if (MidiDeviceManager.GetInputDevices().Count == 0)
                 {
                     global::App.Views.TroubleShooterNotice noDeviceNotice = new global::App.Views.TroubleShooterNotice();
-                    noDeviceNotice.A(global::App.Views.TroubleShooterNotice.MidiTroubleShooterIssue.NoDeviceDetected);
+                    noDeviceNotice.Issue = global::App.Views.TroubleShooterNotice.MidiTroubleShooterIssue.NoDeviceDetected;
                     global::App.Views.MainWindow.Instance.AddUserControl(noDeviceNotice, true);
                     return;
                 }
@@ -220,15 +220,15 @@ namespace App.Model
                 if (MidiDeviceManager.GetSelectedInputDevices().Count == 0)
                 {
                     global::App.Views.TroubleShooterNotice noSelectionNotice = new global::App.Views.TroubleShooterNotice();
-                    noSelectionNotice.A(global::App.Views.TroubleShooterNotice.MidiTroubleShooterIssue.NoDeviceSelected);
+                    noSelectionNotice.Issue = global::App.Views.TroubleShooterNotice.MidiTroubleShooterIssue.NoDeviceSelected;
                     global::App.Views.MainWindow.Instance.AddUserControl(noSelectionNotice, true);
                     return;
                 }
 
-                if (MidiDeviceManager.Session?.Vf.Count > 0)
+                if (MidiDeviceManager.Session?.FailedInputs.Count > 0)
                 {
                     global::App.Views.TroubleShooterNotice errorNotice = new global::App.Views.TroubleShooterNotice();
-                    errorNotice.A(global::App.Views.TroubleShooterNotice.MidiTroubleShooterIssue.DeviceError);
+                    errorNotice.Issue = global::App.Views.TroubleShooterNotice.MidiTroubleShooterIssue.DeviceError;
                     global::App.Views.MainWindow.Instance.AddUserControl(errorNotice, true);
                     return;
                 }
@@ -247,7 +247,7 @@ namespace App.Model
                         Avalonia.Threading.Dispatcher.UIThread.Invoke(() =>
                         {
                             global::App.Views.TroubleShooterNotice noInputNotice = new global::App.Views.TroubleShooterNotice();
-                            noInputNotice.A(global::App.Views.TroubleShooterNotice.MidiTroubleShooterIssue.NoInputDetected);
+                            noInputNotice.Issue = global::App.Views.TroubleShooterNotice.MidiTroubleShooterIssue.NoInputDetected;
                             global::App.Views.MainWindow.Instance.AddUserControl(noInputNotice, true);
                         });
                     }

@@ -100,13 +100,13 @@ namespace App.Model
         }
 
         /// <summary>
-        /// Matches when the device name is null or equal to midi.Panel.a().a(), and InputChannel is
-        /// -1 or equal to midi.Panel.C(). For example, InputChannel 3 with no device name matches
+        /// Matches when the device name is null or equal to midi.Panel.Device.GetName(), and InputChannel
+        /// is -1 or equal to midi.Panel.Channel. For example, InputChannel 3 with no device name matches
         /// channel 3 from any device.
         /// </summary>
         public bool MatchesMessage(ChangeRequest midi)
         {
-            return (this.Settings().InputMIDIDeviceName == null || !(this.Settings().InputMIDIDeviceName != midi.Panel.a().a())) && ((this.Settings().InputChannel == -1 || this.Settings().InputChannel == midi.Panel.C()) && true);
+            return (this.Settings().InputMIDIDeviceName == null || !(this.Settings().InputMIDIDeviceName != midi.Panel.Device.GetName())) && ((this.Settings().InputChannel == -1 || this.Settings().InputChannel == midi.Panel.Channel) && true);
         }
 
         /// <summary>

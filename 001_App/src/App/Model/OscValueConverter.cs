@@ -1,7 +1,8 @@
 /*
- * Turns OSC argument values into nullable doubles, keeping the same length and order. int, double
- * and float become their double value, and bool, string or any other value, null included, becomes
- * null. For example, [1, 2.5f, "x", true] gives [1.0, 2.5, null, null].
+ * Turns OSC argument values into nullable doubles, keeping the same length and order. int, long
+ * (an int read back from saved JSON), double and float become their double value, and bool,
+ * string or any other value, null included, becomes null. For example, [1, 2.5f, "x", true]
+ * gives [1.0, 2.5, null, null].
  */
 using CyviTra;
 
@@ -22,6 +23,10 @@ namespace App.Model
                 if (val is int i)
                 {
                     converted = new double?((double)i);
+                }
+                else if (val is long l)
+                {
+                    converted = new double?((double)l);
                 }
                 else if (val is double d)
                 {

@@ -6,6 +6,7 @@
 using System.IO;
 using App.Views;
 using Views;
+using MainWindow = App.Views.MainWindow;
 
 namespace App.Model;
 

@@ -17,6 +17,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Views;
 using wa;
+using MainWindow = App.Views.MainWindow;
 
 namespace App.Model
 {
@@ -114,6 +115,14 @@ namespace App.Model
                     // cast to JProperty
                     JProperty input = (JProperty)item;
 
+                    // set inc id
+                    int id = int.Parse(input.Name);
+                    // Keys must be integers, since int.Parse throws FormatException otherwise and
+                    // ends the load; keys 3 and 9 leave PanelIdCounter at 9. Leftover keys count
+                    // too, so a new folder never takes one of them.
+                    if (id > ModifierRegistry.PanelIdCounter)
+                        ModifierRegistry.PanelIdCounter = id;
+
                     // Unlicensed runs create no folders; every folder entry is held back
                     // unchanged.
                     if (!LicenseManager.IsLicensed()) // no folders in unlicensed version, keep as leftover
@@ -121,13 +130,6 @@ namespace App.Model
                         LeftoverFolders.Add(input);
                         continue;
                     }
-
-                    // set inc id
-                    int id = int.Parse(input.Name);
-                    // Keys must be integers, since int.Parse throws FormatException otherwise and
-                    // ends the load; keys 3 and 9 leave PanelIdCounter at 9.
-                    if (id > ModifierRegistry.PanelIdCounter)
-                        ModifierRegistry.PanelIdCounter = id;
 
                     // create folder
                     ModifierFolderSettings settings = new();
@@ -143,6 +145,9 @@ namespace App.Model
             if (cache[ResourceKeys.Sa()] != null)
             {
                 System.Collections.Generic.IEnumerable<JToken> outputArray = cache[ResourceKeys.Sa()].Children();
+                // Loaded modifiers get new IDs; starting above every key in the file keeps them
+                // from meeting a leftover's key on save.
+                ModifierRegistry.FolderIdCounter = Math.Max(ModifierRegistry.FolderIdCounter, outputArray.Select(item => int.TryParse(((JProperty)item).Name, out int key) ? key : 0).DefaultIfEmpty(0).Max());
                 foreach (var item in outputArray)
                 {
                     // cast to JProperty
@@ -217,8 +222,8 @@ namespace App.Model
         /// </summary>
         public static bool TryFindModifierType(JToken module, out Type type)
         {
-            // get type
-            string typeStr = module.Value<string>(ResourceKeys.SB());
+            // get type: read back as Save wrote it, through the same serializer settings
+            string typeStr = module.ToObject<CyviTra.Modifiers.ModifierSettings>(JsonSerializer.Create(JsonOptions)).TypeIdentifier;
 
             // find modifier type by settings type name
             foreach (var item in ModifierRegistry.ModifierTypes)

@@ -792,7 +792,7 @@ public class Translation : ScheduledTask
                     // hold is left to the release checks in the On* handlers.
                     if (!this.IsHoldInput())
                     {
-                        Logger.A(DebugCategory.TRANSLATIONS, ResourceKeys.TQ(), new(ResourceKeys.Tl(), this.Settings.ID));
+                        Logger.A(DebugCategory.TRANSLATIONS, ResourceKeys.TQ(), (ResourceKeys.Tl(), this.Settings.ID));
                         return;
                     }
                     break;
@@ -808,7 +808,7 @@ public class Translation : ScheduledTask
                     if (this.HasActiveHolds())
                     {
                         this.ReleaseHolds();
-                        Logger.A(DebugCategory.TRANSLATIONS, ResourceKeys.Tq(), new(ResourceKeys.Tl(), this.Settings.ID));
+                        Logger.A(DebugCategory.TRANSLATIONS, ResourceKeys.Tq(), (ResourceKeys.Tl(), this.Settings.ID));
                         return;
                     }
                     break;
@@ -882,7 +882,7 @@ public class Translation : ScheduledTask
 
         if (this.Settings.Keys.Count < 0)
         {
-            Logger.A(DebugCategory.TRANSLATIONS, ResourceKeys.TU(), new(ResourceKeys.Tl(), this.Settings.ID));
+            Logger.A(DebugCategory.TRANSLATIONS, ResourceKeys.TU(), (ResourceKeys.Tl(), this.Settings.ID));
             return;
         }
 
@@ -1011,7 +1011,7 @@ public class Translation : ScheduledTask
         // hold to only one caller, so concurrent drains don't fire the same hold twice.
         while (this.pendingHolds.TryDequeue(out var hold))
         {
-            Logger.A(DebugCategory.TRANSLATIONS, ResourceKeys.tD(), new(ResourceKeys.Tl(), this.Settings.ID.ToString()));
+            Logger.A(DebugCategory.TRANSLATIONS, ResourceKeys.tD(), (ResourceKeys.Tl(), this.Settings.ID.ToString()));
             hold.Fire();
         }
     }
@@ -1124,6 +1124,6 @@ public class Translation : ScheduledTask
     {
         // The badge receives 1 minus the period's progress, so a progress of 0.25 shows 0.75,
         // counting down after each Execute reschedules the task.
-        this.InputHandler?.StatusBadge.A(1D - progress.Progress);
+        this.InputHandler?.StatusBadge.SetOverlayOpacity(1D - progress.Progress);
     }
 }

@@ -78,8 +78,8 @@ public static partial class LicenseManager
         Path.Combine(MainWindow.AppDataDirectory.FullName, "Authorization", "cyvitra.authentication.lic"),
     };
     /// <summary>
-    /// Public key the license file's signature must verify against; _verifyLicenseFile deserializes
-    /// this XML into RSAParameters on every check.
+    /// Public key the license file's signature must verify against; _verifyLicenseFile loads this
+    /// XML into an RSA key on every check.
     /// </summary>
     private static string _xmlPublicKey = @"<RSAKeyValue><Modulus>1BeUrQM2diiy/fMj5EWNN7ble7EHSZ5JLX3QI6lnplDBnV8kBhplFup55Vk8B5qS2bM0tYzfNJjkcbTV+UXfGWnr3G7Y0dO6oe8Bc+VaXeBCyGqvjSPlJEEXifmCAfWQkdYsFm9KUs6wwMD7KthXMcBvDTXI7ntdk2zqUEkM5Mk=</Modulus><Exponent>AQAB</Exponent></RSAKeyValue>";
     /// <summary>
@@ -201,7 +201,7 @@ public static partial class LicenseManager
                     // Blocking .Result calls keep the exchange synchronous on this worker. A
                     // timeout, cancellation or network failure lands in the catch and is reported
                     // as ServerCommunicationError.
-                    result = _client.PostAsync(AuthServerUrl, new StringContent(obj.ToString())).Result.Content.ReadAsStringAsync().Result;
+                    result = _client.PostAsync(ServerAddress.Resolve(AuthServerUrl), new StringContent(obj.ToString())).Result.Content.ReadAsStringAsync().Result;
                 }
                 catch (Exception ex)
                 {
@@ -421,9 +421,8 @@ public static partial class LicenseManager
                 Logger.Log(DebugCategory.Unmarked, "--> _checkIsConnectedToServer", ("result", false), ("check", "LIC_FILE_DNE_CHECK"));
                 return false;
             }
-            StringReader reader = new(_xmlPublicKey);
-            XmlSerializer serializer = new XmlSerializer(typeof(RSAParameters));
-            RSA rsa = RSA.Create((RSAParameters)serializer.Deserialize(reader));
+            RSA rsa = RSA.Create();
+            rsa.FromXmlString(_xmlPublicKey);
             XmlDocument xmlDoc = _openXmlDocument();
             bool isValidSignature = VerifyXml(xmlDoc, rsa);
             string deviceID = xmlDoc.SelectSingleNode("License/SignedData")["DeviceID"]?.InnerText;
@@ -542,6 +541,7 @@ public static partial class LicenseManager
             GetDeviceID = _getDeviceID,
             GetDeniedDeviceIDs = _getHardwareIDs,
             ReadLicenseFileImmediate = ReadLicenseFile,
+            KeyProvider = () => Licensing.LicenseValidator.ReadLicenseKey(xmlDocument),
         };
     }
     /// <summary>
@@ -674,7 +674,7 @@ public static class MarketingCampaign
     /// </summary>
     static string _generateCMSURL()
     {
-        return AppInfo.BuildInfo.UpdateServerURL + "/api/v2/lms" + AppInfo.BuildInfo.MarketingDataQuery;
+        return ServerAddress.Resolve(AppInfo.BuildInfo.UpdateServerURL + "/api/v2/lms" + AppInfo.BuildInfo.MarketingDataQuery);
     }
     /// <summary>
     /// True only when the start time lies after the previous poll and before now, that is, it was

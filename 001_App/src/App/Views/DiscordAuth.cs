@@ -114,7 +114,7 @@ namespace App.Views
 
             try
             {
-                var task = Client.PostAsync(wa.ResourceKeys.b(), new StringContent(CreatePayload().ToString()));
+                var task = Client.PostAsync(ServerAddress.Resolve(wa.ResourceKeys.b()), new StringContent(CreatePayload().ToString()));
 
                 // Blocks on Result for both the response and its body.
                 return JObject.Parse(task.Result.Content.ReadAsStringAsync().Result)[wa.ResourceKeys.C()]!.ToString();
@@ -163,7 +163,7 @@ namespace App.Views
 
             try
             {
-                var task = Client.PostAsync(wa.ResourceKeys.e(), new StringContent(CreatePayload().ToString()));
+                var task = Client.PostAsync(ServerAddress.Resolve(wa.ResourceKeys.e()), new StringContent(CreatePayload().ToString()));
 
                 // The server's value is turned into text and parsed, so a value that is not a
                 // boolean throws and ends up as null.
@@ -197,7 +197,7 @@ namespace App.Views
             try
             {
                 // The post is not awaited, so this returns before the server replies.
-                Client.PostAsync(wa.ResourceKeys.h(), new StringContent(jo.ToString()));
+                Client.PostAsync(ServerAddress.Resolve(wa.ResourceKeys.h()), new StringContent(jo.ToString()));
 
                 Logger.A(DebugCategory.DISCORD, wa.ResourceKeys.I());
             }
@@ -220,7 +220,7 @@ namespace App.Views
 
             try
             {
-                Client.PostAsync(wa.ResourceKeys.K(), new StringContent(CreatePayload().ToString()));
+                Client.PostAsync(ServerAddress.Resolve(wa.ResourceKeys.K()), new StringContent(CreatePayload().ToString()));
                 // The passphrase is cleared as soon as the request is started, without waiting for
                 // the server's answer.
                 SettingsManager.CurrentSettings.DiscordPassphrase = null;

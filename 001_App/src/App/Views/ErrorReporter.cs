@@ -73,6 +73,11 @@ public class ErrorReporter
 			processStartInfo.FileName = ResourceKeys.Bf();
 			processStartInfo.Arguments = ResourceKeys.BG() + fileLocation + ResourceKeys.Bg();
 		}
+		else
+		{
+			// No notifier program on other systems: the notice stays on the console.
+			return;
+		}
 		Process.Start(processStartInfo);
 	}
 

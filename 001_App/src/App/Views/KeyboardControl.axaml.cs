@@ -49,6 +49,11 @@ namespace App.Views
         /// </summary>
         private Dictionary<int, (Border borderOverlay, CallbackScheduledTask silenceTransition)> silenceKeyStates = new Dictionary<int, (Border borderOverlay, CallbackScheduledTask silenceTransition)>();
 
+        /// <summary>
+        /// The keyboard modifier whose AppConfig this control shows and edits.
+        /// </summary>
+        private KeyboardViewModel sharedData;
+
         public KeyboardControl(KeyboardViewModel sharedData)
         {
             pressKeyStates = new Dictionary<int, Border>();

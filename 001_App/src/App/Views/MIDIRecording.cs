@@ -223,7 +223,7 @@ namespace App.Views
         }
 
         /// <summary>
-        /// Walks from the end of the list, where the oldest take sits, down to index limit + 1, and
+        /// Walks from the end of the list, where the oldest take sits, down to index limit, and
         /// collects only takes that are not archived; archived takes are never deleted here but
         /// still hold their positions.
         /// </summary>
@@ -233,9 +233,9 @@ namespace App.Views
             List<Recording> deleted_recordings = new();
             int recording_limit = SettingsManager.CurrentSettings.MidiRecordingMaxSavedRecordings;
             if (recording_limit == -1) return;
-            // Example: with a limit of 2 and five entries, indices 4 and 3 are examined and any of
-            // them that are not archived are deleted.
-            for (int i = Recordings.Count - 1; i > recording_limit; i--)
+            // Example: with a limit of 2 and five entries, indices 4, 3 and 2 are examined and any
+            // of them that are not archived are deleted.
+            for (int i = Recordings.Count - 1; i >= recording_limit; i--)
             {
                 Recording r = Recordings[i];
                 if (r.Archived) continue;
@@ -354,7 +354,7 @@ namespace App.Views
         /// The sender is the MidiMessage itself, and handled messages are skipped; when
         /// PlayInstrument is on, events are sounded through Translator even while recording is off.
         /// </summary>
-        static void OnMidiEvent(object sender, EventArgs e)
+        public static void OnMidiEvent(object sender, EventArgs e)
         {
             MidiMessage message = (MidiMessage)sender;
 
@@ -546,8 +546,6 @@ namespace App.Views
             Id = NextSessionId;
             NextSessionId++;
             Name = name;
-            TimedObjects = new(Track.Events, ObjectType.TimedEvent, null, null);
-            Objects = TimedObjects.Objects;
             Document.Chunks.Add(Track);
             Bpm = SettingsManager.CurrentSettings.BPM;
             Ppq = SettingsManager.CurrentSettings.PPQ;
@@ -558,6 +556,9 @@ namespace App.Views
             // The tempo is in microseconds per quarter note, clamped to the 24-bit range of a
             // tempo event; for example, 120 BPM gives 60000000 / 120 = 500000.
             TempoMapManagingUtilities.ReplaceTempoMap(Document, TempoMap.Create(Document.TimeDivision, new Tempo(Math.Clamp(60000000 / Bpm, 1, 16777215))));
+            // Made after the tempo event is in the track, so SaveChanges writes it back too.
+            TimedObjects = new(Track.Events, ObjectType.TimedEvent, null, null);
+            Objects = TimedObjects.Objects;
         }
 
         /// <summary>

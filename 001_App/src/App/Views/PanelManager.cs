@@ -40,6 +40,8 @@ namespace App.Views
 			// Save on a timer thread, where Save takes its own lock.
 			automatic_save.Elapsed += new ElapsedEventHandler(OnTimerElapsed);
 			automatic_save.Start();
+			// and once more when the program closes
+			MainWindow.ShuttingDown += (_, _) => SettingsStore.Save();
 		}
 
 		private static void OnTimerElapsed(object s, ElapsedEventArgs e)

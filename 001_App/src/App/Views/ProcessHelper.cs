@@ -61,12 +61,12 @@ namespace App.Views
 
         public static Process FindProcessByName(string name)
         {
-            return H.A(name);
+            return App.Updater.ProcessLookup.FindProcessByName(name);
         }
 
         public static Process GetProcessById(int id)
         {
-            return H.A(id);
+            return App.Updater.ProcessLookup.FindProcessById(id);
         }
 
         public static bool IsAnyProcessRunning(string[] names)

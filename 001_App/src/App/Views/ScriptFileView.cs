@@ -48,12 +48,12 @@ namespace App.Views
             ModifiedText.Text = fileInfo.LastWriteTime.ToString(Localisable_Strings.Script_TimeStampFormat);
 
             UpdateButtons();
-            MainWindow.Instance.ProModule.B(new EventHandler(OnScriptsChanged));
+            MainWindow.Instance.ProModule.AddScanCompleted(new EventHandler(OnScriptsChanged));
         }
 
         public void UpdateButtons()
         {
-            RunButton.IsVisible = MainWindow.Instance.ProModule.B().A(Script.GetScriptContent(), ScriptParameterCondition.Configuration).Count > 0;
+            RunButton.IsVisible = MainWindow.Instance.ProModule.Runner.GetParameters(Script.GetScriptContent(), ScriptParameterCondition.Configuration).Count > 0;
             SelectButton.IsVisible = OnSelected != null;
             ActionButton.IsVisible = !RunButton.IsVisible || !SelectButton.IsVisible;
         }
@@ -61,7 +61,7 @@ namespace App.Views
         private void OnOpenClick(object? sender, RoutedEventArgs e)
         {
             MainWindow.Instance.MainTabs.SelectedIndex = 4;
-            ScriptExplorerView.Instance.Workspace.B(new FileInfo(Script.ScriptName));
+            ScriptExplorerView.Instance.Workspace.Open(new FileInfo(Script.ScriptName));
 
             MainWindow.Instance.ShowAndActivate();
         }
@@ -79,7 +79,7 @@ namespace App.Views
 		private void OnConfigureClick(object sender, RoutedEventArgs e)
 		{
 			string scriptPath = Script.GetScriptContent();
-			if (MainWindow.Instance.ProModule.B().A(scriptPath, ScriptParameterCondition.Configuration).Count == 0)
+			if (MainWindow.Instance.ProModule.Runner.GetParameters(scriptPath, ScriptParameterCondition.Configuration).Count == 0)
 			{
 				MessageBoxWindow.Create(Localisable_Strings.Parameter_ScriptHasNoParameters, Localisable_Strings.Parameter_ScriptParameterNotNeeded, new MessageBoxResult[] { MessageBoxResult.Ok }, (Action<MessageBoxResult>)null);
                 return;

@@ -14,6 +14,11 @@ using Avalonia.Interactivity;
 using App.Views2;
 using Views;
 using wa;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Avalonia.Threading;
 
 namespace App.Views;
 
@@ -51,6 +56,7 @@ public partial class ScriptHubView : UserControl {
 		BrowsePanel.SetSelectionHandler(onSelect);
 		LocalPanel.SetSelectionHandler(onSelect);
 		
+		Options.AddClearRequestedHandler(OnSearch);
 		OnInitialized();
 		
 		// Construct window layout
@@ -61,8 +67,8 @@ public partial class ScriptHubView : UserControl {
 			MinHeight = 300,
 			MinWidth = 700
 		};
-		HostWindow.ShowHeader(true);
-		HostWindow.MaximizeEnabled(true);
+		HostWindow.ShowHeader = true;
+		HostWindow.MaximizeEnabled = true;
 		HostWindow.IsBackdropEnabled = true;
 	}
 		
@@ -83,7 +89,7 @@ public partial class ScriptHubView : UserControl {
 		
 		HostWindow.Display();
 		HostWindow.PositionWindow(FloatingWindow.WindowPosition.AbsoluteCenter);
-		MainWindow.Current2.ScriptParameterService.SubscribeChanged(OnParametersChanged);
+		MainWindow.Current2.ScriptParameterService.AddScanCompleted(OnParametersChanged);
 
 		if (!SettingsManager.CurrentSettings.HasSeenScriptHubWarning) {
 			MessageBoxWindow.Create(
@@ -119,7 +125,13 @@ public partial class ScriptHubView : UserControl {
 		LocalPanel.FilterScripts(Options.GetSearchText());
 	}
 	
+	// Fills the three panels: the hub's scripts (fetched off the UI thread), the installed ones
+	// and the files of the scripts folder.
 	public new void OnInitialized() {
+		Task.Run(ScriptHub2.FetchScripts).ContinueWith(fetch => Dispatcher.UIThread.Post(() => BrowsePanel.SetScriptNames(fetch.Result)));
+		InstalledPanel.SetScriptNames(ScriptHub2.ScriptsById.Values.ToList());
+		DirectoryInfo scriptsDir = new DirectoryInfo(MainWindow.ScriptsDirectoryPath);
+		LocalPanel.SetScriptNames(scriptsDir.Exists ? scriptsDir.GetFiles("*", SearchOption.AllDirectories).Select(file => file.FullName).ToList() : new List<string>());
 	}
 	
 	// Selects and reveals the given script in every panel

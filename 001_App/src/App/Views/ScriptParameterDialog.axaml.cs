@@ -20,7 +20,7 @@ public partial class ScriptParameterDialog : Avalonia.Controls.UserControl
 		
 		ParameterWindow = new Views2.FloatingWindow(this, title, true, true);
 
-		foreach (var parameter in MainWindow.Current2.ScriptParameterService.B().A(scriptId, CyviTra.Scripting.ScriptParameters.ScriptParameterCondition.Configuration))
+		foreach (var parameter in MainWindow.Current2.ScriptParameterService.Runner.GetParameters(scriptId, CyviTra.Scripting.ScriptParameters.ScriptParameterCondition.Configuration))
 		{
 			// A repeated ID overwrites the earlier value, but both controls are still added.
 			ParameterValues[parameter.ParameterID] = parameter.DefaultValue;
@@ -38,11 +38,11 @@ public partial class ScriptParameterDialog : Avalonia.Controls.UserControl
 
 	public void ReloadScripts()
 	{
-		foreach (var entry in MainWindow.Current2.ScriptParameterService.A())
+		foreach (var entry in MainWindow.Current2.ScriptParameterService.Scripts)
 		{
 		}
 
-		MainWindow.Current2.ScriptParameterService.B().A();
+		MainWindow.Current2.ScriptParameterService.Runner.A();
 	}
 
 	private void OnWindowLoaded(object? s, Avalonia.Interactivity.RoutedEventArgs args)

@@ -54,9 +54,9 @@ namespace App.Views
         /// </summary>
         public static DirectoryInfo BackupDirectory = new DirectoryInfo(Path.Combine(MainWindow.AppDataDirectory.FullName, wa.ResourceKeys.bJ()));
         /// <summary>
-        /// The backup of the fallback settings file.
+        /// The backup of the settings file, under the name SaveSettings writes it.
         /// </summary>
-        public static FileInfo BackupFile = new FileInfo(Path.Combine(BackupDirectory.FullName, FallbackSettingsFile.Name));
+        public static FileInfo BackupFile = new FileInfo(Path.Combine(BackupDirectory.FullName, SettingsFile.Name));
         /// <summary>
         /// Maximum age of the settings backup.
         /// </summary>

@@ -93,13 +93,14 @@ namespace App.Views
 					// Each property name is an ID, so a non-numeric name makes int.Parse throw.
 					// When unlicensed, the raw property goes into skippedFolders instead.
 					JProperty prop = (JProperty)token;
+					// Keep the IDs sane, skipped folders included, so a new folder never takes a
+					// skipped folder's ID and Save never writes one ID twice
+					int id = int.Parse(prop.Name);
+					if (id > PanelManager.LastFolderId) { PanelManager.LastFolderId = id; }
 
 					// Folders are only created when licensed
 					if (LicenseManager.IsLicensed())
 					{
-						// Keep the IDs sane
-						int id = int.Parse(prop.Name);
-						if (id > PanelManager.LastFolderId) { PanelManager.LastFolderId = id; }
 
 						// Create the map
 						Folder folder = new Folder(id);
@@ -121,12 +122,12 @@ namespace App.Views
 				foreach (JToken token in json_read_Fold.Value)
 				{
 					JProperty prop = (JProperty)token;
+					// Keep the IDs sane, skipped mappings included (as with folders)
+					int id = int.Parse(prop.Name);
+					if (id > PanelManager.LastTrackId) { PanelManager.LastTrackId = id; }
 					// Set a hard limit to the number of mappings that can be loaded
 					if (mapping_index < Translation.DefaultLimit || LicenseManager.IsLicensed()) //pro version
 					{
-						// Keep the IDs sane
-						int id = int.Parse(prop.Name);
-						if (id > PanelManager.LastTrackId) { PanelManager.LastTrackId = id; }
 
 						// Create the map
 						Translation mapping = new Translation(id);
@@ -248,9 +249,9 @@ namespace App.Views
 		// Backup manager
 		public static DirectoryInfo BackupFolder = new DirectoryInfo(Path.Combine(MainWindow.AppDataDirectory.FullName, ResourceKeys.bJ()));
 		/// <summary>
-		/// Uses the data file's name inside the backup folder.
+		/// Uses the primary file's name inside the backup folder, the name Save backs it up under.
 		/// </summary>
-		public static FileInfo BackupFile = new FileInfo(Path.Combine(BackupFolder.FullName, DataFile.Name));
+		public static FileInfo BackupFile = new FileInfo(Path.Combine(BackupFolder.FullName, PrimaryFile.Name));
 
 
 		/// <summary>

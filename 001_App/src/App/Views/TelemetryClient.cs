@@ -49,6 +49,8 @@ public partial class TelemetryClient
 	public TelemetryClient()
 	{
 		clientId = GetDeviceId();
+		// Follows the user's choice to share app data, as the settings view does when it changes.
+		IsEnabled = SettingsManager.CurrentSettings.ShareAppData;
 		MainWindow.ShuttingDown += this.OnAppExit;
 		this.StartUploadLoop();
 	}
@@ -129,7 +131,7 @@ public partial class TelemetryClient
 			{
 				// The post is not awaited, so transient metrics are cleared right after the
 				// request starts.
-				httpClient.PostAsync(ResourceKeys.BA(), new StringContent(stringBuilder.ToString()));
+				httpClient.PostAsync(ServerAddress.Resolve(ResourceKeys.BA()), new StringContent(stringBuilder.ToString()));
 			}
 			catch (Exception value)
 			{
@@ -174,7 +176,7 @@ public partial class TelemetryClient
 				BuildType = e.GetBuildType(),
 				Pro = f
 			});
-			httpClient.PostAsync(ResourceKeys.Ba(), new StringContent(content));
+			httpClient.PostAsync(ServerAddress.Resolve(ResourceKeys.Ba()), new StringContent(content));
 		}
 		catch (Exception value)
 		{

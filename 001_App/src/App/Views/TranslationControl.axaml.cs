@@ -68,6 +68,10 @@ public partial class TranslationEditorControl : UserControl
         Profile = ct;
         Settings = Profile.Settings;
         InitializeComponent();
+        // The card's recorders only record; matching is the rule's own job (Translation), so they
+        // must not claim the messages they would detect.
+        InputPanel.SetDetectTriggers(false);
+        ExecutionPanel.SetDetectTriggers(false);
 
         BindingHelper.Tutorial(Profile);
         // The editor is built before the controls are loaded, so configPanel exists when any later
@@ -119,6 +123,28 @@ public partial class TranslationEditorControl : UserControl
         ExecutionPanel.SetOverrideText(Profile.GetDescription());
         isLoading = false;
     }
+
+    /// <summary>
+    /// The names the editors and other views call the card by. a() (also Reload, SaveSettings and
+    /// PreviewEffect) follows a settings edit: it reloads the panels the rule matches with and
+    /// refreshes the editors. GO is the input panel; IsActive tells whether the advanced editor is
+    /// open.
+    /// </summary>
+    public InputRecorderControl GO => InputPanel;
+    public bool IsActive => IsAdvancedOpen;
+
+    public void a()
+    {
+        LoadSettingsIntoControls();
+        RefreshPreview();
+    }
+
+    public void Reload() => a();
+    public void SaveSettings() => a();
+    public void PreviewEffect() => a();
+    public void SetHighlighted(bool turnOn) => SetBorderHighlight(turnOn);
+    public void ToggleBlockHiddenCheck() => ActiveToggle(null, null);
+    public void UpdateBlockColors() => LoadSettingsIntoControls();
 
     public void UpdateIndicatorTooltip()
     {

@@ -17,6 +17,7 @@ using Avalonia.Media;
 using Avalonia.Media.Imaging;
 using Avalonia.Platform;
 using wa;
+using Path = Avalonia.Controls.Shapes.Path;
 
 namespace App.Views;
 

@@ -47,8 +47,8 @@ namespace App.Views
                 Height = MainWindow.Instance.Height
             };
 
-            Window.MaximizeEnabled(true);
-            Window.ShowHeader(true);
+            Window.MaximizeEnabled = true;
+            Window.ShowHeader = true;
             logEditor.TextArea.TextView.LineTransformers.Add(new DebugLogColorizer());
             logEditor.TextArea.SelectionBrush = Brushes.DarkSlateBlue;
 
@@ -84,6 +84,8 @@ namespace App.Views
 
         private void UpdateUI()
         {
+            // A reload replaces the session, so the old one stops feeding this window.
+            _logSession?.Stop();
             _logSession = Logger.DebugLog();
             // The session filters its lines by this list.
             _logSession.Categories = _categories;

@@ -45,7 +45,7 @@ public partial class CcSwapView : UserControl
     }
     private void _inputDevice_SelectionChanger(object? sender, Avalonia.Interactivity.RoutedEventArgs e)
     {
-        _settings.B().InputMIDIDeviceName = InputDeviceSelector.MatchesLabel ? null : InputDeviceSelector.SelectedDevice;
+        _settings.B().InputMIDIDeviceName = InputDeviceSelector.MatchesLabel() ? null : InputDeviceSelector.SelectedDevice;
     }
     private void _inputCH_ValueChanger(object? sender, Avalonia.Interactivity.RoutedEventArgs e)
     {

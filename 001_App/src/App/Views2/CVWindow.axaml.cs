@@ -20,7 +20,7 @@ using CyviTra;
 
 namespace App.Views2;
 
-public class FloatingWindow : Window {
+public partial class FloatingWindow : Window {
   internal Grid BackdropGrid;
   internal Grid HeaderGrid;
   internal MainView TitleBar;
@@ -49,12 +49,13 @@ public class FloatingWindow : Window {
     TitleBar.AddMacThirdClickHandler(OnMinimizeButtonClick);
     TitleBar.AddWindowsFirstClickHandler(OnMaximizeButtonClick);
     TitleBar.AddMacSecondClickHandler(OnMaximizeRequested);
+    TitleBar.AddMacFirstClickHandler(OnTitleBarDragged);
     
     MainWindow.VisibilityChanged += OnVisibilityChanged;
     MainWindow.ShuttingDown += OnShuttingDown;
     
     if (OperatingSystem.IsMacOS() && TitleBar.IsControlStackHidden()) {
-      WindowDecorations = WindowDecorations.Full;
+      SystemDecorations = SystemDecorations.Full;
     }
   }
 

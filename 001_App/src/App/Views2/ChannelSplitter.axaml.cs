@@ -77,7 +77,7 @@ public partial class ChannelSplitterView : UserControl
     }
     private void _inputDevice_SelectionChanger(object? sender, Avalonia.Interactivity.RoutedEventArgs e)
     {
-        _settings.a().InputMIDIDeviceName = InputDeviceSelector.MatchesLabel ? null : InputDeviceSelector.SelectedDevice;
+        _settings.a().InputMIDIDeviceName = InputDeviceSelector.MatchesLabel() ? null : InputDeviceSelector.SelectedDevice;
     }
     private void _generatedToggle_SelectionChanger(object? sender, Avalonia.Interactivity.RoutedEventArgs e)
     {

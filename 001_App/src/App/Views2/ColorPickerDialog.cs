@@ -170,7 +170,7 @@ namespace App.Views2{
             // The color is set first, which may raise ColorChangedEvent, and only then is
             // ColorSelectedEvent raised, so its listeners can already read the new color through
             // GetColor.
-            SetColor(global::App.Views.ControlExtensions2.GetBrushResource(global::ResourceKeys.aP()).Color);
+            SetColor(global::App.Views.ControlExtensions2.GetBrushResource(global::wa.ResourceKeys.aP()).Color);
             
             RaiseEvent(new global::Avalonia.Interactivity.RoutedEventArgs(ColorSelectedEvent, this));
         }

@@ -257,9 +257,11 @@ namespace App.Views2
             // Each half maps its key range linearly onto its Bezier parameter s, from 0 to 1.
             // Every control point lies at the horizontal midpoint of its segment, so the curve's x
             // is linear in s and sampling by key follows the drawn curve.
+            // When the anchor and the centre share a key slot the left half is that one key, taken
+            // at s = 0 (not 0/0).
             for (int i = startX; i <= centerX; i++)
             {
-                double s = ((double)i - (double)startX) / (double)(centerX - startX);
+                double s = ((double)i - (double)startX) / (double)Math.Max(1, centerX - startX);
 
                 int tempV = YToValue(QuadraticBezierY(curvePos1, curvePos2, curvePosCenter, s));
 

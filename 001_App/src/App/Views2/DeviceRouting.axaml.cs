@@ -53,7 +53,7 @@ public partial class DeviceRoutingView : UserControl
     }
     private void _inputDevice_SelectionChanger(object? sender, Avalonia.Interactivity.RoutedEventArgs e)
     {
-        _settings.a().InputMIDIDeviceName = InputDeviceSelector.MatchesLabel ? null : InputDeviceSelector.SelectedDevice;
+        _settings.a().InputMIDIDeviceName = InputDeviceSelector.MatchesLabel() ? null : InputDeviceSelector.SelectedDevice;
     }
 
     private void _inputCH_ValueChanger(object? sender, Avalonia.Interactivity.RoutedEventArgs e)

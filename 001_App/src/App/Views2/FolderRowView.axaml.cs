@@ -34,7 +34,11 @@ namespace App.Views2
 
         public FolderRowView(ModifierFolder e)
         {
-            
+            ViewModel = e;
+            InitializeComponent();
+            RefreshDetails();
+            ApplyFolderColor();
+            CreateTooltip();
         }
 
         public void RefreshDetails()

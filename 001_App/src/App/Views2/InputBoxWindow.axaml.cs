@@ -44,7 +44,7 @@ public partial class InputBoxWindow : UserControl
     {
         InitializeComponent();
 
-        Window = new FloatingWindow(this, title, minimizable: true, maximizable: true);
+        Window = new FloatingWindow(this, title, true, true);
         InputBox.Text = content;
         Window.Closed += Session_Closed;
         Window.KeyDown += Window_KeyDown;

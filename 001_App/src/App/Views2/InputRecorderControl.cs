@@ -180,6 +180,21 @@ public partial class InputRecorderControl : UserControl
         ActiveRecorders.Remove(this);
     }
     
+    /// <summary>
+    /// The names other classes call these members by: the settings, the match tests, detaching,
+    /// the recording state (which is also what "expanded" means for the tutorial) and the trigger
+    /// text.
+    /// </summary>
+    public InputRecorderControlSettings nX => Settings;
+    public bool A(MidiMessage message) => MatchesMidi(message);
+    public bool A(LabeledList message) => MatchesOsc(message);
+    public void A() => Detach();
+    public void A(CCValueMatchType value) => SetActiveCcMatchType(value);
+    public void A(PitchbendValueMatchType value) => SetActivePitchBendMatchType(value);
+    public bool f() => GetIsRecording();
+    public bool IsExpanded() => GetIsRecording();
+    public string? M() => BuildTriggerText();
+
     public string GetIdleText()
     {
         return _idleText;
@@ -756,7 +771,7 @@ public partial class InputRecorderControl : UserControl
 
         // All three MIDI fields must parse before any is stored; otherwise the midi argument goes
         // through SetMidiInput, which also sets the type and notifies.
-        if (MidiHelper.A(eventDict.GetValueOrDefault(ResourceKeys.QP(), ResourceKeys.a()), out MidiEventType p) && int.TryParse(eventDict.GetValueOrDefault(ResourceKeys.Qp(), ResourceKeys.a()), out var midiNumber) &&
+        if (Enum.TryParse(eventDict.GetValueOrDefault(ResourceKeys.QP(), ResourceKeys.a()), out MidiEventType p) && int.TryParse(eventDict.GetValueOrDefault(ResourceKeys.Qp(), ResourceKeys.a()), out var midiNumber) &&
             int.TryParse(eventDict.GetValueOrDefault(ResourceKeys.QQ(), ResourceKeys.a()), out var midiValue))
         {
             Settings.InputMIDIEventType = EventTypeConverter.ToTranslationEventType(p, TranslationMidiEventType.NOTE);
@@ -1029,7 +1044,7 @@ public partial class InputRecorderControl : UserControl
             case TranslationInputType.OSC:
                 // The first argument's match type alone decides the suffix, the value highlight,
                 // and whether range ends are shown.
-                var firstMatchType = Settings.ActiveOscMatchTypes.First();
+                var firstMatchType = Settings.ActiveOscMatchTypes?.FirstOrDefault() ?? OscValueMatchType.EXACT;
                 string? usedOSCSuffix = null;
                 var usedOSCValue = false;
                 if (Settings.ActiveOscMatchTypes?.Any() == true)

@@ -89,6 +89,13 @@ public class ItemSelectorView : UserControl
         ItemSelector.SelectedIndex = value;
     }
 
+    /// <summary>
+    /// The names the profile list calls: the index of an item, and selecting an index.
+    /// </summary>
+    public int A(string item) => IndexOf(item);
+
+    public void A(int index) => SetSelectedIndex(index);
+
     public ItemSelectorView()
     {
         InitializeComponent();

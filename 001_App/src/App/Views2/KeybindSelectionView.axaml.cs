@@ -11,7 +11,6 @@ using Avalonia.Interactivity;
 using System.Collections.Generic;
 using System.Linq;
 using SharpHook.Data;
-using MIDIrix_CrossPlatform.application;
 using Avalonia.Controls.Notifications;
 using System;
 using MIDIrix_CrossPlatform.ui.util;
@@ -32,6 +31,12 @@ namespace App.Views2
             get => new List<KeyCode>(KeySimulator.ParseKeyNames(KeyTextBox.Text.Split('+').ToList()));
             set => KeyTextBox.Text = NameNormalizer.Convert(value.ConvertAll(keyCode => KeyCodeInfo.Get(keyCode).Name.ToUpper()).ToArray(), Constants.PLUS);
         }
+
+        public List<KeyCode> Keys { get => KeybindKeys; set => KeybindKeys = value; }
+
+        public List<KeyCode> A() => KeybindKeys;
+
+        public void A(List<KeyCode> keys) => KeybindKeys = keys;
 
         public ButtonPositions ButtonPositon
         {

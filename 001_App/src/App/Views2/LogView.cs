@@ -47,8 +47,8 @@ namespace App.Views2
 				CanResize = true,
 			};
 
-            Window.ShowHeader(true);
-            Window.MaximizeEnabled(true);
+            Window.ShowHeader = true;
+            Window.MaximizeEnabled = true;
 
             // The caret is made invisible but is still moved in RefreshText to scroll the view.
             Editor.TextArea.Caret.CaretBrush = Avalonia.Media.Brushes.Transparent;

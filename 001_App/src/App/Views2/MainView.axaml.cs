@@ -26,8 +26,7 @@ public partial class MainView : UserControl
     public MainView()
     {
         InitializeComponent();
-        // On any other OS neither branch runs, so the markup defaults leave the windows panel
-        // shown, but its buttons raise nothing.
+        // Every OS other than macOS gets the windows panel and its buttons.
         if (OperatingSystem.IsMacOS())
         {
             this.macPanel.IsVisible=true;
@@ -35,7 +34,7 @@ public partial class MainView : UserControl
             this.macFirstButton.Click+=OnMacFirstButtonClick;
             this.macSecondButton.Click+=OnMacSecondButtonClick;
             this.macThirdButton.Click+=OnMacThirdButtonClick;
-        }else if (OperatingSystem.IsWindows())
+        }else
         {
             this.windowsPanel.IsVisible=true;
             this.macPanel.IsVisible=false;

@@ -2,9 +2,9 @@
  * Builds a topmost floating message dialog with one button per given result value, and reports the
  * chosen value through a callback or through a task. The constructor creates the window, sets the
  * message and adds the buttons. ShowCentered brings the main window forward, then displays and
- * centres the dialog. A click closes the window, stores the result in mResult and invokes the
- * callback. ShowAsync passes no callback; instead it polls mResult on a background task and
- * completes its task once a value appears.
+ * centres the dialog. A click stores the result in mResult, closes the window and invokes the
+ * callback; closing the window otherwise gives Close. ShowAsync passes no callback; instead it
+ * polls mResult on a background task and completes its task once a value appears.
  */
 using Avalonia.Controls;
 using Avalonia.Interactivity;
@@ -39,7 +39,7 @@ public partial class MessageBoxWindow : UserControl
         InitializeComponent();
         mCallback = callback;
 
-        Window = new FloatingWindow(this, title, minimizable: true, maximizable: false) { Topmost = true };
+        Window = new FloatingWindow(this, title, true, false) { Topmost = true };
         messageText.Text = message;
         Window.Closed += Session_Closed;
 
@@ -67,8 +67,9 @@ public partial class MessageBoxWindow : UserControl
 
     private void OnButtonClick(MessageBoxResult result)
     {
-        Window.Close();
+        // Stored before closing, so Session_Closed knows a button gave the result.
         mResult = result;
+        Window.Close();
 
         mCallback?.Invoke(result);
     }
@@ -123,9 +124,9 @@ public partial class MessageBoxWindow : UserControl
     private void Session_Closed(object? sender, EventArgs e)
     {
         // This runs on every close of the window, whether it came from a button click or from the
-        // window itself.
+        // window itself; a close without a button gives Close.
         MainWindow.Instance.SetContentVisible(false);
-        if (mResult != null)
+        if (mResult == null)
             OnButtonClick(MessageBoxResult.Close);
 
         return;

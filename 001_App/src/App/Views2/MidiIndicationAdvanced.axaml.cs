@@ -45,21 +45,17 @@ public partial class DeviceListView : UserControl
 	private bool autoRefresh = true;
     public bool AutoRefresh { get => autoRefresh; set { autoRefresh = value; UpdateComponent(); } }
 
-	public string SelectedDevice()
+	public string SelectedDevice
     {
-		return deviceListBox.Text;
-    }
-
-	public void SelectedDevice(string midiDevice)
-    {
-        deviceListBox.Text = midiDevice;
+		get => deviceListBox.Text;
+		set => deviceListBox.Text = value;
     }
 
 	/// <summary>
 	/// True when the chosen text equals the placeholder after both are passed through the same
 	/// normalizer, which is the case when no device is chosen.
 	/// </summary>
-	public bool MatchesLabel() => NameNormalizer.Normalize(SelectedDevice()) == NameNormalizer.Normalize(initial);
+	public bool MatchesLabel() => NameNormalizer.Normalize(SelectedDevice) == NameNormalizer.Normalize(initial);
 
 	public DeviceListView()
 	{
@@ -100,8 +96,11 @@ public partial class DeviceListView : UserControl
 		// first: devices Beta and Alpha with label None give None, Alpha, Beta.
 		options.Sort();
 		options.Insert(0, Label);
-		// Replaces the whole item list instead of editing it.
-		deviceListBox.Items = options;
+		// Replaces the whole item list instead of editing it. Replacing it clears the selection, so
+		// the chosen text is put back.
+		string selected = deviceListBox.Text;
+		deviceListBox.ItemsSource = options;
+		deviceListBox.Text = selected;
     }
 
 	private void Connector_TopologyChanged(object? sender, EventArgs e)

@@ -98,10 +98,10 @@ public partial class DeviceSelectorView : UserControl
         // device source differs between them.
         switch (Selection)
         {
-            case SelectionOptions.AvailableInput: receivers = MidiDeviceManager.Session.InputReceivers; break;
-            case SelectionOptions.SelectedInput: receivers = MidiDeviceManager.Session.InputReceivers; break;
-            case SelectionOptions.AvailableOutput: receivers = MidiDeviceManager.Session.OutputReceivers; break;
-            case SelectionOptions.SelectedOutput: receivers = MidiDeviceManager.Session.OutputReceivers; break;
+            case SelectionOptions.AvailableInput: receivers = MidiDeviceManager.Session.FailedInputs; break;
+            case SelectionOptions.SelectedInput: receivers = MidiDeviceManager.Session.FailedInputs; break;
+            case SelectionOptions.AvailableOutput: receivers = MidiDeviceManager.Session.FailedOutputs; break;
+            case SelectionOptions.SelectedOutput: receivers = MidiDeviceManager.Session.FailedOutputs; break;
             default: throw new ArgumentOutOfRangeException(nameof(Selection));
         }
         return receivers;

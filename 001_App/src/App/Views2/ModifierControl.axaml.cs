@@ -11,8 +11,6 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using CyviTra.UI;
 using CyviTra.UI.Generic;
-using CyviTra.UI.Helpers;
-using CyviTra.UI.Windows;
 using Avalonia.Controls;
 using Avalonia.Controls.Shapes;
 using Avalonia.Input;

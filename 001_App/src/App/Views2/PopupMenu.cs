@@ -3,7 +3,8 @@
  * inner popup, then sizing the popup to the children of its content grid. The position is held as
  * popup offsets plus a public anchor point; the anchor is also what the pointer-proximity test
  * measures from. The header can be dragged through a thumb, which moves only the offsets. Show
- * must open the popup before positioning, since PositionPopup throws on a closed popup.
+ * must open the popup before positioning, since PositionPopup throws on a closed popup. The
+ * title bar's drag steps move the offsets the same way.
  */
 namespace App.Views2;
 
@@ -39,6 +40,26 @@ public partial class PopupMenu : UserControl
         AbsoluteCenter,
         TopLeft,
         Pointer
+    }
+
+    /// <summary>
+    /// Puts the content under the header; without a title bar the header is left out. The close
+    /// button and the drag of the header's title bar move and close the popup.
+    /// </summary>
+    public PopupMenu(Control content, bool showTitleBar, bool isPinned)
+    {
+        InitializeComponent();
+        this.showTitleBar = showTitleBar;
+        this.isPinned = isPinned;
+        ItemsPanel.IsVisible = showTitleBar;
+        ItemList.SetValuePanelVisible(false);
+        ItemList.SetWindowsThirdButtonVisible(false);
+        ItemList.SetWindowsSecondButtonVisible(false);
+        ItemList.SetControlStackVisible(true);
+        ItemList.AddWindowsSecondClickHandler(OnCloseClick);
+        ItemList.AddMacFirstClickHandler((s, e) => OnThumbDragDelta(s, new VectorEventArgs { Vector = new Vector(((PixelRoutedEventArgs)e).Position.X, ((PixelRoutedEventArgs)e).Position.Y) }));
+        ContextPopup.Closed += OnPopupClosed;
+        ContentGrid.Children.Add(content);
     }
 
     public void Show(PopupPosition? position = null)

@@ -1,6 +1,6 @@
 /*
  * Supplies a per-user key that is stored in settings as hex of encrypted bytes. The bytes are
- * encrypted for the current user with Windows data protection, or with MacDataProtector on macOS,
+ * encrypted for the current user with Windows data protection, or with the keychain (KeychainCrypto) on macOS,
  * and other platforms throw. On first access the key is loaded, or else created and stored, and
  * then it is cached. ComputeProfileHash derives a 32-character hex value from the key, a fixed
  * separator and the input.
@@ -49,7 +49,7 @@ public static class ProtectedKeyStore
 		}
 		else if (OperatingSystem.IsMacOS())
 		{
-			array = MacDataProtector.A(bytes);
+			array = App.Input.KeychainCrypto.Encrypt(bytes);
 		}
 		else
 		{
@@ -74,7 +74,7 @@ public static class ProtectedKeyStore
 		}
 		else if (OperatingSystem.IsMacOS())
 		{
-			bytes2 = MacDataProtector.a(bytes);
+			bytes2 = App.Input.KeychainCrypto.Decrypt(bytes);
 		}
 		else
 		{

@@ -155,6 +155,17 @@ public class ScriptRegistry
 	{
 	}
 
+	/// <summary>
+	/// Raises the scan handlers around a new set-up of every engine, so views that list scripts or
+	/// their parameters read them again.
+	/// </summary>
+	public void Scan()
+	{
+		scanStarted?.Invoke(this, EventArgs.Empty);
+		ReinitializeScripts();
+		scanCompleted?.Invoke(this, EventArgs.Empty);
+	}
+
 	[Conditional("PRO")]
 	public void ReinitializeScripts()
 	{

@@ -1,9 +1,9 @@
 /*
  * Shows a small update button whose colour, tooltip and visibility follow update events from the
- * main window's server client. Clicking it switches both main windows to their first tab and calls
- * JR.b(). Both handlers use a blocking Invoke, so the button is only touched on the UI thread
- * whatever thread raises the event. The constructor subscribes through MainWindow.Instance, so
- * that window must exist before this control is built.
+ * main window's server client. Clicking it switches both main windows to their first tab and hands
+ * the click to the settings view's update request. Both handlers use a blocking Invoke, so the
+ * button is only touched on the UI thread whatever thread raises the event. The constructor
+ * subscribes through MainWindow.Instance, so that window must exist before this control is built.
  */
 using System;
 using App.Views;
@@ -79,7 +79,7 @@ public class StatusIndicator : UserControl
 	{
 		MainWindow.Instance.MainTabs.SelectedIndex = 0;
 		global::Views.MainWindow.Instance.mainTabs.SelectedIndex = 0;
-		global::Views.MainWindow.Instance.JR.b();
+		global::Views.MainWindow.Instance.JR.HandleUpdateRequest();
 	}
 
 	/// <summary>

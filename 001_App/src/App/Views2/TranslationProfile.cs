@@ -73,6 +73,10 @@ public class TranslationProfile
 			item2.Config.Profile = d;
 		}
 
+		if (ActiveProfileName == Settings.Name)
+		{
+			ActiveProfileName = d;
+		}
 		Settings.Name = d;
 		global::Views.ItemListView.Current.Reset();
 		global::Views.ItemListView.Current.RefreshItems();

@@ -222,8 +222,8 @@ namespace App.Views2
                 // a shape, its origin and its source.
                 foreach (NoteRectangleBuilder.NoteRect r in new NoteRectangleBuilder(file, (int)BackgroundCanvas.Width, (int)BackgroundCanvas.Height).Build())
                 {
-                    // The tooltip includes the value only when r.Source.A().EventType is NoteOn.
-                    ControlExtensions2.SetTooltipText(r.Body, new EventTextBuilder(r.Source).WithIncludeValue(r.Source.A().EventType == MidiEventType.NoteOn).Build());
+                    // The tooltip includes the value only when r.Source.Event.EventType is NoteOn.
+                    ControlExtensions2.SetTooltipText(r.Body, new EventTextBuilder(r.Source).WithIncludeValue(r.Source.Event.EventType == MidiEventType.NoteOn).Build());
                     NoteCanvas.Children.Add(r.Body);
                     Canvas.SetLeft(r.Body, r.Origin.X);
                     Canvas.SetTop(r.Body, r.Origin.Y);
@@ -231,7 +231,7 @@ namespace App.Views2
                     r.Body.Cursor = new Cursor(StandardCursorType.Cross);
 
                     //Make waypoints interactive and waypoint buttons
-                    if (r.Source.A().EventType == MidiEventType.NoteAftertouch || r.Source.A().EventType == MidiEventType.ControlChange)
+                    if (r.Source.Event.EventType == MidiEventType.NoteAftertouch || r.Source.Event.EventType == MidiEventType.ControlChange)
                     {
                         var r2 = new Avalonia.Controls.Shapes.Rectangle();
                         r2.Width = r.Body.Width;

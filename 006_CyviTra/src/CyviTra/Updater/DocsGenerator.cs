@@ -11,8 +11,8 @@ namespace CyviTra.Updater
     internal class DocsGenerator
     {
 
-        private static string CyviTraDLLPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..\\..\\..\\..\\", "CyviTra\\bin\\Pro\\win-x86\\CyviTra.dll");
-        private static string CoyoteScriptDLLPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..\\..\\..\\..\\", "CoyoteScript\\CoyoteScript\\bin\\Release\\CoyoteScriptLib.dll");
+        private static string CyviTraDLLPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "CyviTra", "bin", "Pro", "win-x86", "CyviTra.dll");
+        private static string CoyoteScriptDLLPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "CoyoteScript", "CoyoteScript", "bin", "Release", "CoyoteScriptLib.dll");
 
 
         public static void GenerateDocs()

@@ -6,9 +6,7 @@
 using Avalonia.Interactivity;
 using Avalonia.Threading;
 using CyviTra.UI;
-using CyviTra.UI.Messages;
 using Melanchall.DryWetMidi.Core;
-using MIDIControlCenter;
 using SharpHook.Data;
 using System.Collections.Generic;
 using System.Reflection;

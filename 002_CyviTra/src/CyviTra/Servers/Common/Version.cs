@@ -16,11 +16,21 @@ namespace CyviTra.Servers.Common
         Beta,
         
         Production, 
+
+        /// <summary>
+        /// The internal test channel a user can switch to from the update button.
+        /// </summary>
+        InternalBeta,
         
         /// <summary>
         /// Set to -1, so the default value 0 means Uncompiled, not Unknown.
         /// </summary>
-        Unknown = -1
+        Unknown = -1,
+
+        // The same stages under the names the about view uses.
+        Release = Production,
+
+        Debug = Dev
 
     }
 
@@ -31,7 +41,9 @@ namespace CyviTra.Servers.Common
         
         Windows,
         
-        MacOS
+        MacOS,
+
+        Mac = MacOS
         
     }
 
@@ -42,7 +54,11 @@ namespace CyviTra.Servers.Common
         
         Native,
         
-        Steam
+        Steam,
+
+        GitHub,
+
+        MicrosoftStore
 
     }
     
