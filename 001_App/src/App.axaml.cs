@@ -1,9 +1,9 @@
 /*
  * The Avalonia application. It loads the theme and resources from App.axaml and opens the main
- * window, hidden when the user starts minimised. Every way out (Shutdown, Exit, A, Restart) ends
- * in the lifetime's Exit event, where the main window announces the shutdown and the user
- * settings are saved; a restart then starts the program again once the single-instance mutex is
- * free.
+ * window, unless the user starts minimised. Every way out (Shutdown, Exit, A, Restart, closing
+ * the main window) lets the main window announce the shutdown and ends the lifetime, whose Exit
+ * event saves the user settings; a restart then starts the program again once the
+ * single-instance mutex is free.
  */
 using System;
 using System.Diagnostics;
@@ -44,10 +44,11 @@ namespace App.Views
                 desktop.ShutdownMode = ShutdownMode.OnExplicitShutdown;
                 desktop.Exit += OnExit;
                 MainWindow window = new MainWindow();
-                desktop.MainWindow = window;
+                // The lifetime shows its main window when it starts; a minimised start leaves the
+                // window hidden until the tray brings it up.
                 if (!SettingsManager.CurrentSettings.LaunchMinimized)
                 {
-                    window.Show();
+                    desktop.MainWindow = window;
                 }
             }
             base.OnFrameworkInitializationCompleted();

@@ -39,6 +39,8 @@ public partial class MidiSettingsView : UserControl
         // No unsubscribe exists in this class, so messages keep arriving while the monitor is
         // closed and are dropped by the null check in PrintMidiEvent.
         MidiDeviceManager.MessageDispatched += MidiDeviceManager_MessageDispatched;
+        // A refresh can select new inputs in the settings; the checks follow it.
+        MidiDeviceManager.DevicesRefreshed += (sender, e) => Dispatcher.UIThread.Post(RefreshSettings);
 
         RefreshSettings();
     }

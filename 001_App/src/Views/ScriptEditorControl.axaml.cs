@@ -1,8 +1,8 @@
 /*
  * Wraps an AvaloniaEdit TextEditor that LoadLayout builds in code and InitializeComponent then
  * finds again by name; the constructor runs it first, since nearly every method dereferences the
- * editor field, then adds the syntax colorizer and applies the theme from the settings. Typed text reaches OnEditorTextInput, which may re-indent
- * the caret's line. The suppressAutoEdit flag is raised while the control edits the document
+ * editor field, then adds the syntax colorizer and applies the theme from the settings. Typed
+ * text reaches OnEditorTextInput, which may re-indent the caret's line. The suppressAutoEdit flag is raised while the control edits the document
  * itself, so those edits are not taken as user input. ApplyEditorTheme reads the scheme, font
  * family and font size from the current settings and pushes them onto the editor together.
  * Pointer-exit handling closes the hover view, the active suggestion popup and the shared tooltip,

@@ -25,7 +25,7 @@ namespace wa
         public static string BL() => nameof(BL);
         public static string BN() => nameof(BN);
         public static string Ba() => nameof(Ba);
-        public static string Bb() => nameof(Bb);
+        public static string Bb() => "\n"; // a line break is needed here: the lines of logs and lists are joined on it
         public static string Bc() => nameof(Bc);
         public static string Bd() => nameof(Bd);
         public static string Be() => nameof(Be);
@@ -38,7 +38,7 @@ namespace wa
         public static string Bs() => nameof(Bs);
         public static string C() => nameof(C);
         public static string CA() => nameof(CA);
-        public static string CB() => nameof(CB);
+        public static string CB() => "yyyyMMddHHmmss"; // a date and time format is needed here: the plainest one that gives file names
         public static string CC() => nameof(CC);
         public static string CD() => nameof(CD);
         public static string CE() => nameof(CE);
@@ -213,7 +213,7 @@ namespace wa
         public static string MO() => nameof(MO);
         public static string MP() => nameof(MP);
         public static string MQ() => nameof(MQ);
-        public static string MR() => nameof(MR);
+        public static string MR() => "ToolTip"; // a style text is needed here: that of the style the settings view adds to hide tooltips
         public static string ManualExecutionSource() => nameof(ManualExecutionSource);
         public static string MaybeIssuesAvailableDevices() => nameof(MaybeIssuesAvailableDevices);
         public static string Mm() => nameof(Mm);
@@ -448,7 +448,7 @@ namespace wa
         public static string X() => nameof(X);
         public static string Y() => nameof(Y);
         public static string Zero() => nameof(Zero);
-        public static string a() => nameof(a);
+        public static string a() => ""; // an empty text is needed here: the code fills, pads and parses it as nothing
         public static string aC() => nameof(aC);
         public static string aE() => nameof(aE);
         public static string aJ() => nameof(aJ);

@@ -34,9 +34,10 @@ namespace App.Views
         public static MainWindow Instance;
 
         /// <summary>
-        /// The program's data folder, and the older one whose content is moved there once.
+        /// The program's data folder, and the older one whose content is moved there once. The
+        /// system folder holding the first is created if missing, so the move has a place to go.
         /// </summary>
-        public static DirectoryInfo AppDataDirectory = new DirectoryInfo(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.DoNotVerify), ResourceKeys.M()));
+        public static DirectoryInfo AppDataDirectory = new DirectoryInfo(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create), ResourceKeys.M()));
         public static DirectoryInfo ParentDataDirectory = new DirectoryInfo(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.DoNotVerify), ResourceKeys.M()));
         public static FileInfo LogFile = new FileInfo(Path.Combine(AppDataDirectory.FullName, "log.txt"));
         public static string ScriptsDirectoryPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.DoNotVerify), ResourceKeys.M(), "Scripts");

@@ -176,7 +176,8 @@ public partial class TelemetryClient
 				BuildType = e.GetBuildType(),
 				Pro = f
 			});
-			httpClient.PostAsync(ServerAddress.Resolve(ResourceKeys.Ba()), new StringContent(content));
+			// Waits for the post, so the report of an error that ends the program is sent before it ends.
+			httpClient.PostAsync(ServerAddress.Resolve(ResourceKeys.Ba()), new StringContent(content)).Wait();
 		}
 		catch (Exception value)
 		{

@@ -231,6 +231,7 @@ public partial class FloatingWindow : Window {
 
   public void Display() {
     Show();
+    Activate();
   }
 
   private void OnCloseClick(object sender, RoutedEventArgs e) {

@@ -1,0 +1,43 @@
+/*
+ * Runs the tests in the program's own Avalonia application, headless, with every folder the program
+ * writes to (settings, data, scripts) and every stand-in file (virtual MIDI ports, simulated keys)
+ * moved into one fresh temporary folder before any of the program's classes is touched.
+ */
+using System.Runtime.CompilerServices;
+using Xunit;
+using Avalonia;
+using Avalonia.Headless;
+using App.Views;
+using CyviTra.Tests;
+
+[assembly: AvaloniaTestApplication(typeof(TestApp))]
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace CyviTra.Tests
+{
+    public static class TestApp
+    {
+        public static readonly string Root = Path.Combine(Path.GetTempPath(), "cyvitra-tests-" + Environment.ProcessId);
+
+        [ModuleInitializer]
+        internal static void MoveFolders()
+        {
+            Directory.CreateDirectory(Path.Combine(Root, "midi"));
+            Environment.SetEnvironmentVariable("HOME", Root);
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Root, "data"));
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Root, "config"));
+            Environment.SetEnvironmentVariable("CYVITRA_MIDI_DIR", Path.Combine(Root, "midi"));
+            Environment.SetEnvironmentVariable("CYVITRA_HOOK_OUTPUT", Path.Combine(Root, "simulated.txt"));
+        }
+
+        /// <summary>
+        /// As Program.Main, with no start argument: the settings are loaded before the application is built.
+        /// </summary>
+        public static AppBuilder BuildAvaloniaApp()
+        {
+            Program.Args = Array.Empty<string>();
+            SettingsManager.Initialize();
+            return AppBuilder.Configure<MainApp>().UseHeadless(new AvaloniaHeadlessPlatformOptions());
+        }
+    }
+}
