@@ -1,9 +1,9 @@
 /*
  * Stand-in for the OwnAudio output engine (Ownaudio.Core; NuGet does not serve it). The engine
  * takes the mixed interleaved float samples and writes them as 16-bit PCM to the WAV file named
- * by the OWNAUDIO_WAV environment variable, or drops them when it is unset. Send blocks until the
- * samples' play time has come, as a sound card would, so the caller's loop runs in real time. The
- * file is created at the first Start of the process and its header is kept valid after every
+ * by the CYVITRA_AUDIO_WAV environment variable, or drops them when it is unset. Send blocks until
+ * the samples' play time has come, as a sound card would, so the caller's loop runs in real time.
+ * The file is created at the first Start of the process and its header is kept valid after every
  * Send, so it can be read while the program runs.
  */
 using System.Diagnostics;
@@ -28,7 +28,7 @@ namespace Ownaudio.Core
 
     public static class AudioEngineFactory
     {
-        public const string WavFileVariable = "OWNAUDIO_WAV";
+        public const string WavFileVariable = "CYVITRA_AUDIO_WAV";
 
         public static IAudioEngine CreateLowLatency()
         {

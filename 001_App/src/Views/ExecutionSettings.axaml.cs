@@ -119,8 +119,10 @@ namespace Views
 
     public void UpdateVisibility()
     {
-      this.HoldPanel.IsVisible = false;
-      this.DurationPanel.IsVisible = false;
+      // Each panel is set once at the end, so a panel that stays shown keeps the focus of the
+      // box being typed in.
+      bool hold = false;
+      bool duration = false;
 
       switch (this.translation.Settings.ExecutionType)
       {
@@ -128,14 +130,14 @@ namespace Views
           if (this.translation.Settings.KeyType ==
               KeyAction.HOLD)
           {
-            this.HoldPanel.IsVisible = true;
+            hold = true;
 
             if (this.translation.Settings
                     .ExecutionHoldReleaseMode ==
                 TranslationExecutionHoldReleaseMode
                   .DURATION)
             {
-              this.DurationPanel.IsVisible = true;
+              duration = true;
             }
           }
 
@@ -145,14 +147,14 @@ namespace Views
           if (this.translation.Settings.ClickAction ==
               ClickAction.HOLD)
           {
-            this.HoldPanel.IsVisible = true;
+            hold = true;
 
             if (this.translation.Settings
                     .ExecutionHoldReleaseMode ==
                 TranslationExecutionHoldReleaseMode
                   .DURATION)
             {
-              this.DurationPanel.IsVisible = true;
+              duration = true;
             }
           }
 
@@ -165,14 +167,14 @@ namespace Views
               this.translation.Settings
                   .ExecutionHoldModeEnabled)
           {
-            this.HoldPanel.IsVisible = true;
+            hold = true;
 
             if (this.translation.Settings
                     .ExecutionHoldReleaseMode ==
                 TranslationExecutionHoldReleaseMode
                   .DURATION)
             {
-              this.DurationPanel.IsVisible = true;
+              duration = true;
             }
           }
 
@@ -180,6 +182,9 @@ namespace Views
         case TranslationExecutionType.SCRIPT:
           break;
       }
+
+      this.HoldPanel.IsVisible = hold;
+      this.DurationPanel.IsVisible = duration;
     }
 
     [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "12.0.4.0")]

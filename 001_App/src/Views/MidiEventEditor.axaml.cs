@@ -241,43 +241,20 @@ namespace Views
                 view.UpdateVisibility();
             }
 
-            // All type-specific rows are hidden first and only those for the current type are
-            // shown, so switching types never leaves stale rows; the type, channel and device rows
-            // stay visible for every type.
-            typeRow.IsVisible = true;
-            noteRow.IsVisible = false;
-            noteNumberRow.IsVisible = false;
-            controlRow.IsVisible = false;
-            controlNumberRow.IsVisible = false;
-            pitchBendRow.IsVisible = false;
-            programRow.IsVisible = false;
-            channelRow.IsVisible = false;
-            deviceRow.IsVisible = false;
+            // Only the rows for the current type are shown, each set once, so a row that stays
+            // shown keeps the focus of the box being typed in; the type, channel and device rows
+            // stay visible for every type, and only note messages offer hold mode.
+            TranslationMidiEventType type = formState.Settings.ExecutionMIDIType;
             typeRow.IsVisible = true;
             channelRow.IsVisible = true;
             deviceRow.IsVisible = true;
-            holdRow.IsVisible = false;
-
-            switch (formState.Settings.ExecutionMIDIType)
-            {
-                // Only note messages offer hold mode; a type not listed here shows just the common
-                // rows.
-                case TranslationMidiEventType.NOTE:
-                    noteRow.IsVisible = true;
-                    noteNumberRow.IsVisible = true;
-                    holdRow.IsVisible = true;
-                    break;
-                case TranslationMidiEventType.CONTROLCHANGE:
-                    controlRow.IsVisible = true;
-                    controlNumberRow.IsVisible = true;
-                    break;
-                case TranslationMidiEventType.PITCHBEND:
-                    pitchBendRow.IsVisible = true;
-                    break;
-                case TranslationMidiEventType.PROGRAMCHANGE:
-                    programRow.IsVisible = true;
-                    break;
-            }
+            noteRow.IsVisible = type == TranslationMidiEventType.NOTE;
+            noteNumberRow.IsVisible = type == TranslationMidiEventType.NOTE;
+            holdRow.IsVisible = type == TranslationMidiEventType.NOTE;
+            controlRow.IsVisible = type == TranslationMidiEventType.CONTROLCHANGE;
+            controlNumberRow.IsVisible = type == TranslationMidiEventType.CONTROLCHANGE;
+            pitchBendRow.IsVisible = type == TranslationMidiEventType.PITCHBEND;
+            programRow.IsVisible = type == TranslationMidiEventType.PROGRAMCHANGE;
         }
     }
 }

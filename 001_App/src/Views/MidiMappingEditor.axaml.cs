@@ -363,60 +363,27 @@ public partial class MidiMappingEditor : UserControl
 	}
 
 	/// <summary>
-	/// Hides every panel, then shows only the ones for the current type; a type not listed in the
-	/// switch leaves them all hidden.
+	/// Shows only the panels for the current type; a type not listed leaves them all hidden. Each
+	/// panel is set once, as hiding a panel that stays shown would take the focus from the box
+	/// being typed in.
 	/// </summary>
 	public void UpdateVisibility()
 	{
-		NoteValuePanel.IsVisible = false;
-		NoteNumberPanel.IsVisible = false;
-		ExactVelocityPanel.IsVisible = false;
-		CcValuePanel.IsVisible = false;
-		CcExactPanel.IsVisible = false;
-		CcRangeEndPanel.IsVisible = false;
-		CcRangePanel.IsVisible = false;
-		PitchBendMatchPanel.IsVisible = false;
-		PitchBendPanel.IsVisible = false;
-		ProgramChangePanel.IsVisible = false;
-		switch (CurrentTranslation.Settings.MIDIType)
-		{
-			case TranslationMidiEventType.NOTE:
-				NoteValuePanel.IsVisible = true;
-				NoteNumberPanel.IsVisible = true;
-				if (CurrentTranslation.Settings.ExactVelocityMatch)
-				{
-					ExactVelocityPanel.IsVisible = true;
-				}
-
-				break;
-			// For example, RANGE shows CcValuePanel, CcRangePanel and CcRangeEndPanel, and EXACT
-			// shows CcExactPanel instead of the range end; any other match type shows only the
-			// first two.
-			case TranslationMidiEventType.CONTROLCHANGE:
-				CcValuePanel.IsVisible = true;
-				CcRangePanel.IsVisible = true;
-				if (CurrentTranslation.Settings.CCMatchType == CCValueMatchType.EXACT)
-				{
-					CcExactPanel.IsVisible = true;
-				}
-				else if (CurrentTranslation.Settings.CCMatchType == CCValueMatchType.RANGE)
-				{
-					CcRangeEndPanel.IsVisible = true;
-				}
-				break;
-			case TranslationMidiEventType.PITCHBEND:
-				PitchBendPanel.IsVisible = true;
-				// Every pitch bend match type except ANY needs the extra value inputs.
-				if (CurrentTranslation.Settings.PitchBendMatchType != PitchbendValueMatchType.ANY)
-				{
-					PitchBendMatchPanel.IsVisible = true;
-				}
-
-				break;
-			case TranslationMidiEventType.PROGRAMCHANGE:
-				ProgramChangePanel.IsVisible = true;
-				break;
-		}
+		TranslationMidiEventType type = CurrentTranslation.Settings.MIDIType;
+		NoteValuePanel.IsVisible = type == TranslationMidiEventType.NOTE;
+		NoteNumberPanel.IsVisible = type == TranslationMidiEventType.NOTE;
+		ExactVelocityPanel.IsVisible = type == TranslationMidiEventType.NOTE && CurrentTranslation.Settings.ExactVelocityMatch;
+		// For example, RANGE shows CcValuePanel, CcRangePanel and CcRangeEndPanel, and EXACT
+		// shows CcExactPanel instead of the range end; any other match type shows only the
+		// first two.
+		CcValuePanel.IsVisible = type == TranslationMidiEventType.CONTROLCHANGE;
+		CcRangePanel.IsVisible = type == TranslationMidiEventType.CONTROLCHANGE;
+		CcExactPanel.IsVisible = type == TranslationMidiEventType.CONTROLCHANGE && CurrentTranslation.Settings.CCMatchType == CCValueMatchType.EXACT;
+		CcRangeEndPanel.IsVisible = type == TranslationMidiEventType.CONTROLCHANGE && CurrentTranslation.Settings.CCMatchType == CCValueMatchType.RANGE;
+		PitchBendPanel.IsVisible = type == TranslationMidiEventType.PITCHBEND;
+		// Every pitch bend match type except ANY needs the extra value inputs.
+		PitchBendMatchPanel.IsVisible = type == TranslationMidiEventType.PITCHBEND && CurrentTranslation.Settings.PitchBendMatchType != PitchbendValueMatchType.ANY;
+		ProgramChangePanel.IsVisible = type == TranslationMidiEventType.PROGRAMCHANGE;
 	}
 
 	#endregion

@@ -316,8 +316,6 @@ namespace Views
             SettingsManager.CurrentSettings.ScriptExplorerVisible = !SettingsManager.CurrentSettings.ScriptExplorerVisible;
             // The new value is stored in the settings before the layout changes, so the choice
             // lasts beyond this toggle.
-            AppMainWindow.TabChanging += OnTabChanged;
-            Directory.CreateDirectory(AppMainWindow.ScriptsDirectoryPath);
             ExplorerGridView(SettingsManager.CurrentSettings.ScriptExplorerVisible);
         }
         private void OnMenuViewScriptDebugBarClick(object? o, RoutedEventArgs e)

@@ -117,7 +117,7 @@ namespace wa
         public static string FilePickerOpenCoyoteScriptFiles() => nameof(FilePickerOpenCoyoteScriptFiles);
         public static string FilePickerSaveCoyoteScriptFile() => nameof(FilePickerSaveCoyoteScriptFile);
         public static string FilePickerScriptFileAppleUTI() => nameof(FilePickerScriptFileAppleUTI);
-        public static string FilePickerScriptFileExtension() => nameof(FilePickerScriptFileExtension);
+        public static string FilePickerScriptFileExtension() => ".cmidi"; // a file extension is needed here: that of the scripts the program names itself (DocumentManager)
         public static string FilePickerScriptFileMIME() => nameof(FilePickerScriptFileMIME);
         public static string FilePickerScriptFilePattern() => nameof(FilePickerScriptFilePattern);
         public static string FilePickerScriptFiles() => nameof(FilePickerScriptFiles);

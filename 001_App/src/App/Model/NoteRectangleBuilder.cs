@@ -1,9 +1,9 @@
 /*
  * Lays out the figures of a MIDI file on a canvas of the given size. Time runs left to right over
  * the file's length in ticks. A note (NoteOn to its NoteOff) is a bar on the row of its pitch,
- * the rows spanning the lowest to the highest note of the file. A control change or note
- * aftertouch is a thin bar rising from the bottom as high as its value. Each figure carries the
- * message it was drawn from.
+ * the rows spanning the lowest to the highest note of the file (an octave at least). A control
+ * change or note aftertouch is a thin bar rising from the bottom as high as its value. Each figure
+ * carries the message it was drawn from.
  */
 using Avalonia;
 using Avalonia.Controls.Shapes;
@@ -57,7 +57,8 @@ public class NoteRectangleBuilder
         double pxPerTick = width / (double)Math.Max(1L, messages[^1].Tick);
         List<int> notes = messages.Where(m => IsNoteOn(m.Message)).Select(m => m.Message.Data1).ToList();
         int lowest = notes.Count == 0 ? 0 : notes.Min();
-        double rowHeight = height / (double)((notes.Count == 0 ? 0 : notes.Max()) - lowest + 1);
+        // The rows span at least an octave, so a take of one or two notes still draws thin bars.
+        double rowHeight = height / (double)Math.Max(12, (notes.Count == 0 ? 0 : notes.Max()) - lowest + 1);
 
         for (int i = 0; i < messages.Count; i++)
         {

@@ -1,6 +1,7 @@
 /*
  * Ties the first-use tutorial to a mapping card. The tutorial runs on one card: the one whose
- * saved progress is unfinished, or, on first use, the only mapping while it is still empty. Its
+ * saved progress is unfinished, or, on first use, the only mapping while it is still empty and
+ * was made after the load (a loaded step 0 is a dismissed or finished tutorial). Its
  * hint box is placed under that card once the card is built, and AdvanceStep hands the card's
  * changes on to it.
  */
@@ -19,7 +20,7 @@ namespace App.Views
         public static void Tutorial(Translation translation)
         {
             int step = translation.Settings.TutorialStep;
-            bool firstUse = step == 0 && Translation.All.Count == 1 && !translation.HasInput() && !translation.HasOutput();
+            bool firstUse = step == 0 && SettingsStore.isLoaded && Translation.All.Count == 1 && !translation.HasInput() && !translation.HasOutput();
             if (overlay != null || !(firstUse || (step > 0 && step < 7)))
             {
                 return;

@@ -161,11 +161,12 @@ namespace App.Views
             }
             // The window is hidden while the drag starts and restored afterwards.
             MainWindow.Instance.SaveAndHideWindow();
-            Avalonia.Threading.Dispatcher.UIThread.Invoke(() =>
+            // The file lookup is awaited: blocking the UI thread on it would hang the program.
+            Avalonia.Threading.Dispatcher.UIThread.Invoke(async () =>
             {
                 DataTransfer transfer = new DataTransfer();
                 DataTransferItem item = new DataTransferItem();
-                item.SetFile(MainWindow.Instance.StorageProvider.TryGetFileFromPathAsync(LastRecording.File.FullName).Result);
+                item.SetFile(await MainWindow.Instance.StorageProvider.TryGetFileFromPathAsync(LastRecording.File.FullName));
                 transfer.Add(item);
                 // A synthetic mouse press at (0, 0) starts a copy drag of the file; the returned
                 // task is not awaited, so the window is restored as soon as the drag has begun.

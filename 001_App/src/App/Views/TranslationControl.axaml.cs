@@ -126,9 +126,9 @@ public partial class TranslationEditorControl : UserControl
 
     /// <summary>
     /// The names the editors and other views call the card by. a() (also Reload, SaveSettings and
-    /// PreviewEffect) follows a settings edit: it reloads the panels the rule matches with and
-    /// refreshes the editors. GO is the input panel; IsActive tells whether the advanced editor is
-    /// open.
+    /// PreviewEffect) follows a settings edit made in an editor: it reloads the panels the rule
+    /// matches with, and leaves the editors as they are, so a box being typed in keeps its text.
+    /// GO is the input panel; IsActive tells whether the advanced editor is open.
     /// </summary>
     public InputRecorderControl GO => InputPanel;
     public bool IsActive => IsAdvancedOpen;
@@ -136,7 +136,7 @@ public partial class TranslationEditorControl : UserControl
     public void a()
     {
         LoadSettingsIntoControls();
-        RefreshPreview();
+        BindingHelper.AdvanceStep();
     }
 
     public void Reload() => a();

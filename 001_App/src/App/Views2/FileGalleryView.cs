@@ -404,11 +404,11 @@ public partial class FileGalleryView : Avalonia.Controls.UserControl {
 
     /// <summary>
     /// Drags out the selected cards' files, or only the clicked card's file when nothing is
-    /// selected. Files missing on disk are skipped. The storage lookup blocks on .Result. The drag
-    /// is started as a copy and not awaited. Exceptions are passed to ErrorReporter.Log instead of
-    /// being thrown.
+    /// selected. Files missing on disk are skipped. The storage lookup is awaited, as blocking the
+    /// UI thread on it hangs the program. The drag is started as a copy and not awaited.
+    /// Exceptions are passed to ErrorReporter.Log instead of being thrown.
     /// </summary>
-    private void OnCardClickRequested(object? sender, EventArgs e)
+    private async void OnCardClickRequested(object? sender, EventArgs e)
     {
         SongTimelineControl card = sender as SongTimelineControl;
         try
@@ -422,7 +422,7 @@ public partial class FileGalleryView : Avalonia.Controls.UserControl {
             {
                 if (File.Exists(card.Song.File.FullName))
                 {
-                    files.Add(MainWindow.Instance.StorageProvider.TryGetFileFromPathAsync(card.Song.File.FullName).Result);
+                    files.Add(await MainWindow.Instance.StorageProvider.TryGetFileFromPathAsync(card.Song.File.FullName));
                 }
             }
             else
@@ -431,7 +431,7 @@ public partial class FileGalleryView : Avalonia.Controls.UserControl {
                 {
                     if (File.Exists(selected.Song.File.FullName))
                     {
-                        files.Add(MainWindow.Instance.StorageProvider.TryGetFileFromPathAsync(selected.Song.File.FullName).Result);
+                        files.Add(await MainWindow.Instance.StorageProvider.TryGetFileFromPathAsync(selected.Song.File.FullName));
                     }
                 }
             }
