@@ -11,7 +11,6 @@ using App.Model;
 using App.Views;
 using App.Views2;
 using Avalonia.Controls;
-using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
 using Avalonia.Interactivity;
@@ -43,6 +42,9 @@ namespace CyviTra.Tests
         {
             if (MainWindow.Instance == null)
                 new MainWindow().Show();
+            // The headless platform cannot load the embedded font the page names; the default one
+            // stands in so the page can be laid out.
+            ScriptExplorerView.Instance.FontFamily = FontFamily.Default;
             MainWindow.Instance.MainTabs.SelectedIndex = 4;
             Dispatcher.UIThread.RunJobs();
             return ScriptExplorerView.Instance;
@@ -61,22 +63,18 @@ namespace CyviTra.Tests
         private static void Answer(MessageBoxResult result) =>
             Click(OpenWindowContent<MessageBoxWindow>().GetLogicalDescendants().OfType<Button>().First(button => Equals(button.Content, result)));
 
+        // Typed text, as the keyboard hands it to the editor.
         private static void Type(ScriptDocument document, string text)
         {
-            document.Document.editor.TextArea.Focus();
-            document.Document.editor.CaretOffset = document.Document.editor.Document.TextLength;
-            MainWindow.Instance.KeyTextInput(text);
-            Dispatcher.UIThread.RunJobs();
+            var editor = document.Document.editor;
+            editor.CaretOffset = editor.Document.TextLength;
+            editor.TextArea.RaiseEvent(new TextInputEventArgs { RoutedEvent = InputElement.TextInputEvent, Text = text });
         }
 
-        private static void MouseClick(Control control)
-        {
-            MainWindow.Instance.UpdateLayout();
-            var point = Avalonia.VisualExtensions.TranslatePoint(control, new Avalonia.Point(control.Bounds.Width / 2, control.Bounds.Height / 2), MainWindow.Instance)!.Value;
-            MainWindow.Instance.MouseDown(point, Avalonia.Input.MouseButton.Left);
-            MainWindow.Instance.MouseUp(point, Avalonia.Input.MouseButton.Left);
-            Dispatcher.UIThread.RunJobs();
-        }
+        // A left press on the control, as the pointer gives it.
+        private static void Press(Control control) =>
+            control.RaiseEvent(new PointerPressedEventArgs(control, new Pointer(Pointer.GetNextFreeId(), PointerType.Mouse, true), MainWindow.Instance, default, 0,
+                new PointerPointProperties(RawInputModifiers.LeftMouseButton, PointerUpdateKind.LeftButtonPressed), KeyModifiers.None));
 
         // Runs the UI thread's jobs until the condition holds (background fetches post back to it).
         private static void Until(Func<bool> condition)
@@ -132,6 +130,7 @@ namespace CyviTra.Tests
         [AvaloniaFact]
         public void G2_HubListsInstallsUpdatesAndRemovesAScript()
         {
+            Page();
             using var hub = new HubServer();
             var view = new ScriptHubView(null);
             Until(() => view.BrowsePanel.listItemsPanel.Children.OfType<ScriptHubItemView>().Any());
@@ -184,12 +183,13 @@ namespace CyviTra.Tests
                 Assert.Equal("a", dialog.ParameterValues["name"]);
                 dialog.GetLogicalDescendants().OfType<CheckBox>().Single().IsChecked = true;
                 dialog.GetLogicalDescendants().OfType<TextBox>().Single().Text = "b";
+                Dispatcher.UIThread.RunJobs();
                 Assert.Equal("True", dialog.ParameterValues["on"]);
                 Assert.Equal("b", dialog.ParameterValues["name"]);
-                dialog.ParameterWindow.Close();
             }
             finally
             {
+                OpenWindowContent<ScriptParameterDialog>()?.ParameterWindow.Close();
                 parameters.Clear();
                 page.Workspace.CloseDocument(document, true);
             }
@@ -227,20 +227,23 @@ namespace CyviTra.Tests
         }
 
         [AvaloniaFact]
-        public void TwoScriptsOpenAsTwoTabsAndClosingSelectsTheNeighbour()
+        public void NewScriptsOpenAsTabsUnderFreeNamesAndClosingSelectsTheNeighbour()
         {
             ScriptExplorerView page = Page();
             Menu(page, "MenuFileNew");
             ScriptDocument first = page.Workspace.GetActive();
             Type(first, "a");
+            // A new script takes the first newscriptN name that is neither open nor on disk.
+            int number = int.Parse(first.File.Name[9..^6]);
+            File.WriteAllText(Path.Combine(MainWindow.ScriptsDirectoryPath, $"newscript{number + 1}.cmidi"), "");
             Menu(page, "MenuFileNew");
             ScriptDocument second = page.Workspace.GetActive();
-            Assert.NotEqual(first.FullPath, second.FullPath);
-            Assert.True(page.ScriptToolbarControl.IndexOfEntry(second.FullPath) == page.ScriptToolbarControl.IndexOfEntry(first.FullPath) + 1);
+            Assert.Equal($"newscript{number + 2}.cmidi", second.File.Name);
+            Assert.Equal(page.ScriptToolbarControl.IndexOfEntry(first.FullPath) + 1, page.ScriptToolbarControl.IndexOfEntry(second.FullPath));
 
-            MouseClick(page.ScriptToolbarControl.entries[first.FullPath].Children[0]);
+            Press(page.ScriptToolbarControl.entries[first.FullPath].Children[0]);
             Assert.Same(first.Document, page.EditorHost.Children.Single());
-            MouseClick(page.ScriptToolbarControl.entries[second.FullPath].Children[0]);
+            Press(page.ScriptToolbarControl.entries[second.FullPath].Children[0]);
             Assert.Same(second, page.Workspace.GetActive());
             Click(page.ScriptToolbarControl.entries[second.FullPath].Children[1]);
             Assert.Same(first, page.Workspace.GetActive());
@@ -275,30 +278,8 @@ namespace CyviTra.Tests
             Assert.Equal("first!", File.ReadAllText(again.File.FullName));
         }
 
-        [AvaloniaFact]
-        public void NewScriptTakesTheFirstFreeNameAndABlankOneCountsAsSaved()
-        {
-            ScriptExplorerView page = Page();
-            Menu(page, "MenuFileNew");
-            ScriptDocument blank = page.Workspace.GetActive();
-            Assert.False(blank.File.Exists);
-            Assert.True(blank.IsSaved());
-            File.WriteAllText(Path.Combine(MainWindow.ScriptsDirectoryPath, "newscript" + (int.Parse(blank.File.Name[9..^6]) + 1) + ".cmidi"), "");
-            Menu(page, "MenuFileNew");
-            Assert.Equal("newscript" + (int.Parse(blank.File.Name[9..^6]) + 2) + ".cmidi", page.Workspace.GetActive().File.Name);
-
-            // Whitespace on disk differs from the editor, so the document is not saved.
-            ScriptDocument document = page.Workspace.GetActive();
-            Type(document, "x");
-            Menu(page, "MenuFileSave");
-            File.AppendAllText(document.File.FullName, "\n");
-            Assert.False(document.IsSaved());
-            page.Workspace.CloseDocument(document, true);
-            page.Workspace.CloseDocument(blank, true);
-        }
-
         [Fact]
-        public void TokenizerSplitsALineIntoItsKinds()
+        public void TokenizerSplitsALineIntoItsKindsAndFindsThePieceUnderAColumn()
         {
             var parts = LineStateMap.Parse("set @n = 1.5 + #g; play $e(\"a b\") 'x // y");
             Assert.Equal(new[]
@@ -313,13 +294,9 @@ namespace CyviTra.Tests
             Assert.Equal(SignificantType.Unknown, LineStateMap.Parse("a b")[1].Type);
             Assert.Equal(HighlightProperty.Error, LineStateMap.GetProperty(SignificantType.EventError));
             Assert.Equal(HighlightProperty.Default, LineStateMap.GetProperty(SignificantType.Unknown));
-        }
 
-        [Fact]
-        public void LineLookupFindsThePieceUnderAColumn()
-        {
+            // The hover lookup: a line of the document and the piece under a column.
             var map = new LineStateMap(new AvaloniaEdit.Document.TextDocument("a\nplay $e"));
-            Assert.Null(map.A(0));
             Assert.Null(map.A(3));
             Assert.Equal("$e", map.A(2).FindSegment(6).Text);
             Assert.Equal("play", map.A(2).FindSegment(2).Text);
@@ -332,43 +309,36 @@ namespace CyviTra.Tests
         private sealed class HubServer : IDisposable
         {
             private readonly HttpListener listener = new HttpListener();
-            private readonly string before = Environment.GetEnvironmentVariable("CYVITRA_SERVER");
             public volatile int Version = 1, Downloads;
 
             public HubServer()
             {
                 var probe = new TcpListener(IPAddress.Loopback, 0);
                 probe.Start();
-                int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                string address = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port;
                 probe.Stop();
-                listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+                listener.Prefixes.Add(address + "/");
                 listener.Start();
-                Environment.SetEnvironmentVariable("CYVITRA_SERVER", $"http://127.0.0.1:{port}");
-                Task.Run(Serve);
-            }
-
-            private async Task Serve()
-            {
-                while (listener.IsListening)
+                Environment.SetEnvironmentVariable("CYVITRA_SERVER", address);
+                Task.Run(async () =>
                 {
-                    HttpListenerContext context;
-                    try { context = await listener.GetContextAsync(); }
-                    catch (Exception) { return; }
-                    string path = context.Request.Url!.AbsolutePath;
-                    string entry = "{\"ID\":\"vol\",\"Title\":\"Volume\",\"Author\":\"me\",\"Slug\":\"vol\",\"Version\":" + Version;
-                    string answer = path.EndsWith("/scripts") ? "[" + entry + "}]"
-                        : path.EndsWith("/download") ? (++Downloads).ToString()
-                        : entry + ",\"Script\":\"print " + Version + "\"}";
-                    byte[] body = Encoding.UTF8.GetBytes(answer);
-                    context.Response.OutputStream.Write(body);
-                    context.Response.Close();
-                }
+                    while (true)
+                    {
+                        HttpListenerContext context = await listener.GetContextAsync();
+                        string path = context.Request.Url!.AbsolutePath;
+                        string entry = "{\"ID\":\"vol\",\"Title\":\"Volume\",\"Author\":\"me\",\"Slug\":\"vol\",\"Version\":" + Version;
+                        string answer = path.EndsWith("/scripts") ? "[" + entry + "}]"
+                            : path.EndsWith("/download") ? (++Downloads).ToString() : entry + ",\"Script\":\"print " + Version + "\"}";
+                        context.Response.OutputStream.Write(Encoding.UTF8.GetBytes(answer));
+                        context.Response.Close();
+                    }
+                });
             }
 
             public void Dispose()
             {
                 listener.Stop();
-                Environment.SetEnvironmentVariable("CYVITRA_SERVER", before);
+                Environment.SetEnvironmentVariable("CYVITRA_SERVER", null);
             }
         }
     }

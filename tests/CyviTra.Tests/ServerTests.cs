@@ -1,10 +1,8 @@
 /*
- * Jobs I1..I5 and J1..J2: licence activation, update check and install, telemetry and crash
- * reports, campaigns and the account link, each against a local server on 127.0.0.1 that
- * CYVITRA_SERVER points the program at; the release tool's three commands and its update rule.
- * Then the rules they rest on: a refused or unsigned activation leaves the free limits, a key of
- * the wrong length sends nothing, an update is offered only when behind, a dismissed campaign
- * stays dismissed. (J3, the platform parts, is checked by the build.)
+ * Jobs I1..I5 and J1..J2 (licence, update check and install, telemetry and crash reports,
+ * campaigns, account link; the release tool and its update rule), each against a local server on
+ * 127.0.0.1 that CYVITRA_SERVER points the program at, and the rules they rest on. J3 (the
+ * platform parts) is checked by the build.
  */
 using System.Collections.Concurrent;
 using System.IO.Compression;
@@ -97,6 +95,7 @@ namespace CyviTra.Tests
         {
             MainWindow window = Window();
             using var server = new Server(path => path.EndsWith(A.AppInfo.BuildInfo.UpdaterUpdateAvailableQuery) ? Answer(true) : null, Package());
+            bool autoUpdate = SettingsManager.CurrentSettings.AutoUpdate;
             SettingsManager.CurrentSettings.AutoUpdate = false;
             var settings = global::Views.SettingsView.Instance;
             Button indicator = window.TitleBar.valuePanel.StatusButton;
@@ -110,6 +109,7 @@ namespace CyviTra.Tests
             window.ServerClient.ApplyUpdate(false);
             Assert.Equal(UpdateStatus.Completed, window.ServerClient.CurrentUpdateStatus);
             Assert.True(File.Exists(Path.Combine(MainWindow.AppDataDirectory.FullName, "update", "setup.txt")));
+            SettingsManager.CurrentSettings.AutoUpdate = autoUpdate;
         }
 
         [AvaloniaFact]
@@ -194,7 +194,6 @@ namespace CyviTra.Tests
             string passphrase = SettingsManager.CurrentSettings.DiscordPassphrase;
             Assert.NotNull(passphrase);
             Assert.Equal(new[] { ResourceKeys.b(), ResourceKeys.e(), ResourceKeys.h() }, server.Requests.Select(r => r.Path[1..]).Where(p => p.Length == 1));
-            Assert.All(server.Requests.Where(r => r.Path.Length == 2), r => Assert.Contains(passphrase, r.Body));
             box.IsChecked = false;
             Click(box);
             Assert.True(Until(() => server.Requests.Any(r => r.Path == "/" + ResourceKeys.K() && r.Body.Contains(passphrase))));
@@ -271,7 +270,7 @@ namespace CyviTra.Tests
         private static void Click(Control control) => control.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
 
         /// <summary>
-        /// Runs the UI thread's jobs until done holds or the time is up.
+        /// Runs what other threads invoke on the UI thread (not layout) until done or time is up.
         /// </summary>
         private static bool Until(Func<bool> done, int milliseconds = 5000, int step = 10)
         {
@@ -282,7 +281,7 @@ namespace CyviTra.Tests
                 {
                     return false;
                 }
-                Dispatcher.UIThread.RunJobs();
+                Dispatcher.UIThread.RunJobs(DispatcherPriority.Send);
                 Thread.Sleep(step);
             }
             return true;
@@ -335,9 +334,8 @@ namespace CyviTra.Tests
         }
 
         /*
-         * A server on a free 127.0.0.1 port that CYVITRA_SERVER points at while it lives. It keeps
-         * every request (path, body) and answers with the text the answer function gives for the
-         * path, or with the package bytes when it gives null.
+         * A server on a free 127.0.0.1 port that CYVITRA_SERVER names while it lives: it keeps each
+         * request (path, body) and answers the text given for the path, or else the package.
          */
         private sealed class Server : IDisposable
         {

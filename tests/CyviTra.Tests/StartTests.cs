@@ -99,14 +99,18 @@ namespace CyviTra.Tests
             Assert.Equal(WindowState.Maximized, window.WindowState);
             Click("windowsThirdButton");
             Assert.Equal(WindowState.Normal, window.WindowState);
+            // Closing is held back: closing the main window ends the program.
             bool closing = false;
-            window.Closing += (s, e) => { closing = true; e.Cancel = true; };
+            EventHandler<WindowClosingEventArgs> hold = (s, e) => { closing = true; e.Cancel = true; };
+            window.Closing += hold;
             Click("windowsFirstButton");
+            window.Closing -= hold;
             Assert.True(closing);
             // Minimised, the window hides to the tray (the default setting).
             Click("windowsSecondButton");
             Assert.Equal(WindowState.Minimized, window.WindowState);
             Assert.False(window.IsVisible);
+            window.ShowAndActivate();
         }
 
         [AvaloniaFact]

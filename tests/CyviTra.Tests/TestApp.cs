@@ -31,13 +31,13 @@ namespace CyviTra.Tests
         }
 
         /// <summary>
-        /// As Program.Main, with no start argument: the settings are loaded before the application is built.
+        /// As Program.Main, with no start argument and with the Inter font: the settings are loaded before the application is built.
         /// </summary>
         public static AppBuilder BuildAvaloniaApp()
         {
             Program.Args = Array.Empty<string>();
             SettingsManager.Initialize();
-            return AppBuilder.Configure<MainApp>().UseHeadless(new AvaloniaHeadlessPlatformOptions());
+            return AppBuilder.Configure<MainApp>().UseSkia().WithInterFont().UseHeadless(new AvaloniaHeadlessPlatformOptions { UseHeadlessDrawing = false });
         }
     }
 }

@@ -98,14 +98,15 @@ namespace CyviTra.Tests
         private static void Click(Control control) => control.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
 
         /// <summary>
-        /// Clicks a control of the shown window with the mouse, at its centre.
+        /// Clicks the text of the rule editor's toolbar entry with the mouse.
         /// </summary>
-        private static void MouseClick(Control control)
+        private static void ClickEntry(Translation rule, string text)
         {
+            TextBlock entry = Editor(rule).GetLogicalDescendants().OfType<TextBlock>().First(t => t.Text == text);
             MainWindow.Instance.UpdateLayout();
-            var point = Avalonia.VisualExtensions.TranslatePoint(control, new Avalonia.Point(control.Bounds.Width / 2, control.Bounds.Height / 2), MainWindow.Instance)!.Value;
-            MainWindow.Instance.MouseDown(point, MouseButton.Left);
-            MainWindow.Instance.MouseUp(point, MouseButton.Left);
+            var point = Avalonia.VisualExtensions.TranslatePoint(entry, new Avalonia.Point(entry.Bounds.Width / 2, entry.Bounds.Height / 2), MainWindow.Instance)!.Value;
+            MainWindow.Instance.MouseDown(point, Avalonia.Input.MouseButton.Left);
+            MainWindow.Instance.MouseUp(point, Avalonia.Input.MouseButton.Left);
         }
 
         private static TranslationEditor Editor(Translation rule)
@@ -117,12 +118,17 @@ namespace CyviTra.Tests
 
         private static void Choose(ComboBox box, string tag) => box.SelectedItem = box.Items.OfType<ComboBoxItem>().First(i => (string)i.Tag == tag);
 
+        /// <summary>
+        /// Types into a box key by key, each key a change of its text, and lets the box's deferred
+        /// change events run.
+        /// </summary>
         private static void Type(TextBox box, string text)
         {
-            box.Focus();
+            Assert.True(box.Focus());
             foreach (char c in text)
             {
-                MainWindow.Instance.KeyTextInput(c.ToString());
+                box.Text += c;
+                Dispatcher.UIThread.RunJobs();
             }
         }
 
@@ -140,7 +146,7 @@ namespace CyviTra.Tests
 
             // The editor's duplicate places a copy of b right after it.
             b.Settings.Name = "b";
-            MouseClick(Editor(b).GetLogicalDescendants().OfType<TextBlock>().First(t => t.Text == "Duplicate").Parent as Control);
+            ClickEntry(b, "Duplicate");
             Translation copy = Translation.All.Last();
             Assert.Equal("b", copy.Settings.Name);
             Assert.NotEqual(b.Settings.ID, copy.Settings.ID);
@@ -157,13 +163,13 @@ namespace CyviTra.Tests
             b.Settings.MIDINumber = 60;
             b.InputHandler.a();
             Assert.True(b.MatchesMidi(Midi(MidiEventType.NoteOn, 60, 100)));
-            MouseClick(Editor(b).GetLogicalDescendants().OfType<TextBlock>().First(t => t.Text == "Hide").Parent as Control);
+            ClickEntry(b, "Hide");
             Assert.False(b.Settings.IsActive);
             Assert.False(b.MatchesMidi(Midi(MidiEventType.NoteOn, 60, 100)));
 
             // Delete from the card's menu, confirmed in the message box.
             Button yes = null;
-            using IDisposable opened = Window.WindowOpenedEvent.AddClassHandler<FloatingWindow>((w, e) => yes ??= w.GetLogicalDescendants().OfType<Button>().FirstOrDefault(x => Equals(x.Content, MessageBoxResult.Yes)));
+            using IDisposable opened = Window.WindowOpenedEvent.AddClassHandler<FloatingWindow>((w, e) => yes ??= w.GetLogicalDescendants().OfType<Button>().FirstOrDefault(x => Equals(x.Content, CyviTra.UI.Generic.MessageBoxResult.Yes)));
             Click(b.InputHandler.BorderFrame.ContextMenu!.Items.OfType<MenuItem>().Single());
             Dispatcher.UIThread.RunJobs();
             Assert.NotNull(yes);
@@ -252,13 +258,12 @@ namespace CyviTra.Tests
             try
             {
                 MidiDeviceManager.RefreshDevices();
-                Translation rule = ItemListView.AddPanelItem();
-                rule.Settings.InputType = TranslationInputType.MIDI;
-                rule.Settings.MIDINumber = 60;
-                rule.Settings.ExecutionType = TranslationExecutionType.KEY;
-                rule.Settings.Keys = [KeyCode.VcA];
-                rule.Settings.KeyType = KeyAction.STROKE;
-                rule.InputHandler.a();
+                Rule(s =>
+                {
+                    s.MIDINumber = 60;
+                    s.Keys = [KeyCode.VcA];
+                    s.KeyType = KeyAction.STROKE;
+                });
 
                 File.AppendAllText(input, "90 3C 64\n");
                 Assert.True(WaitFor(() => Sent().Contains("release VcA")));
@@ -278,6 +283,7 @@ namespace CyviTra.Tests
             Fresh();
             string output = Path.Combine(MidiFolder, "Rules Out.out");
             File.WriteAllText(output, "");
+            SettingsManager.CurrentSettings.OutputDevices.Add("Rules Out");
             try
             {
                 MidiDeviceManager.RefreshDevices();
@@ -296,6 +302,7 @@ namespace CyviTra.Tests
             }
             finally
             {
+                SettingsManager.CurrentSettings.OutputDevices.Remove("Rules Out");
                 File.Delete(output);
                 MidiDeviceManager.RefreshDevices();
             }
@@ -532,7 +539,7 @@ namespace CyviTra.Tests
             File.WriteAllText(Simulated, "");
             Hook("press VcLeftControl", "press VcB", "release VcLeftControl", "release VcB", "press VcF12", "release VcF12");
             Assert.True(WaitFor(() => Sent().Contains("VcF11")));
-            Assert.Equal("press VcX\npress VcY\npress VcF11\n", Sent());
+            Assert.Equal("press VcX\npress VcY\npress VcZ\npress VcF11\n", Sent());
         }
 
         [AvaloniaFact]

@@ -135,6 +135,8 @@ namespace Views
       }
       var nameScope = this.FindNameScope();
       this.OnlyWhenRunningBox = nameScope?.Find<TextBox>(wa.ResourceKeys.Hh()) as TextBox;
+      // Attached here, as markup cannot tell the two handlers named A apart and binds the other.
+      this.OnlyWhenRunningBox.TextChanged += this.A;
       this.OnlyWhenFocussingBox = nameScope?.Find<TextBox>(wa.ResourceKeys.HI()) as TextBox;
       this.NotWhenRunningBox = nameScope?.Find<TextBox>(wa.ResourceKeys.Hi()) as TextBox;
       this.CooldownBox = nameScope?.Find<NumericSpinner>(wa.ResourceKeys.HJ()) as NumericSpinner;

@@ -199,6 +199,8 @@ namespace Views
       this.HoldPanel = nameScope?.Find<Grid>(wa.ResourceKeys.HN()) as Grid;
       this.HoldDurationLabel = nameScope?.Find<TextBlock>(wa.ResourceKeys.Hn()) as TextBlock;
       this.ReleaseModeBox = nameScope?.Find<ComboBox>(wa.ResourceKeys.HO()) as ComboBox;
+      // Attached here, as markup cannot tell the two handlers named A apart and binds the other.
+      this.ReleaseModeBox.SelectionChanged += this.A;
       this.DurationPanel = nameScope?.Find<Grid>(wa.ResourceKeys.Ho()) as Grid;
       this.DurationBox = nameScope?.Find<NumericSpinner>(wa.ResourceKeys.HP()) as NumericSpinner;
     }

@@ -148,6 +148,8 @@ namespace Views
       var nameScope = this.FindNameScope();
       this.InputKeysPanel = nameScope?.Find<Grid>(wa.ResourceKeys.HV()) as Grid;
       this.InputTypeBox = nameScope?.Find<ComboBox>(wa.ResourceKeys.Hv()) as ComboBox;
+      // Attached here, as markup cannot tell the two handlers named A apart and binds the other.
+      this.InputTypeBox.SelectionChanged += this.A;
       this.KeyTypePanel = nameScope?.Find<Grid>(wa.ResourceKeys.HW()) as Grid;
       this.InputKeysBox = nameScope?.Find<KeyBindingEditor>(wa.ResourceKeys.Hw()) as KeyBindingEditor;
       this.ExactMatchPanel = nameScope?.Find<Grid>(wa.ResourceKeys.HX()) as Grid;

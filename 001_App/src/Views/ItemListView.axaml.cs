@@ -132,7 +132,10 @@ public partial class ItemListView : UserControl
         {
             column = new(id, related);
             // The new translation is moved to the slot directly after the related one, e.g.
-            // related index 4 gives index 5.
+            // related index 4 gives index 5. The copy took the related one's index along with its
+            // settings; it starts ahead of every entry instead, as a dropped entry does
+            // (PanelManager.SetFolder), so the move leaves no two entries on one index.
+            column.Settings.PanelIndex = int.MinValue;
             PanelManager.MovePanel(column, (related.Settings.PanelIndex + 1));
         }
 

@@ -137,7 +137,9 @@ public class HighlightTheme
 		ContractResolver = new DefaultContractResolver {
 			NamingStrategy = new SnakeCaseNamingStrategy()
 		},
-		ObjectCreationHandling = ObjectCreationHandling.Replace
+		ObjectCreationHandling = ObjectCreationHandling.Replace,
+		// Colours are written as text, the form TryParse and the settings file read back.
+		Converters = { new NullableColorJsonConverter() }
 	};
 
 	/// <summary>
