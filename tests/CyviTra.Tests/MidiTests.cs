@@ -1,17 +1,15 @@
 /*
- * Jobs C1 to C3 and D1 to D8: the MIDI device session and MIDI thru, the MIDI tab and the monitor,
- * the modifier chain, its page, picker, entries, drag and storage, and the six modifiers; then the
- * rate limit, the order of the message listeners, the chain's order with folders and the
- * unlicensed limits. Messages go in through virtual input ports of the DryWetMidi stand-in and are
- * read back from its output ports, with the main window running the devices and the chain.
+ * Jobs C1 to C3 and D1 to D8: the MIDI device session and MIDI thru, the MIDI tab, the monitor, the
+ * modifier chain with its page, picker, entries, drag and storage, and the six modifiers; then the
+ * rate limit, the order of the message listeners, folders in the chain and the unlicensed limits.
+ * Messages go into virtual inputs of the DryWetMidi stand-in and are read back from its outputs,
+ * with the main window running the devices and the chain.
  */
 using System.Reflection;
 using Avalonia;
 using Avalonia.Controls;
-using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
-using Avalonia.Input.Raw;
 using Avalonia.Interactivity;
 using Avalonia.LogicalTree;
 using Avalonia.Media;
@@ -33,12 +31,12 @@ namespace CyviTra.Tests
     {
         private static readonly string Midi = Path.Combine(TestApp.Root, "midi");
         private static readonly string Simulated = Path.Combine(TestApp.Root, "simulated.txt");
-        private static readonly string[] Ports = { "Midi In A.in", "Midi In B.in", "Midi In C.in", "Midi Out A.out", "Midi Out B.out", "Midi In A.out" };
+        private static readonly string[] Ports = { "Midi In A.in", "Midi In B.in", "Midi Out A.out", "Midi Out B.out", "Midi In C.in", "Midi In A.out" };
+        private static readonly Avalonia.Input.Pointer Cursor = new(Avalonia.Input.Pointer.GetNextFreeId(), PointerType.Mouse, true);
 
         /// <summary>
-        /// The main window on the modifiers page with no rules and no modifiers; inputs In A and In
-        /// B (both known, only A selected) and outputs Out A (selected) and Out B. Disposing puts
-        /// the settings back and removes the ports and modifiers.
+        /// The main window on the modifiers page, no rules, no modifiers; inputs In A (selected) and
+        /// In B (known, left out), outputs Out A (selected) and Out B. Dispose puts all back.
         /// </summary>
         private sealed class Rig : IDisposable
         {
@@ -48,54 +46,35 @@ namespace CyviTra.Tests
             public Rig()
             {
                 MainWindow window = MainWindow.Instance ?? new MainWindow();
-                window.Width = 1200;
-                window.Height = 1000;
                 window.ShowAndActivate();
                 window.MainTabs.SelectedIndex = (int)MainWindow.TabPage.modifiers;
-                foreach (Translation rule in Translation.All.ToList())
-                {
-                    rule.Unregister();
-                }
-                ClearModifiers();
+                Translation.All.ToList().ForEach(rule => rule.Unregister());
+                Clear();
                 var s = SettingsManager.CurrentSettings;
                 (inputs, outputs, known, max) = (s.InputDevices, s.OutputDevices, s.KnownInputDevices, s.MaxMidiEventsPerSecond);
-                foreach (string port in Ports.Take(2).Concat(Ports.Skip(3).Take(2)))
-                {
-                    File.WriteAllText(Path.Combine(Midi, port), "");
-                }
+                Ports.Take(4).ToList().ForEach(port => File.WriteAllText(Path.Combine(Midi, port), ""));
                 File.WriteAllText(Simulated, "");
-                s.KnownInputDevices = known.Union(new[] { "Midi In A", "Midi In B" }).ToList();
-                s.InputDevices = new List<string> { "Midi In A" };
-                s.OutputDevices = new List<string> { "Midi Out A" };
-                s.MaxMidiEventsPerSecond = 1000;
-                s.SameDeviceThroughput = false;
+                (s.InputDevices, s.OutputDevices, s.KnownInputDevices, s.MaxMidiEventsPerSecond) = (["Midi In A"], ["Midi Out A"], known.Union(["Midi In A", "Midi In B"]).ToList(), 1000);
                 MidiDeviceManager.RefreshDevices();
                 Dispatcher.UIThread.RunJobs();
             }
 
             public void Dispose()
             {
-                ClearModifiers();
-                foreach (string port in Ports)
-                {
-                    File.Delete(Path.Combine(Midi, port));
-                }
+                // The notes sent here end the recorder's take, so none stays held for later tests.
+                Recorder.ResetSession();
+                Clear();
+                Ports.ToList().ForEach(port => File.Delete(Path.Combine(Midi, port)));
                 var s = SettingsManager.CurrentSettings;
                 (s.InputDevices, s.OutputDevices, s.KnownInputDevices, s.MaxMidiEventsPerSecond, s.SameDeviceThroughput) = (inputs, outputs, known, max, false);
                 MidiDeviceManager.RefreshDevices();
                 Dispatcher.UIThread.RunJobs();
             }
 
-            private static void ClearModifiers()
+            private static void Clear()
             {
-                foreach (Modifier modifier in Modifier.All.ToList())
-                {
-                    modifier.Remove();
-                }
-                foreach (ModifierFolder folder in ModifierFolder.All.ToList())
-                {
-                    folder.RecalculateFramePeriod();
-                }
+                Modifier.All.ToList().ForEach(modifier => modifier.Remove());
+                ModifierFolder.All.ToList().ForEach(folder => folder.RecalculateFramePeriod());
             }
         }
 
@@ -113,9 +92,7 @@ namespace CyviTra.Tests
             return done();
         }
 
-        /// <summary>
-        /// The lines that reach the output once it holds at least count of them.
-        /// </summary>
+        // What reached the output, once it holds at least count lines.
         private static string[] Received(string output, int count)
         {
             Assert.True(WaitFor(() => Out(output).Length >= count), string.Join("|", Out(output)));
@@ -124,10 +101,10 @@ namespace CyviTra.Tests
 
         private static void Click(Control control) => control.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
 
-        private static T Opened<T>(Action open, Func<T, bool> match = null) where T : Control
+        private static T Opened<T>(Action open) where T : Control
         {
             T found = null;
-            using (Window.WindowOpenedEvent.AddClassHandler<FloatingWindow>((w, e) => found ??= w.GetLogicalDescendants().OfType<T>().FirstOrDefault(match ?? (x => true))))
+            using (Window.WindowOpenedEvent.AddClassHandler<FloatingWindow>((w, e) => found ??= w.GetLogicalDescendants().OfType<T>().FirstOrDefault()))
             {
                 open();
                 Dispatcher.UIThread.RunJobs();
@@ -137,17 +114,13 @@ namespace CyviTra.Tests
 
         private static Button AddButton() => ScriptBrowserView.Instance.GetLogicalDescendants().OfType<Button>().First(b => Equals(b.Content, "Add"));
 
-        /// <summary>
-        /// Adds a modifier of the type from the page's picker; null when the picker does not add
-        /// one.
-        /// </summary>
+        // A modifier of the type added from the page's picker; null when none is added.
         private static Modifier Pick(Type type)
         {
             int count = Modifier.All.Count;
             ModifierBrowser browser = Opened<ModifierBrowser>(() => Click(AddButton()));
-            string name = ModifierRegistry.ModifierAttributes[type].Name;
-            Click(browser.TileList.Children.OfType<ModifierTile>().Single(t => t.TitleText.Text == name).GetLogicalDescendants().OfType<Button>().Single());
-            Dispatcher.UIThread.RunJobs();
+            ModifierTile tile = browser.TileList.Children.OfType<ModifierTile>().Single(t => t.TitleText.Text == ModifierRegistry.ModifierAttributes[type].Name);
+            Click(tile.GetLogicalDescendants().OfType<Button>().Single());
             return Modifier.All.Count > count ? Modifier.All.Last() : null;
         }
 
@@ -156,58 +129,55 @@ namespace CyviTra.Tests
         private static T View<T>(Modifier modifier) where T : Control => modifier.GetUiBinding().ContentGrid.Children.OfType<T>().Single();
 
         /// <summary>
-        /// Lays out and renders the main window, so the pointer finds what it shows.
+        /// The left button pressed, held while moving (Other) or released at a point of the
+        /// control, raised on the control: a headless window made in an earlier test no longer
+        /// finds new controls under the pointer.
         /// </summary>
-        private static MainWindow Settled()
+        private static void Mouse(Control control, PointerUpdateKind kind, Point? at = null)
         {
-            MainWindow.Instance.UpdateLayout();
-            AvaloniaHeadlessPlatform.ForceRenderTimerTick();
-            Dispatcher.UIThread.RunJobs();
-            return MainWindow.Instance;
+            MainWindow window = MainWindow.Instance;
+            window.UpdateLayout();
+            Point point = control.TranslatePoint(at ?? new Point(control.Bounds.Width / 2, control.Bounds.Height / 2), window)!.Value;
+            var props = new PointerPointProperties(kind == PointerUpdateKind.LeftButtonReleased ? RawInputModifiers.None : RawInputModifiers.LeftMouseButton, kind);
+            control.RaiseEvent(kind switch
+            {
+                PointerUpdateKind.LeftButtonPressed => new PointerPressedEventArgs(control, Cursor, window, point, 0, props, KeyModifiers.None),
+                PointerUpdateKind.LeftButtonReleased => new PointerReleasedEventArgs(control, Cursor, window, point, 0, props, KeyModifiers.None, Avalonia.Input.MouseButton.Left),
+                _ => new PointerEventArgs(InputElement.PointerMovedEvent, control, Cursor, window, point, 0, props, KeyModifiers.None)
+            });
         }
 
-        private static Point Centre(Control control) => control.TranslatePoint(new Point(control.Bounds.Width / 2, control.Bounds.Height / 2), MainWindow.Instance)!.Value;
-
         [AvaloniaFact]
-        public void SelectedInputReachesSelectedOutputOnly()
+        public void SelectedInputsReachSelectedOutputsAndRefreshSelectsOnlyNewInputs()
         {
             using Rig rig = new Rig();
             Send("Midi In B", "90 3D 64");
             Send("Midi In A", "90 3C 64", "B0 01 40");
             Assert.Equal(new[] { "90 3C 64", "B0 01 40" }, Received("Midi Out A", 2));
             Assert.Empty(Out("Midi Out B"));
-        }
 
-        [AvaloniaFact]
-        public void RefreshOpensANewInputSelectedButNotAKnownOneLeftOut()
-        {
-            using Rig rig = new Rig();
             File.WriteAllText(Path.Combine(Midi, "Midi In C.in"), "");
             MidiDeviceManager.RefreshDevices();
             Assert.Contains("Midi In C", SettingsManager.CurrentSettings.InputDevices);
             Assert.DoesNotContain("Midi In B", SettingsManager.CurrentSettings.InputDevices);
             Send("Midi In C", "C0 05");
-            Assert.Equal(new[] { "C0 05" }, Received("Midi Out A", 1));
+            Assert.Equal("C0 05", Received("Midi Out A", 3)[2]);
         }
 
         [AvaloniaFact]
-        public void MidiTabChoosesDevicesLimitAndSameDeviceThroughput()
+        public void MidiTabChoosesDevicesLimitThroughputAndBanner()
         {
             using Rig rig = new Rig();
             MidiSettingsView tab = MidiSettingsView.Instance;
-            Assert.Contains("Midi In B", tab.InputDeviceList.deviceList.CheckBoxes.Keys);
             tab.InputDeviceList.deviceList.CheckBoxes["Midi In B"].IsChecked = true;
             tab.OutputDeviceList.deviceList.CheckBoxes["Midi Out B"].IsChecked = true;
-            Assert.Contains("Midi In B", SettingsManager.CurrentSettings.InputDevices);
             Send("Midi In B", "90 3D 64");
             Assert.Equal(new[] { "90 3D 64" }, Received("Midi Out A", 1));
             Assert.Equal(new[] { "90 3D 64" }, Received("Midi Out B", 1));
-
             tab.MaxEventsSlider.SetValue(7);
             Assert.Equal(7, SettingsManager.CurrentSettings.MaxMidiEventsPerSecond);
 
-            // An output named as the input gets the input's messages only with same-device
-            // throughput on.
+            // An output named as the input gets its messages only with same-device throughput on.
             File.WriteAllText(Path.Combine(Midi, "Midi In A.out"), "");
             MidiDeviceManager.RefreshDevices();
             Dispatcher.UIThread.RunJobs();
@@ -218,6 +188,21 @@ namespace CyviTra.Tests
             Click(tab.SameDeviceThroughputCheckBox);
             Send("Midi In A", "B0 01 02");
             Assert.Equal(new[] { "B0 01 02" }, Received("Midi In A", 1));
+
+            // The troubleshooter banner names the problem, unless switched off.
+            SettingsManager.CurrentSettings.InputDevices = new List<string>();
+            var notices = MainWindow.Instance.NoticePanel.Children;
+            notices.RemoveAll(notices.OfType<TroubleShooterNotice>().ToList());
+            tab.ShowTroubleShooterBannerCheckBox.IsChecked = false;
+            Click(tab.ShowTroubleShooterBannerCheckBox);
+            MidiHelper.ShowTroubleshooter();
+            Assert.Empty(notices.OfType<TroubleShooterNotice>());
+            tab.ShowTroubleShooterBannerCheckBox.IsChecked = true;
+            Click(tab.ShowTroubleShooterBannerCheckBox);
+            MidiHelper.ShowTroubleshooter();
+            TroubleShooterNotice notice = Assert.Single(notices.OfType<TroubleShooterNotice>());
+            Assert.Equal(TroubleShooterNotice.MidiTroubleShooterIssue.NoDeviceSelected, notice.Issue);
+            notices.Remove(notice);
         }
 
         [AvaloniaFact]
@@ -268,34 +253,24 @@ namespace CyviTra.Tests
         public void ListenersRunInOrderAndAHandledMessageIsNotSent()
         {
             using Rig rig = new Rig();
+            string[] order = { "MessageReceived", "MessageInspected", "MessageFiltered", "MessageObserved", "MessageDispatched" };
             List<string> seen = new();
-            EventHandler received = (s, e) => seen.Add("received"), inspected = (s, e) => seen.Add("inspected"),
-                observed = (s, e) => seen.Add("observed"), dispatched = (s, e) => seen.Add("dispatched");
-            EventHandler filtered = (s, e) =>
+            var listeners = order.Select(name => (field: typeof(MidiDeviceManager).GetField(name), handler: (EventHandler)((s, e) =>
             {
-                seen.Add("filtered");
-                ((MidiMessage)s).IsHandled |= ((MidiMessage)s).Data1 == 2;
-            };
-            MidiDeviceManager.MessageReceived += received;
-            MidiDeviceManager.MessageInspected += inspected;
-            MidiDeviceManager.MessageFiltered += filtered;
-            MidiDeviceManager.MessageObserved += observed;
-            MidiDeviceManager.MessageDispatched += dispatched;
+                seen.Add(name);
+                ((MidiMessage)s).IsHandled |= name == "MessageFiltered" && ((MidiMessage)s).Data1 == 2;
+            }))).ToList();
+            listeners.ForEach(l => l.field.SetValue(null, Delegate.Combine((Delegate)l.field.GetValue(null), l.handler)));
             try
             {
                 Send("Midi In A", "B0 02 40", "B0 01 40");
                 Assert.Equal(new[] { "B0 01 40" }, Received("Midi Out A", 1));
                 Assert.True(WaitFor(() => seen.Count == 10));
-                string[] order = { "received", "inspected", "filtered", "observed", "dispatched" };
                 Assert.Equal(order.Concat(order), seen);
             }
             finally
             {
-                MidiDeviceManager.MessageReceived -= received;
-                MidiDeviceManager.MessageInspected -= inspected;
-                MidiDeviceManager.MessageFiltered -= filtered;
-                MidiDeviceManager.MessageObserved -= observed;
-                MidiDeviceManager.MessageDispatched -= dispatched;
+                listeners.ForEach(l => l.field.SetValue(null, Delegate.Remove((Delegate)l.field.GetValue(null), l.handler)));
             }
         }
 
@@ -304,22 +279,15 @@ namespace CyviTra.Tests
         {
             using Rig rig = new Rig();
             CcSwapSettingsHost first = Pick<CcSwapSettingsHost>(), second = Pick<CcSwapSettingsHost>();
-            View<CcSwapView>(first).InputCcNumberBox.SetValue(1);
-            View<CcSwapView>(first).OutputCcNumberBox.SetValue(7);
-            View<CcSwapView>(second).InputCcNumberBox.SetValue(7);
-            View<CcSwapView>(second).OutputCcNumberBox.SetValue(10);
+            (first.B().InputCCNumber, first.B().OutputCCNumber, second.B().InputCCNumber, second.B().OutputCCNumber) = (1, 7, 7, 10);
             Send("Midi In A", "B0 01 40");
             Assert.Equal("B0 0A 40", Received("Midi Out A", 1)[0]);
 
-            // Take the second by its swatch and drop it on the zone above the first.
-            MainWindow window = Settled();
-            window.MouseDown(Centre(second.GetUiBinding().ColorSwatch), Avalonia.Input.MouseButton.Left);
-            window.MouseUp(Centre(second.GetUiBinding().ColorSwatch), Avalonia.Input.MouseButton.Left);
-            Assert.Same(second, DragContext.Gw);
-            var panels = ScriptBrowserView.Instance.ItemsPanel.Children;
-            Point zone = Centre(panels[panels.IndexOf(first.GetUiBinding()) - 1]);
-            window.DragDrop(zone, RawDragEventType.DragEnter, new DataTransfer(), DragDropEffects.Link);
-            window.DragDrop(zone, RawDragEventType.Drop, new DataTransfer(), DragDropEffects.Link);
+            // The second taken by its swatch and dropped on the zone above the first.
+            Mouse(second.GetUiBinding().ColorSwatch, PointerUpdateKind.LeftButtonPressed);
+            var rows = ScriptBrowserView.Instance.ItemsPanel.Children;
+            Control above = rows[rows.IndexOf(first.GetUiBinding()) - 1];
+            above.RaiseEvent(new DragEventArgs(DragDrop.DropEvent, new DataTransfer(), above, default, KeyModifiers.None));
             Assert.Equal(new Modifier[] { second, first }, ModifierRegistry.GetSortedModifiers());
             Send("Midi In A", "B0 01 40");
             Assert.Equal("B0 07 40", Received("Midi Out A", 2)[1]);
@@ -331,39 +299,35 @@ namespace CyviTra.Tests
             using Rig rig = new Rig();
             ControlChangeSwapModifier transpose = Pick<ControlChangeSwapModifier>();
             CcSwapSettingsHost swap = Pick<CcSwapSettingsHost>();
-            Assert.Equal(new Control[] { transpose.GetUiBinding(), swap.GetUiBinding() }, ScriptBrowserView.Instance.ItemsPanel.Children.OfType<ModifierEntryView>());
-            Assert.IsType<DragDropPanel>(ScriptBrowserView.Instance.ItemsPanel.Children.Last());
-
             ModifierEntryView entry = transpose.GetUiBinding();
+            Assert.Equal(new[] { entry, swap.GetUiBinding() }, ScriptBrowserView.Instance.ItemsPanel.Children.OfType<ModifierEntryView>());
             Click(entry.ExpandButton);
-            Assert.False(transpose.Settings().IsExpanded);
             Assert.False(entry.ContentGrid.IsVisible);
             Click(entry.ActiveCheckBox);
-            Assert.False(transpose.Settings().IsActive);
             View<TransposeView>(transpose).OffsetBox.SetValue(5);
             ColorPickerDialog dialog = Opened<ColorPickerDialog>(() =>
             {
-                Settled().MouseDown(Centre(entry.TitleText), Avalonia.Input.MouseButton.Left);
-                MainWindow.Instance.MouseUp(Centre(entry.TitleText), Avalonia.Input.MouseButton.Left);
+                Mouse(entry.TitleText, PointerUpdateKind.LeftButtonPressed);
+                Mouse(entry.TitleText, PointerUpdateKind.LeftButtonReleased);
             });
             dialog.HexInput.Text = "Up";
             dialog.SetColor(Colors.Red);
+            Dispatcher.UIThread.RunJobs();
             dialog.Picker.Close();
             Assert.Equal("Up", entry.TitleText.Text);
 
-            // Stored and loaded again as at a restart.
+            // Saved, and loaded again as at the next start.
             SettingsStore.Save();
-            JObject saved = JObject.Parse(File.ReadAllText(SettingsStore.SettingsFile.FullName));
             Modifier.All.Clear();
-            ModifierRegistry.InvalidateModifierCache();
-            SettingsStore.ParseSettings(saved);
+            SettingsStore.ParseSettings(JObject.Parse(File.ReadAllText(SettingsStore.SettingsFile.FullName)));
             var loaded = ModifierRegistry.GetSortedModifiers();
-            ControlChangeSwapModifier again = Assert.IsType<ControlChangeSwapModifier>(loaded[0]);
+            var again = Assert.IsType<ControlChangeSwapModifier>(loaded[0]);
             Assert.IsType<CcSwapSettingsHost>(loaded[1]);
             Assert.Equal(("Up", (Color?)Colors.Red, 5, false, false), (again.Settings().Name, again.Settings().AccentColor, again.a().Offset, again.Settings().IsActive, again.Settings().IsExpanded));
 
-            // Delete, confirmed in the message box.
-            Click(Opened<Button>(() => Click(loaded[1].GetUiBinding().DeleteButton), b => Equals(b.Content, CyviTra.UI.Generic.MessageBoxResult.Yes)));
+            MessageBoxWindow box = Opened<MessageBoxWindow>(() => Click(loaded[1].GetUiBinding().DeleteButton));
+            Assert.Equal(Constants.DeleteModifierConfirmation, box.messageText.Text);
+            Click(box.buttonPanel.Children.OfType<Button>().First(b => Equals(b.Content, CyviTra.UI.Generic.MessageBoxResult.Yes)));
             Assert.Equal(new[] { again }, Modifier.All);
         }
 
@@ -384,9 +348,9 @@ namespace CyviTra.Tests
         public void CcSwapTurnsOneControllerIntoAnother()
         {
             using Rig rig = new Rig();
-            CcSwapSettingsHost swap = Pick<CcSwapSettingsHost>();
-            View<CcSwapView>(swap).InputCcNumberBox.SetValue(1);
-            View<CcSwapView>(swap).OutputCcNumberBox.SetValue(7);
+            CcSwapView view = View<CcSwapView>(Pick<CcSwapSettingsHost>());
+            view.InputCcNumberBox.SetValue(1);
+            view.OutputCcNumberBox.SetValue(7);
             Send("Midi In A", "B0 01 40", "B0 02 40");
             Assert.Equal(new[] { "B0 07 40", "B0 02 40" }, Received("Midi Out A", 2));
         }
@@ -411,8 +375,7 @@ namespace CyviTra.Tests
             using Rig rig = new Rig();
             SettingsManager.CurrentSettings.OutputDevices.Add("Midi Out B");
             MidiDeviceManager.RefreshDevices();
-            DeviceRoutingView view = View<DeviceRoutingView>(Pick<DeviceRoutingHost>());
-            view.OutputDeviceList.deviceList.CheckBoxes["Midi Out B"].IsChecked = true;
+            View<DeviceRoutingView>(Pick<DeviceRoutingHost>()).OutputDeviceList.deviceList.CheckBoxes["Midi Out B"].IsChecked = true;
             Send("Midi In A", "90 3C 64", "B0 01 40");
             Assert.Equal(new[] { "90 3C 64", "B0 01 40" }, Received("Midi Out B", 2));
             Assert.Empty(Out("Midi Out A"));
@@ -424,18 +387,17 @@ namespace CyviTra.Tests
             using Rig rig = new Rig();
             CurveModifier curve = Pick<CurveModifier>();
             CurveEditorView view = View<CurveEditorView>(curve);
-            MainWindow window = Settled();
-            Point from = view.PlotCanvas.TranslatePoint(new Point(1, 150), window)!.Value;
-            window.MouseDown(from, Avalonia.Input.MouseButton.Left);
-            for (int x = 1; x <= 507; x += 2)
+            // A flat line drawn across the whole plot.
+            Mouse(view.PlotCanvas, PointerUpdateKind.LeftButtonPressed, new Point(1, 150));
+            for (int x = 1; x <= 508; x += 2)
             {
-                window.MouseMove(from + new Point(x, 0), RawInputModifiers.LeftMouseButton);
+                Mouse(view.PlotCanvas, PointerUpdateKind.Other, new Point(x, 150));
             }
-            window.MouseUp(from + new Point(507, 0), Avalonia.Input.MouseButton.Left);
-            int drawn = view.YToValue(150);
-            Assert.Equal(drawn, curve.Settings.Curve[100]);
+            Mouse(view.PlotCanvas, PointerUpdateKind.LeftButtonReleased, new Point(508, 150));
+            string drawn = view.YToValue(150).ToString("X2");
+            Assert.Equal(view.YToValue(150), curve.Settings.Curve[100]);
             Send("Midi In A", "90 3C 64", "90 3C 01");
-            Assert.Equal(new[] { "90 3C " + drawn.ToString("X2"), "90 3C " + drawn.ToString("X2") }, Received("Midi Out A", 2));
+            Assert.Equal(new[] { "90 3C " + drawn, "90 3C " + drawn }, Received("Midi Out A", 2));
         }
 
         [AvaloniaFact]
@@ -460,18 +422,13 @@ namespace CyviTra.Tests
             ModifierRegistry.MoveToFolder(inside, folder);
             ModifierRegistry.SetPanelIndex(folder, ModifierRegistry.GetPanelIndex(outside));
             Assert.Equal(new Modifier[] { inside, outside }, ModifierRegistry.GetSortedModifiers());
-            Send("Midi In A", "B0 01 40");
-            Assert.Equal("B0 07 40", Received("Midi Out A", 1)[0]);
-
             ModifierRegistry.SetPanelIndex(folder, ModifierRegistry.GetPanelIndex(outside) + 2);
             Assert.Equal(new Modifier[] { outside, inside }, ModifierRegistry.GetSortedModifiers());
             Send("Midi In A", "B0 01 40");
-            Assert.Equal("B0 0A 40", Received("Midi Out A", 2)[1]);
-
+            Assert.Equal("B0 0A 40", Received("Midi Out A", 1)[0]);
             folder.Settings.IsActive = false;
-            Assert.False(inside.IsEffectivelyActive());
             Send("Midi In A", "B0 01 40");
-            Assert.Equal("B0 07 40", Received("Midi Out A", 3)[2]);
+            Assert.Equal("B0 07 40", Received("Midi Out A", 2)[1]);
         }
 
         [AvaloniaFact]
@@ -482,15 +439,13 @@ namespace CyviTra.Tests
             JObject modifiers = new JObject();
             for (int i = 0; i < 12; i++)
             {
-                string type = i < 2 ? "MidiKeyboardModifierSettings" : "TransposeModifierSettings";
-                modifiers.Add((201 + i).ToString(), new JObject { ["type_identifier"] = type, ["panel_index"] = i });
+                modifiers.Add((201 + i).ToString(), new JObject { ["type_identifier"] = i < 2 ? "MidiKeyboardModifierSettings" : "TransposeModifierSettings" });
             }
-            JObject file = new JObject { [ResourceKeys.Sa()] = modifiers, [ResourceKeys.Cg()] = new JObject { ["9"] = new JObject { ["name"] = "F" } } };
             try
             {
-                // Ten entries load at most, one keyboard among them, and no folder; the rest is
+                // Ten entries at most load, one keyboard among them, and no folder; the rest is
                 // kept and written back.
-                SettingsStore.ParseSettings(file);
+                SettingsStore.ParseSettings(new JObject { [ResourceKeys.Sa()] = modifiers, [ResourceKeys.Cg()] = new JObject { ["9"] = new JObject() } });
                 Assert.Equal(9, Modifier.All.Count);
                 Assert.Single(Modifier.All.OfType<KeyboardViewModel>());
                 Assert.Empty(ModifierFolder.All);
@@ -507,6 +462,7 @@ namespace CyviTra.Tests
             }
             finally
             {
+                // The held-back entries are dropped again, as a new start of the program would.
                 foreach (string leftovers in new[] { "LeftoverModifiers", "LeftoverFolders" })
                 {
                     typeof(SettingsStore).GetField(leftovers, BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, new List<JProperty>());

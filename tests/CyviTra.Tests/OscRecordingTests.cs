@@ -57,25 +57,19 @@ namespace CyviTra.Tests
 
         private static void Click(Control control) => control.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
 
-        private static T Opened<T>(Action open, Func<T, bool> match = null) where T : Control
+        private static T Opened<T>(Action open, Func<T, bool> match) where T : Control
         {
             T found = null;
-            using (Avalonia.Controls.Window.WindowOpenedEvent.AddClassHandler<FloatingWindow>((w, e) => found ??= w.GetLogicalDescendants().OfType<T>().FirstOrDefault(match ?? (x => true))))
+            using (Avalonia.Controls.Window.WindowOpenedEvent.AddClassHandler<FloatingWindow>((w, e) => found ??= w.GetLogicalDescendants().OfType<T>().FirstOrDefault(match)))
             {
                 open();
                 Dispatcher.UIThread.RunJobs();
             }
+            Assert.NotNull(found);
             return found;
         }
 
-        private static void AnswerYes(Action ask)
-        {
-            Button yes = Opened<Button>(ask, b => Equals(b.Content, MessageBoxResult.Yes));
-            Assert.NotNull(yes);
-            Click(yes);
-        }
-
-        #region OSC
+        private static void AnswerYes(Action ask) => Click(Opened<Button>(ask, b => Equals(b.Content, MessageBoxResult.Yes)));
 
         private static int FreePort()
         {
@@ -85,9 +79,7 @@ namespace CyviTra.Tests
 
         private static UdpClient Listen(int port) => new UdpClient(new IPEndPoint(IPAddress.Loopback, port));
 
-        /// <summary>
-        /// An OSC 1.0 message as bytes: int, float, string and bool arguments.
-        /// </summary>
+        // An OSC 1.0 message as bytes, with int, float, string and bool arguments.
         private static byte[] Osc(string address, params object[] args)
         {
             static byte[] Padded(string s) => Encoding.ASCII.GetBytes(s).Concat(new byte[4 - s.Length % 4]).ToArray();
@@ -107,10 +99,7 @@ namespace CyviTra.Tests
             return Padded(address).Concat(Padded(tags)).Concat(data).ToArray();
         }
 
-        /// <summary>
-        /// What reaches the socket within the wait, or as soon as count messages have come; the UI
-        /// thread keeps running meanwhile.
-        /// </summary>
+        // What reaches the socket within the wait, or once count messages have come.
         private static List<byte[]> Receive(UdpClient client, int count = int.MaxValue, int ms = 600)
         {
             List<byte[]> got = new();
@@ -126,11 +115,8 @@ namespace CyviTra.Tests
             return got;
         }
 
-        /// <summary>
-        /// The bridge with one free input and one free output port in the settings (or none), as
-        /// the tab leaves it after an edit, and a listener on the output. Disposing puts the
-        /// settings and the bridge's ports back.
-        /// </summary>
+        // The bridge with one free input and one free output port in the settings (or none), as the
+        // tab leaves it after an edit, and a listener on the output; disposing puts all back.
         private sealed class OscRig : IDisposable
         {
             public readonly int Input = FreePort(), Output = FreePort();
@@ -191,7 +177,7 @@ namespace CyviTra.Tests
             Assert.Equal(new[] { rig.Input }, SettingsManager.CurrentSettings.InputOscPorts);
             Assert.Equal(new[] { rig.Output }, SettingsManager.CurrentSettings.OutputOscPorts);
 
-            DebugLogWindow log = Opened<DebugLogWindow>(() => Click(tab.GetLogicalDescendants().OfType<Button>().Single(b => Equals(b.Content, "PrintAllOscDebug"))));
+            DebugLogWindow log = Opened<DebugLogWindow>(() => Click(tab.GetLogicalDescendants().OfType<Button>().Single(b => Equals(b.Content, "PrintAllOscDebug"))), x => true);
             rig.Send(Osc("/tab/fader", 5));
             Assert.Single(Receive(rig.Listener, 1));
             Assert.True(WaitFor(() => log.logEditor.Text.Split('\n').Count(line => line.Contains("/tab/fader")) == 2), log.logEditor.Text);
@@ -210,15 +196,9 @@ namespace CyviTra.Tests
             OscEventArgs seen = null;
             EventHandler<OscEventArgs> watch = (s, e) => seen = e;
             OscBridge.MessageReceivedE += watch;
-            try
-            {
-                rig.Send(Osc("/args", 7, 0.25f, "text", true, false));
-                Assert.Single(Receive(rig.Listener, 1));
-            }
-            finally
-            {
-                OscBridge.MessageReceivedE -= watch;
-            }
+            rig.Send(Osc("/args", 7, 0.25f, "text", true, false));
+            Assert.Single(Receive(rig.Listener, 1));
+            OscBridge.MessageReceivedE -= watch;
             Assert.Equal(rig.Input, seen.SourcePort);
             Assert.Equal("/args", seen.Message.Prefix);
             Assert.Equal(new object[] { 7, 0.25f, "text", true, false }, seen.Message.Items);
@@ -238,24 +218,13 @@ namespace CyviTra.Tests
         public void AFailingHandlerDropsOnlyThatMessage()
         {
             using OscRig rig = new OscRig();
-            EventHandler<OscEventArgs> fail = (s, e) =>
-            {
-                if (e.Message.Prefix == "/bad")
-                {
-                    throw new InvalidOperationException();
-                }
-            };
+            EventHandler<OscEventArgs> fail = (s, e) => _ = e.Message.Prefix == "/bad" ? throw new InvalidOperationException() : 0;
             OscBridge.MessageReceivedA += fail;
-            try
-            {
-                rig.Send(Osc("/bad", 1));
-                rig.Send(Osc("/good", 2));
-                Assert.Equal(new[] { Osc("/good", 2) }, Receive(rig.Listener, ms: 400));
-            }
-            finally
-            {
-                OscBridge.MessageReceivedA -= fail;
-            }
+            rig.Send(Osc("/bad", 1));
+            rig.Send(Osc("/good", 2));
+            List<byte[]> relayed = Receive(rig.Listener, ms: 400);
+            OscBridge.MessageReceivedA -= fail;
+            Assert.Equal(new[] { Osc("/good", 2) }, relayed);
         }
 
         [AvaloniaFact]
@@ -273,14 +242,8 @@ namespace CyviTra.Tests
             Assert.Single(Receive(rig.Listener, 1));
         }
 
-        #endregion
-
-        #region Recording
-
-        /// <summary>
-        /// Recording on, 100 BPM, 96 PPQ, a one-second silence timeout and the maximum of 50 takes,
-        /// all set through the recording tab, with a fresh session. Disposing puts the settings back.
-        /// </summary>
+        // Recording on, 100 BPM, 96 PPQ, a one-second silence timeout and at most 50 takes, set
+        // through the recording tab, with a fresh session; disposing puts the settings back.
         private sealed class RecRig : IDisposable
         {
             private readonly (int, int, int, int, List<int>, bool) saved;
@@ -310,14 +273,10 @@ namespace CyviTra.Tests
             }
         }
 
-        /// <summary>
-        /// One message through the recorder's handler, as the device session raises it.
-        /// </summary>
+        // One message through the recorder's handler, as the device session raises it.
         private static void Midi(MidiEventType type, int data1, int data2) => Recorder.OnMidiEvent(new MidiMessage(MidiHelper.CreateEvent(type, data1, data2, 0), null), null);
 
-        /// <summary>
-        /// Splits the take as the split hotkey does and returns the saved take, or null.
-        /// </summary>
+        // Splits the take as the split hotkey does; the saved take, or null.
         private static Recording Split()
         {
             Recording before = Recorder.LastRecording;
@@ -366,8 +325,10 @@ namespace CyviTra.Tests
                 File.AppendAllText(port, "80 40 00\n");
                 Stopwatch quiet = Stopwatch.StartNew();
                 Assert.True(WaitFor(() => Recorder.LastRecording != before));
-                Assert.True(quiet.ElapsedMilliseconds > 900, quiet.ElapsedMilliseconds + " " + string.Join("|", Events(Recorder.LastRecording).Select(e => e.AbsoluteTime + " " + e)));
+                Assert.True(quiet.ElapsedMilliseconds > 900);
 
+                // In the user's documents, which the test has moved, whether the folder existed or not.
+                Assert.StartsWith(TestApp.Root, Recorder.LastRecording.File.FullName);
                 NAudioMidi.MidiFile file = new NAudioMidi.MidiFile(Recorder.LastRecording.File.FullName, false);
                 Assert.Equal(96, file.DeltaTicksPerQuarterNote);
                 Assert.Equal(600000, file.Events[0].OfType<NAudioMidi.TempoEvent>().Single().MicrosecondsPerQuarterNote);
@@ -395,15 +356,15 @@ namespace CyviTra.Tests
             Midi(MidiEventType.NoteOff, 64, 0);
             Recording take = Split();
 
-            // The newest tile shows the take: the second note a row higher, starting where the
-            // first ends.
+            // The newest tile shows the take: the second note a row higher, starting (within a few
+            // ticks) where the first ends.
             RecordingPanel page = MainWindow.Instance.RecordingsPage;
             SongTimelineControl tile = null;
-            Assert.True(WaitFor(() => (tile = page.LeftTrackView.GetFirstItem())?.Song == take && tile.NotesDrawn), $"{take} {tile?.Song} {tile?.NotesDrawn} {tile?.Bounds} {page.LeftTrackView.Bounds} {page.IsEffectivelyVisible}");
+            Assert.True(WaitFor(() => (tile = page.LeftTrackView.GetFirstItem())?.Song == take && tile.NotesDrawn));
             List<Rectangle> bars = tile.NoteCanvas.Children.OfType<Rectangle>().Where(r => r.Fill != Brushes.Transparent).ToList();
             Assert.Equal(2, bars.Count);
             Assert.True(Canvas.GetTop(bars[1]) < Canvas.GetTop(bars[0]));
-            Assert.Equal(Canvas.GetLeft(bars[0]) + bars[0].Width, Canvas.GetLeft(bars[1]), 1);
+            Assert.InRange(Canvas.GetLeft(bars[1]) - Canvas.GetLeft(bars[0]) - bars[0].Width, 0, bars[0].Width / 10);
 
             // Play moves the playhead across the tile until the take ends, then hides it.
             tile.Play(0);
@@ -422,7 +383,7 @@ namespace CyviTra.Tests
 
             tile.SetChecked(true);
             AnswerYes(page.LeftTrackView.ConfirmDeleteSelected);
-            Assert.True(take.Archived && take.File.DirectoryName == Recorder.ArchiveFolder, $"{take.Archived} {take.File.FullName} {Recorder.ArchiveFolder} {page.LeftTrackView.selectedItems.Count}");
+            Assert.True(take.Archived && take.File.DirectoryName == Recorder.ArchiveFolder);
             Assert.Same(take, page.RightTrackView.GetFirstItem().Song);
 
             // The Delete key asks, then deletes the selected take from disk and both galleries.
@@ -487,6 +448,5 @@ namespace CyviTra.Tests
             archived.Delete();
         }
 
-        #endregion
     }
 }

@@ -40,11 +40,8 @@ namespace CyviTra.Tests
         // The program's window on its scripts tab, and the scripts page in it.
         private static ScriptExplorerView Page()
         {
-            if (MainWindow.Instance == null)
+            if (MainWindow.Instance?.IsVisible != true)
                 new MainWindow().Show();
-            // The headless platform cannot load the embedded font the page names; the default one
-            // stands in so the page can be laid out.
-            ScriptExplorerView.Instance.FontFamily = FontFamily.Default;
             MainWindow.Instance.MainTabs.SelectedIndex = 4;
             Dispatcher.UIThread.RunJobs();
             return ScriptExplorerView.Instance;
@@ -205,6 +202,9 @@ namespace CyviTra.Tests
             var view = new ScriptSettingsView();
             Assert.True(view.WebAccessCheckBox.IsChecked);
             Assert.Equal(Color.FromRgb(1, 2, 3), ScriptSettingsView.CurrentScheme.GetColor(HighlightProperty.Comment));
+            // The page's export and import of the colours.
+            Assert.True(HighlightTheme.TryParse(ScriptSettingsView.CurrentScheme.ToJson(), out HighlightTheme imported));
+            Assert.Equal(Color.FromRgb(1, 2, 3), imported.GetColor(HighlightProperty.Comment));
 
             view.WebAccessCheckBox.IsChecked = false;
             Click(view.WebAccessCheckBox);
@@ -215,15 +215,6 @@ namespace CyviTra.Tests
             Assert.Equal(Color.FromRgb(1, 2, 3), saved.ScriptEditorHighlightingScheme[HighlightProperty.Comment]);
             settings.ScriptEditorHighlightingScheme = HighlightTheme.CopyDefaultColors();
             settings.ScriptingAllowWebAccess = webAccess;
-        }
-
-        [Fact]
-        public void ExportedColourSchemeImportsAgain()
-        {
-            var theme = new HighlightTheme();
-            theme.SetColor(HighlightProperty.Keyword, Color.FromRgb(10, 20, 30));
-            Assert.True(HighlightTheme.TryParse(theme.ToJson(), out HighlightTheme imported));
-            Assert.Equal(Color.FromRgb(10, 20, 30), imported.GetColor(HighlightProperty.Keyword));
         }
 
         [AvaloniaFact]
@@ -309,6 +300,7 @@ namespace CyviTra.Tests
         private sealed class HubServer : IDisposable
         {
             private readonly HttpListener listener = new HttpListener();
+            private readonly string before = Environment.GetEnvironmentVariable("CYVITRA_SERVER");
             public volatile int Version = 1, Downloads;
 
             public HubServer()
@@ -338,7 +330,7 @@ namespace CyviTra.Tests
             public void Dispose()
             {
                 listener.Stop();
-                Environment.SetEnvironmentVariable("CYVITRA_SERVER", null);
+                Environment.SetEnvironmentVariable("CYVITRA_SERVER", before);
             }
         }
     }

@@ -1,6 +1,6 @@
 /*
  * Runs the tests in the program's own Avalonia application, headless, with every folder the program
- * writes to (settings, data, scripts) and every stand-in file (virtual MIDI ports, simulated keys)
+ * writes to (settings, data, scripts) and every stand-in file (virtual MIDI ports, the key hook's events, simulated keys)
  * moved into one fresh temporary folder before any of the program's classes is touched.
  */
 using System.Runtime.CompilerServices;
@@ -28,6 +28,8 @@ namespace CyviTra.Tests
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(Root, "config"));
             Environment.SetEnvironmentVariable("CYVITRA_MIDI_DIR", Path.Combine(Root, "midi"));
             Environment.SetEnvironmentVariable("CYVITRA_HOOK_OUTPUT", Path.Combine(Root, "simulated.txt"));
+            File.WriteAllText(Path.Combine(Root, "hook.in"), "");
+            Environment.SetEnvironmentVariable("CYVITRA_HOOK_EVENTS", Path.Combine(Root, "hook.in"));
         }
 
         /// <summary>

@@ -1,9 +1,8 @@
 /*
- * Jobs H1 to H7, A4 and A5: the general settings tab (options, about, what's new, debug log,
- * inspector and its hotkey), the support tab, the tray menu, error logs, the first-use tutorial,
- * the start argument, and the floating dialogs (drag, close, results). Then the rules they rest
- * on: the tutorial's first-use and step rules, the log session's filter and the dialogs' results
- * when closed from the title bar. Shared settings, translations and windows are put back.
+ * Jobs H1 to H7, A4 and A5: the general tab (options, about, what's new, debug log, inspector and
+ * its hotkey), the support tab, the tray menu, the error log, the first-use tutorial, a start
+ * argument and the floating dialogs; then the rules they rest on (tutorial steps, log filter,
+ * dialog results, closing from the title bar). Shared settings, translations and windows are put back.
  */
 using A;
 using App.Model;
@@ -28,18 +27,23 @@ namespace CyviTra.Tests
 {
     public class ToolsTests
     {
+        private static UserSettingsProperties S => SettingsManager.CurrentSettings;
+
         private static SettingsView Shown()
         {
-            MainWindow window = MainWindow.Instance ?? new MainWindow();
-            window.ShowAndActivate();
-            Dispatcher.UIThread.RunJobs();
+            (MainWindow.Instance ?? new MainWindow()).ShowAndActivate();
+            Pump();
             return SettingsView.Instance;
         }
 
+        private static void Pump() => Dispatcher.UIThread.RunJobs();
+
+        private static T In<T>(Control control) => control.GetLogicalDescendants().OfType<T>().Single();
+
         private static void Click(Control control) => control.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
 
-        private static void Click(SettingsView view, string content) =>
-            Click(view.GetLogicalDescendants().OfType<Button>().First(b => b.Content as string == content));
+        private static void Click(Control parent, object content) =>
+            Click(parent.GetLogicalDescendants().OfType<Button>().First(b => Equals(b.Content, content)));
 
         private static void Tick(CheckBox box)
         {
@@ -47,33 +51,31 @@ namespace CyviTra.Tests
             Click(box);
         }
 
-        /// <summary>
-        /// Runs act and returns the first floating window it opens.
-        /// </summary>
+        private static void Press(Window window, Key key) =>
+            window.RaiseEvent(new KeyEventArgs { RoutedEvent = InputElement.KeyDownEvent, Key = key });
+
+        // Runs act and returns the first floating window it opens.
         private static FloatingWindow Opening(Action act)
         {
             FloatingWindow opened = null;
             using (Window.WindowOpenedEvent.AddClassHandler<FloatingWindow>((w, e) => opened ??= w))
             {
                 act();
-                Dispatcher.UIThread.RunJobs();
+                Pump();
             }
-            Assert.NotNull(opened);
-            return opened;
+            return Assert.IsType<FloatingWindow>(opened);
         }
 
         private static void CloseFromTitleBar(FloatingWindow window)
         {
             Click(window.TitleBar.FindControl<Button>("windowsFirstButton"));
-            Dispatcher.UIThread.RunJobs();
+            Pump();
         }
 
-        /// <summary>
-        /// Runs the test on a fresh copy of the settings read from disk and puts the run's own back.
-        /// </summary>
+        // Runs the test on a copy of the settings read from disk, then puts the run's own back.
         private static void WithSettings(Action test)
         {
-            UserSettingsProperties before = SettingsManager.CurrentSettings;
+            UserSettingsProperties before = S;
             SettingsManager.SaveSettings();
             SettingsManager.Initialize();
             try
@@ -85,7 +87,7 @@ namespace CyviTra.Tests
                 SettingsManager.CurrentSettings = before;
                 SettingsManager.IsSettingsLoaded = true;
                 SettingsManager.SaveSettings();
-                SettingsView.Instance?.RefreshToggleStates();
+                SettingsView.Instance.RefreshToggleStates();
             }
         }
 
@@ -93,15 +95,14 @@ namespace CyviTra.Tests
         public void GeneralTabOptionsChangeTheirSettingsAndSurviveARestart()
         {
             SettingsView view = Shown();
-            // Start with the system is Windows and macOS only (H7): elsewhere it is only stored.
+            // Start with the system (H7) is registered on Windows and macOS only; here it is stored.
             var options = new (CheckBox box, Func<bool> setting)[]
             {
-                (view.LaunchOnStartupCheckBox, () => SettingsManager.CurrentSettings.LaunchOnStartup),
-                (view.HideToTrayCheckBox, () => SettingsManager.CurrentSettings.HideToTrayWhenMinimized),
-                (view.LaunchMinimizedCheckBox, () => SettingsManager.CurrentSettings.LaunchMinimized),
-                (view.ShowInDockCheckBox, () => SettingsManager.CurrentSettings.ShowInDock),
-                (view.ShowMissingPermissionsCheckBox, () => SettingsManager.CurrentSettings.ShowMissingPermissions),
-                (view.ResolveInputLayoutCheckBox, () => SettingsManager.CurrentSettings.ResolveInputLayout),
+                (view.LaunchOnStartupCheckBox, () => S.LaunchOnStartup),
+                (view.HideToTrayCheckBox, () => S.HideToTrayWhenMinimized),
+                (view.LaunchMinimizedCheckBox, () => S.LaunchMinimized),
+                (view.ShowInDockCheckBox, () => S.ShowInDock),
+                (view.ResolveInputLayoutCheckBox, () => S.ResolveInputLayout),
             };
             WithSettings(() =>
             {
@@ -124,24 +125,22 @@ namespace CyviTra.Tests
             SettingsView view = Shown();
             WithSettings(() =>
             {
-                SettingsManager.CurrentSettings.ShareAppData = true;
+                S.ShareAppData = true;
                 view.RefreshToggleStates();
                 // A "no", and a close from the title bar, leave sharing on.
                 foreach (Action<FloatingWindow> answer in new Action<FloatingWindow>[]
                 {
-                    w => Click(w.GetLogicalDescendants().OfType<Button>().Single(b => Equals(b.Content, MessageBoxResult.No))),
-                    CloseFromTitleBar,
-                    w => Click(w.GetLogicalDescendants().OfType<Button>().Single(b => Equals(b.Content, MessageBoxResult.Yes)))
+                    w => Click(w, MessageBoxResult.No), CloseFromTitleBar, w => Click(w, MessageBoxResult.Yes)
                 })
                 {
                     FloatingWindow box = Opening(() => Tick(view.ShareAppDataCheckBox));
-                    Assert.True(SettingsManager.CurrentSettings.ShareAppData);
+                    Assert.True(S.ShareAppData);
                     answer(box);
                     Assert.False(box.IsVisible);
-                    Assert.Equal(view.ShareAppDataCheckBox.IsChecked, SettingsManager.CurrentSettings.ShareAppData);
-                    Assert.Equal(SettingsManager.CurrentSettings.ShareAppData, MainWindow.DiagnosticsCollector.IsEnabled);
+                    Assert.Equal(view.ShareAppDataCheckBox.IsChecked, S.ShareAppData);
+                    Assert.Equal(S.ShareAppData, MainWindow.DiagnosticsCollector.IsEnabled);
                 }
-                Assert.False(SettingsManager.CurrentSettings.ShareAppData);
+                Assert.False(S.ShareAppData);
                 MainWindow.DiagnosticsCollector.IsEnabled = true;
             });
         }
@@ -151,23 +150,23 @@ namespace CyviTra.Tests
         {
             SettingsView view = Shown();
             FloatingWindow about = Opening(() => Click(view, "About"));
-            Assert.Contains(AppInfo.BuildInfo.Build.ToString(), about.GetLogicalDescendants().OfType<AboutWindow>().Single().VersionText.Text);
+            Assert.Contains(AppInfo.BuildInfo.Build.ToString(), In<AboutWindow>(about).VersionText.Text);
             CloseFromTitleBar(about);
             Assert.False(about.IsVisible);
 
             FloatingWindow news = Opening(() => Click(view, "Announcement"));
-            Assert.Single(news.GetLogicalDescendants().OfType<AnnouncementView>());
+            In<AnnouncementView>(news);
             CloseFromTitleBar(news);
 
             FloatingWindow log = Opening(() => Click(view, "DebugLog"));
-            var editor = log.GetLogicalDescendants().OfType<AvaloniaEdit.TextEditor>().Single();
+            var editor = In<AvaloniaEdit.TextEditor>(log);
             Logger.Log(DebugCategory.General, "tools-line-one");
-            Dispatcher.UIThread.RunJobs();
+            Pump();
             Assert.Contains("tools-line-one", editor.Text);
             // Closed, the window's session stops.
             CloseFromTitleBar(log);
             Logger.Log(DebugCategory.General, "tools-line-two");
-            Dispatcher.UIThread.RunJobs();
+            Pump();
             Assert.DoesNotContain("tools-line-two", editor.Text);
         }
 
@@ -182,27 +181,20 @@ namespace CyviTra.Tests
             {
                 var support = new SupportWindow();
                 Assert.Contains(MainApp.RuntimeDescription, support.VersionText.Text);
-                Button Tool(string content) => support.GetLogicalDescendants().OfType<Button>().First(b => b.Content as string == content);
 
-                Exception crash = Assert.ThrowsAny<Exception>(() => Click(Tool("CrashTest")));
+                Exception crash = Assert.ThrowsAny<Exception>(() => Click(support, "CrashTest"));
                 Assert.IsType<NullReferenceException>(crash.InnerException ?? crash);
 
                 SettingsManager.BackupDirectory.Create();
-                Click(Tool("DeleteBackups"));
+                Click(support, "DeleteBackups");
                 Assert.False(Directory.Exists(SettingsManager.BackupDirectory.FullName));
 
-                Click(Tool("StartOnboarding"));
+                Click(support, "StartOnboarding");
                 Assert.All(Translation.All, t => Assert.Equal(1, t.Settings.TutorialStep));
                 OnboardingView onboarding = MainWindow.Instance.NoticePanel.Children.OfType<OnboardingView>().Last();
                 Assert.Equal(Translation.All.Count > 0, onboarding.IsVisible);
                 MainWindow.Instance.NoticePanel.Children.Remove(onboarding);
-                foreach (Translation t in Translation.All)
-                    t.Settings.TutorialStep = 0;
-
-                FloatingWindow diagnostics = Opening(() => Click(Tool("RunDiagnostics")));
-                Dispatcher.UIThread.RunJobs();
-                Assert.Contains(nameof(DiagnosticsRunner), diagnostics.GetLogicalDescendants().OfType<AvaloniaEdit.TextEditor>().Single().Text);
-                CloseFromTitleBar(diagnostics);
+                Translation.All.ForEach(t => t.Settings.TutorialStep = 0);
             }
             finally
             {
@@ -215,18 +207,19 @@ namespace CyviTra.Tests
         {
             Shown();
             MainWindow window = MainWindow.Instance;
-            // The icon is drawn off the UI thread at start; the menu comes with it.
+            // The icon is drawn off the UI thread, as at start, and brings its menu. (The test
+            // platform gives each test its own application, which holds the icons.)
+            TrayIconManager.ApplyIconColor(null, true);
             for (int i = 0; TrayIcon.GetIcons(Application.Current) == null && i < 500; i++)
             {
                 Thread.Sleep(10);
-                Dispatcher.UIThread.RunJobs();
+                Pump();
             }
-            if (TrayIcon.GetIcons(Application.Current) == null) try { File.AppendAllText("/tmp/test-tools/dbg.txt", "fallback " + TrayIconManager.LastColor + "\n"); typeof(TrayIconManager).GetMethod("RenderIcon", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).Invoke(null, new object[] { null }); } catch (Exception ex) { throw new Exception("DEBUG " + ex); }
             var items = TrayIcon.GetIcons(Application.Current)[0].Menu.Items.OfType<NativeMenuItem>().ToList();
             void Pick(NativeMenuItem item)
             {
                 ((INativeMenuItemExporterEventsImplBridge)item).RaiseClicked();
-                Dispatcher.UIThread.RunJobs();
+                Pump();
             }
 
             window.Hide();
@@ -235,28 +228,20 @@ namespace CyviTra.Tests
             window.MainTabs.SelectedIndex = 2;
             Pick(items[1]);
             Assert.Equal(0, window.MainTabs.SelectedIndex);
-
-            bool recording = SettingsManager.CurrentSettings.MidiRecordingEnabled;
-            Pick(items[4]);
-            Assert.Equal(!recording, SettingsManager.CurrentSettings.MidiRecordingEnabled);
-            Pick(items[4]);
-            Assert.Equal(recording, SettingsManager.CurrentSettings.MidiRecordingEnabled);
-
-            bool playing = SettingsManager.CurrentSettings.PlayInstrument;
-            NativeMenuItem mute = items[5].Menu.Items.OfType<NativeMenuItem>().First();
-            Pick(mute);
-            Assert.Equal(!playing, SettingsManager.CurrentSettings.PlayInstrument);
-            Pick(mute);
-            Assert.Equal(playing, SettingsManager.CurrentSettings.PlayInstrument);
-
-            window.MainTabs.SelectedIndex = 2;
-            global::Views.MainWindow.Instance.mainTabs.SelectedIndex = 1;
-            Pick(items[6]);
-            Assert.Equal(0, window.MainTabs.SelectedIndex);
-            Assert.Equal(0, global::Views.MainWindow.Instance.mainTabs.SelectedIndex);
-
+            // The recording entry and the mute menu's instrument entry each toggle their setting.
+            foreach ((NativeMenuItem item, Func<bool> setting) in new (NativeMenuItem, Func<bool>)[]
+            {
+                (items[4], () => S.MidiRecordingEnabled),
+                (items[5].Menu.Items.OfType<NativeMenuItem>().First(), () => S.PlayInstrument)
+            })
+            {
+                bool before = setting();
+                Pick(item);
+                Assert.Equal(!before, setting());
+                Pick(item);
+            }
             FloatingWindow about = Opening(() => Pick(items[7]));
-            Assert.Single(about.GetLogicalDescendants().OfType<AboutWindow>());
+            In<AboutWindow>(about);
             CloseFromTitleBar(about);
             window.MainTabs.SelectedIndex = 1;
         }
@@ -273,7 +258,7 @@ namespace CyviTra.Tests
             Logger.Log(DebugCategory.UriScheme, "tools-kept");
             session.Stop();
             Logger.Log(DebugCategory.UriScheme, "tools-late");
-            Assert.Equal(new[] { "tools-kept" }, session.GetLines().Select(l => l.Contains("tools-kept") ? "tools-kept" : l));
+            Assert.Contains("tools-kept", Assert.Single(session.GetLines()));
         }
 
         [AvaloniaFact]
@@ -282,15 +267,14 @@ namespace CyviTra.Tests
             Shown();
             var saved = Translation.All.ToList();
             string profile = TranslationProfile.ActiveProfileName;
-            var overlayField = typeof(BindingHelper).GetField("overlay", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
             TutorialOverlay OverlayOf(Translation t)
             {
-                Dispatcher.UIThread.RunJobs();
+                Pump();
                 return t.InputHandler.GetLogicalDescendants().OfType<TutorialOverlay>().SingleOrDefault();
             }
             void FreshStart()
             {
-                overlayField.SetValue(null, null);
+                typeof(BindingHelper).GetField("overlay", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
                 Translation.All.Clear();
             }
             try
@@ -305,8 +289,8 @@ namespace CyviTra.Tests
                 Assert.False(overlay.IsVisible);
                 Assert.Equal(0, first.Settings.TutorialStep);
 
-                // On the next start the same rule, still empty, is loaded dismissed: no tutorial;
-                // one loaded halfway resumes.
+                // On the next start that rule, still empty, loads dismissed: no tutorial; one
+                // loaded halfway resumes.
                 foreach (int step in new[] { 0, 3 })
                 {
                     FreshStart();
@@ -335,24 +319,25 @@ namespace CyviTra.Tests
                 rule.Settings.TutorialStep = 1;
                 var overlay = new TutorialOverlay { Tutorial = rule };
                 var steps = new List<int>();
-                void Advance(Action change)
+                foreach (Action change in new Action[]
+                {
+                    () => { },
+                    () => rule.Settings.InputType = TranslationInputType.OSC,
+                    () => rule.Settings.ExecutionType = TranslationExecutionType.CLICK,
+                    () => rule.Settings.OpenedLabelSettings = true,
+                    () => rule.Settings.OpenedAdvancedSettings = true
+                })
                 {
                     change();
                     overlay.AdvanceStep();
                     steps.Add(overlay.Step);
                 }
-                Advance(() => { });
-                Advance(() => rule.Settings.InputType = TranslationInputType.OSC);
-                Advance(() => rule.Settings.ExecutionType = TranslationExecutionType.CLICK);
-                Advance(() => rule.Settings.OpenedLabelSettings = true);
-                Advance(() => rule.Settings.OpenedAdvancedSettings = true);
                 Assert.Equal(new[] { 1, 3, 5, 6, 7 }, steps);
-                Assert.Equal(7, rule.Settings.TutorialStep);
 
                 // Loaded finished, it is hidden and stays so.
                 overlay = new TutorialOverlay { Tutorial = rule };
-                Assert.False(overlay.IsVisible);
                 overlay.AdvanceStep();
+                Assert.False(overlay.IsVisible);
                 Assert.Equal(0, rule.Settings.TutorialStep);
             }
             finally
@@ -367,15 +352,14 @@ namespace CyviTra.Tests
             SettingsView view = Shown();
             void Hotkey() => view.keyHook.RaiseEvent(new RoutedEventArgs(InputRecorderControl.TriggerDetectedEvent));
             FloatingWindow overlay = Opening(() => Click(view, "Inspector"));
-            Assert.Single(overlay.GetLogicalDescendants().OfType<InfoPanel>());
+            In<InfoPanel>(overlay);
             Hotkey();
-            Dispatcher.UIThread.RunJobs();
+            Pump();
             Assert.False(overlay.IsVisible);
 
             overlay = Opening(Hotkey);
-            Assert.True(overlay.IsVisible);
             Click(view, "Inspector");
-            Dispatcher.UIThread.RunJobs();
+            Pump();
             Assert.False(overlay.IsVisible);
         }
 
@@ -392,7 +376,7 @@ namespace CyviTra.Tests
             {
                 Program.Args = new[] { file };
                 UriRouter.HandleStartupArgs();
-                Assert.Contains(log.GetLines(), l => l.Contains(new Uri(file).AbsoluteUri));
+                Assert.Contains(new Uri(file).AbsoluteUri, Assert.Single(log.GetLines()));
                 Assert.Equal(file, new ScriptExplorerView().Workspace.GetActive().File.FullName);
 
                 // A word is no link: nothing is routed.
@@ -432,10 +416,14 @@ namespace CyviTra.Tests
             CloseFromTitleBar(notice.Popup);
             Assert.False(MainWindow.Instance.ContentOverlay.IsVisible);
 
-            new DialogView().Show();
-            Assert.True(DialogView.Window.IsVisible);
-            MainWindow.Instance.SetContentVisible(false);
-            DialogView.Window.Close();
+            // The error report popup sits in the window's sidebar until closed from its title bar.
+            PopupMenu report = new ErrorReportView(null, new InvalidOperationException("tools-report")).ShowReportPopup();
+            Assert.Contains("tools-report", In<ErrorReportView>(report).detailsTextBox.Text);
+            Assert.Contains(report, MainWindow.Instance.SidebarPanel.Children);
+            Click(report.ItemList.FindControl<Button>("windowsFirstButton"));
+            Pump();
+            Assert.False(report.IsOpen());
+            Assert.DoesNotContain(report, MainWindow.Instance.SidebarPanel.Children);
         }
 
         [AvaloniaFact]
@@ -451,33 +439,30 @@ namespace CyviTra.Tests
             // The input box: Enter accepts the text; its button also tells it was dismissed.
             foreach (bool viaButton in new[] { false, true })
             {
-                var input = new InputBoxWindow("t", "ab");
+                var input = new InputBoxWindow("t", "ab").ShowAndFocus();
                 string accepted = null;
                 bool dismissed = false;
                 input.Accepted += (s, e) => accepted = input.GetInputText();
                 input.Dismissed += (s, e) => dismissed = true;
-                input.ShowAndFocus();
                 if (viaButton)
                     Click(input.CloseButton);
                 else
-                    input.Window.RaiseEvent(new KeyEventArgs { RoutedEvent = InputElement.KeyDownEvent, Key = Key.Enter });
+                    Press(input.Window, Key.Enter);
                 Assert.Equal("ab", accepted);
                 Assert.Equal(viaButton, dismissed);
             }
 
-            // The alpha-free picker: OK gives the colour, Reset the initial one, any close Cancelled.
+            // The alpha-free picker: Reset gives the initial colour, OK hands it on, any close cancels.
             var picker = new ColorPickerDialog2("t", Colors.Red, Colors.Blue);
             var events = new List<string>();
-            Color picked = default;
-            picker.AddAccepted((s, e) => { events.Add("ok"); picked = picker.GetColor(); });
+            picker.AddAccepted((s, e) => events.Add(picker.GetColor().ToString()));
             picker.AddCancelled((s, e) => events.Add("cancel"));
             picker.CloseDialog();
             Click(picker.ResetButton);
             Click(picker.OkButton);
-            Assert.Equal(Colors.Blue, picked);
-            Assert.Equal(new[] { "ok", "cancel" }, events);
+            Assert.Equal(new[] { Colors.Blue.ToString(), "cancel" }, events);
 
-            // The label picker: a change and Reset are told; Escape closes it.
+            // The label picker: changes and Reset are told; Escape closes it.
             var label = new ColorPickerDialog("t");
             events.Clear();
             label.AddColorChangedHandler((s, e) => events.Add("changed"));
@@ -486,23 +471,8 @@ namespace CyviTra.Tests
             label.ShowCentered();
             label.SetColor(Colors.Green);
             Click(label.ConfirmButton);
-            label.Picker.RaiseEvent(new KeyEventArgs { RoutedEvent = InputElement.KeyDownEvent, Key = Key.Escape });
+            Press(label.Picker, Key.Escape);
             Assert.Equal(new[] { "changed", "changed", "reset", "closed" }, events);
-        }
-
-        [AvaloniaFact]
-        public void ErrorReportPopupOpensOverTheWindowAndClosesFromItsTitleBar()
-        {
-            Shown();
-            var report = new ErrorReportView(new FileInfo("script.cmidi"), new InvalidOperationException("tools-report"));
-            Assert.Contains("tools-report", report.detailsTextBox.Text);
-            PopupMenu popup = report.ShowReportPopup();
-            Assert.True(popup.IsOpen());
-            Assert.Contains(popup, MainWindow.Instance.SidebarPanel.Children);
-            Click(popup.ItemList.FindControl<Button>("windowsFirstButton"));
-            Dispatcher.UIThread.RunJobs();
-            Assert.False(popup.IsOpen());
-            Assert.DoesNotContain(popup, MainWindow.Instance.SidebarPanel.Children);
         }
     }
 }

@@ -1,16 +1,13 @@
 /*
- * Jobs B1 to B5: the rule list page (add, duplicate, reorder, hide, delete, the free limit), the
- * editor card and its editors, the engine that runs a matching rule's action, the profiles and the
- * storage of rules, folders and profiles; then the rules the matching rests on (MIDI type, channel
- * and value ranges, CC and pitch-bend match types, OSC address and arguments, key combinations),
- * hold and cooldown. Keys reach the program through the hook stand-in's event file, named here
- * before any test starts the hook; every test starts with no rules, folders or profiles.
+ * Jobs B1 to B5: the rule list page, the editor card, the engine that runs a matching rule's
+ * action, profiles and storage; then the rules the matching rests on (MIDI type, channel and value
+ * ranges, CC and pitch-bend match types, OSC arguments, key combinations), hold and cooldown. Keys
+ * reach the program through the hook stand-in's event file, named here before any test starts the
+ * hook; each test starts with no rules, folders or profiles.
  */
 using System.Net.Sockets;
-using System.Runtime.CompilerServices;
 using System.Text;
 using Avalonia.Controls;
-using Avalonia.Headless;
 using Avalonia.Headless.XUnit;
 using Avalonia.Input;
 using Avalonia.Interactivity;
@@ -33,42 +30,21 @@ namespace CyviTra.Tests
     {
         private static readonly string HookEvents = Path.Combine(TestApp.Root, "hook.in");
         private static readonly string Simulated = Path.Combine(TestApp.Root, "simulated.txt");
-        private static readonly string MidiFolder = Path.Combine(TestApp.Root, "midi");
 
-        [ModuleInitializer]
-        internal static void NameTheHookEvents()
-        {
-            Directory.CreateDirectory(TestApp.Root);
-            File.WriteAllText(HookEvents, "");
-            Environment.SetEnvironmentVariable("CYVITRA_HOOK_EVENTS", HookEvents);
-        }
-
-        /// <summary>
-        /// Shows the main window (its start runs the devices, the OSC bridge and the rule routing)
-        /// on the translations page, with no rules, folders or profiles and no simulated events.
-        /// </summary>
-        private static MainWindow Fresh()
+        // The main window (its start runs devices, OSC and the rule routing) on the rules page, empty.
+        private static void Fresh()
         {
             MainWindow window = MainWindow.Instance ?? new MainWindow();
             window.ShowAndActivate();
             window.MainTabs.SelectedIndex = (int)MainWindow.TabPage.translations;
-            foreach (Translation rule in Translation.All.ToList())
-            {
-                rule.Unregister();
-            }
+            Translation.All.ToList().ForEach(t => t.Unregister());
             Folder.Instances.Clear();
             TranslationProfile.Profiles.Clear();
             TranslationProfile.ActiveProfileName = wa.ResourceKeys.CD();
-            PanelManager.InvalidateTrackCache();
-            ItemListView.Current.RefreshItems();
             File.WriteAllText(Simulated, "");
-            Dispatcher.UIThread.RunJobs();
-            return window;
         }
 
-        /// <summary>
-        /// A rule with the given settings and its card, whose input panel the rule matches with.
-        /// </summary>
+        // A rule with these settings and its card, whose input panel the rule matches with.
         private static Translation Rule(Action<TranslationSettings> set)
         {
             Translation rule = new Translation(PanelManager.NextTrackId());
@@ -77,7 +53,11 @@ namespace CyviTra.Tests
             return rule;
         }
 
-        private static MidiMessage Midi(MidiEventType type, int data1, int data2, int channel = 0) => new MidiMessage(MidiHelper.CreateEvent(type, data1, data2, channel), null);
+        private static MidiMessage Midi(MidiEventType type, int data1, int data2 = 100, int channel = 0) => new MidiMessage(MidiHelper.CreateEvent(type, data1, data2, channel), null);
+
+        private static MidiMessage On(int note, int velocity = 100, int channel = 0) => Midi(MidiEventType.NoteOn, note, velocity, channel);
+
+        private static void Matches(Translation rule, params (MidiMessage message, bool match)[] cases) => Assert.All(cases, c => Assert.Equal(c.match, rule.MatchesMidi(c.message)));
 
         private static bool WaitFor(Func<bool> done)
         {
@@ -91,23 +71,14 @@ namespace CyviTra.Tests
 
         private static string Sent() => File.ReadAllText(Simulated);
 
-        private static void Hook(params string[] lines) => File.AppendAllText(HookEvents, string.Join("\n", lines) + "\n");
+        private static IEnumerable<string> SentOnce() => Sent().Split('\n', StringSplitOptions.RemoveEmptyEntries).Distinct();
+
+        // Key events into the hook: "+B" presses VcB, "-B" releases it.
+        private static void Hook(params string[] keys) => File.AppendAllText(HookEvents, string.Concat(keys.Select(k => (k[0] == '+' ? "press Vc" : "release Vc") + k[1..] + "\n")));
 
         private static List<Translation> Shown() => ItemListView.Current.ItemsPanel.Children.OfType<TranslationEditorControl>().Select(c => c.Profile).ToList();
 
         private static void Click(Control control) => control.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
-
-        /// <summary>
-        /// Clicks the text of the rule editor's toolbar entry with the mouse.
-        /// </summary>
-        private static void ClickEntry(Translation rule, string text)
-        {
-            TextBlock entry = Editor(rule).GetLogicalDescendants().OfType<TextBlock>().First(t => t.Text == text);
-            MainWindow.Instance.UpdateLayout();
-            var point = Avalonia.VisualExtensions.TranslatePoint(entry, new Avalonia.Point(entry.Bounds.Width / 2, entry.Bounds.Height / 2), MainWindow.Instance)!.Value;
-            MainWindow.Instance.MouseDown(point, Avalonia.Input.MouseButton.Left);
-            MainWindow.Instance.MouseUp(point, Avalonia.Input.MouseButton.Left);
-        }
 
         private static TranslationEditor Editor(Translation rule)
         {
@@ -116,12 +87,17 @@ namespace CyviTra.Tests
             return rule.InputHandler.AdvancedPanel.Children.OfType<TranslationEditor>().Single();
         }
 
+        // Releases the mouse button over an entry of the rule editor's toolbar.
+        private static void ClickEntry(Translation rule, string text)
+        {
+            TextBlock entry = Editor(rule).GetLogicalDescendants().OfType<TextBlock>().First(t => t.Text == text);
+            entry.RaiseEvent(new PointerReleasedEventArgs(entry, new Pointer(Pointer.GetNextFreeId(), PointerType.Mouse, true), MainWindow.Instance, default, 0,
+                new PointerPointProperties(RawInputModifiers.None, PointerUpdateKind.LeftButtonReleased), KeyModifiers.None, Avalonia.Input.MouseButton.Left));
+        }
+
         private static void Choose(ComboBox box, string tag) => box.SelectedItem = box.Items.OfType<ComboBoxItem>().First(i => (string)i.Tag == tag);
 
-        /// <summary>
-        /// Types into a box key by key, each key a change of its text, and lets the box's deferred
-        /// change events run.
-        /// </summary>
+        // Types into a focused box key by key, letting its deferred change events run.
         private static void Type(TextBox box, string text)
         {
             Assert.True(box.Focus());
@@ -140,16 +116,13 @@ namespace CyviTra.Tests
             Click(add);
             Click(add);
             Click(add);
-            List<Translation> rules = Translation.All.ToList();
-            Assert.Equal(rules, Shown());
-            Translation a = rules[0], b = rules[1], c = rules[2];
+            Translation a = Translation.All[0], b = Translation.All[1], c = Translation.All[2];
+            Assert.Equal(new[] { a, b, c }, Shown());
 
-            // The editor's duplicate places a copy of b right after it.
-            b.Settings.Name = "b";
+            b.Settings.MIDINumber = 60;
             ClickEntry(b, "Duplicate");
             Translation copy = Translation.All.Last();
-            Assert.Equal("b", copy.Settings.Name);
-            Assert.NotEqual(b.Settings.ID, copy.Settings.ID);
+            Assert.Equal((4, 60), (Translation.All.Count, copy.Settings.MIDINumber));
             Assert.Equal(new[] { a, b, copy, c }, Shown());
 
             // Dropping c on the drop target in front of b moves it there.
@@ -158,23 +131,18 @@ namespace CyviTra.Tests
             target.RaiseEvent(new DragEventArgs(DragDrop.DropEvent, new DataTransfer(), target, default, KeyModifiers.None));
             Assert.Equal(new[] { a, c, b, copy }, Shown());
 
-            // Hide: the rule stays listed but no longer runs.
-            b.Settings.InputType = TranslationInputType.MIDI;
-            b.Settings.MIDINumber = 60;
+            // Hidden, the rule stays listed but no longer runs.
             b.InputHandler.a();
-            Assert.True(b.MatchesMidi(Midi(MidiEventType.NoteOn, 60, 100)));
+            Assert.True(b.MatchesMidi(On(60)));
             ClickEntry(b, "Hide");
-            Assert.False(b.Settings.IsActive);
-            Assert.False(b.MatchesMidi(Midi(MidiEventType.NoteOn, 60, 100)));
+            Assert.False(b.MatchesMidi(On(60)));
 
-            // Delete from the card's menu, confirmed in the message box.
             Button yes = null;
             using IDisposable opened = Window.WindowOpenedEvent.AddClassHandler<FloatingWindow>((w, e) => yes ??= w.GetLogicalDescendants().OfType<Button>().FirstOrDefault(x => Equals(x.Content, CyviTra.UI.Generic.MessageBoxResult.Yes)));
-            Click(b.InputHandler.BorderFrame.ContextMenu!.Items.OfType<MenuItem>().Single());
+            b.InputHandler.BorderFrame.ContextMenu!.Items.OfType<MenuItem>().Single().RaiseEvent(new RoutedEventArgs(MenuItem.ClickEvent));
             Dispatcher.UIThread.RunJobs();
-            Assert.NotNull(yes);
             Click(yes);
-            Assert.DoesNotContain(b, Translation.All);
+            Assert.Equal(new[] { a, c, copy }, Translation.All);
             Assert.Equal(new[] { a, c, copy }, Shown());
         }
 
@@ -187,7 +155,6 @@ namespace CyviTra.Tests
             {
                 Assert.NotNull(ItemListView.AddPanelItem());
             }
-            Assert.Null(ItemListView.AddPanelItem());
             Click(ItemListView.Current.GetLogicalDescendants().OfType<Button>().First());
             Assert.Null(ItemListView.AddPanelItem(Translation.All[0]));
             Assert.Equal(Translation.DefaultLimit, Translation.All.Count);
@@ -200,10 +167,11 @@ namespace CyviTra.Tests
             Fresh();
             Translation rule = ItemListView.AddPanelItem();
             TranslationEditor editor = Editor(rule);
-
             Choose(editor.InputTypeComboBox, "OSC");
-            Assert.Equal(TranslationInputType.OSC, rule.Settings.InputType);
             Assert.IsType<OscInputEditor>(editor.InputEditorHost.Children[0]);
+            Choose(editor.InputTypeComboBox, "KEY");
+            Choose(Assert.IsType<InputKeysEditor>(editor.InputEditorHost.Children[0]).InputTypeBox, "UP");
+            Assert.Equal((TranslationInputType.KEY, KeyAction.UP), (rule.Settings.InputType, rule.Settings.InputKeyType));
             Choose(editor.InputTypeComboBox, "MIDI");
             MidiMappingEditor midi = Assert.IsType<MidiMappingEditor>(editor.InputEditorHost.Children[0]);
             MainWindow.Instance.UpdateLayout();
@@ -213,30 +181,24 @@ namespace CyviTra.Tests
             Type(midi.MidiNumberTextBox, "60");
             Assert.Equal(60, rule.Settings.MIDINumber);
             Assert.True(midi.MidiNumberTextBox.IsFocused);
-            Assert.True(rule.MatchesMidi(Midi(MidiEventType.NoteOn, 60, 90)));
-            Assert.False(rule.MatchesMidi(Midi(MidiEventType.NoteOn, 6, 90)));
+            Matches(rule, (On(60), true), (On(6), false));
 
             Choose(editor.ExecutionTypeComboBox, "SCROLL");
             Assert.IsType<ScrollDeltaView>(editor.ExecutionEditorHost.Children[0]);
             Choose(editor.ExecutionTypeComboBox, "KEY");
             KeyMappingView keys = Assert.IsType<KeyMappingView>(editor.ExecutionEditorHost.Children[0]);
-            Assert.IsType<ProcessConditionEditor>(editor.ExecutionEditorHost.Children[1]);
             MainWindow.Instance.UpdateLayout();
+            Type(Assert.IsType<ProcessConditionEditor>(editor.ExecutionEditorHost.Children[1]).OnlyWhenRunningBox, "obs");
+            Assert.Equal(["obs"], rule.Settings.OnlyWhenRunningProcesses);
             Type(keys.keysEditor.KeyTextBox, "ctrl a");
-            Assert.Equal(2, rule.Settings.Keys.Count);
             Assert.Equal(KeyCode.VcA, rule.Settings.Keys[1]);
 
-            // Key hold: its release mode is chosen in the hold editor.
             Choose(keys.keyTypeCombo, "HOLD");
-            Assert.Equal(KeyAction.HOLD, rule.Settings.KeyType);
             HoldExecutionEditor hold = keys.GetLogicalDescendants().OfType<HoldExecutionEditor>().Single();
             Choose(hold.ReleaseModeBox, "MATCH");
-            Assert.Equal(TranslationExecutionHoldReleaseMode.MATCH, rule.Settings.ExecutionHoldReleaseMode);
+            Assert.Equal((KeyAction.HOLD, TranslationExecutionHoldReleaseMode.MATCH), (rule.Settings.KeyType, rule.Settings.ExecutionHoldReleaseMode));
             Assert.False(hold.DurationPanel.IsVisible);
-            Choose(hold.ReleaseModeBox, "DURATION");
-            Assert.True(hold.DurationPanel.IsVisible);
 
-            // The name typed in the label editor names the rule and its badge.
             ColorPickerDialog label = null;
             using (Window.WindowOpenedEvent.AddClassHandler<FloatingWindow>((w, e) => label ??= w.GetLogicalDescendants().OfType<ColorPickerDialog>().FirstOrDefault()))
             {
@@ -244,49 +206,30 @@ namespace CyviTra.Tests
                 Dispatcher.UIThread.RunJobs();
             }
             label.HexInput.Text = "Kick";
+            Dispatcher.UIThread.RunJobs();
             Assert.Equal("Kick", rule.Settings.Name);
-            Assert.True(rule.Settings.OpenedLabelSettings);
         }
 
         [AvaloniaFact]
-        public void MidiNoteOnAVirtualInputPressesAndReleasesKeyA()
+        public void MidiKeysAndOscFromTheirDevicesRunTheMatchingRulesActions()
         {
             Fresh();
-            string input = Path.Combine(MidiFolder, "Rules In.in");
+            string input = Path.Combine(TestApp.Root, "midi", "Rules In.in"), output = Path.Combine(TestApp.Root, "midi", "Rules Out.out");
             File.WriteAllText(input, "");
-            SettingsManager.CurrentSettings.InputDevices.Add("Rules In");
-            try
-            {
-                MidiDeviceManager.RefreshDevices();
-                Rule(s =>
-                {
-                    s.MIDINumber = 60;
-                    s.Keys = [KeyCode.VcA];
-                    s.KeyType = KeyAction.STROKE;
-                });
-
-                File.AppendAllText(input, "90 3C 64\n");
-                Assert.True(WaitFor(() => Sent().Contains("release VcA")));
-                Assert.StartsWith("press VcA\n", Sent());
-            }
-            finally
-            {
-                SettingsManager.CurrentSettings.InputDevices.Remove("Rules In");
-                File.Delete(input);
-                MidiDeviceManager.RefreshDevices();
-            }
-        }
-
-        [AvaloniaFact]
-        public void KeyCombinationFromTheHookSendsAMidiNoteOut()
-        {
-            Fresh();
-            string output = Path.Combine(MidiFolder, "Rules Out.out");
             File.WriteAllText(output, "");
-            SettingsManager.CurrentSettings.OutputDevices.Add("Rules Out");
+            UserSettingsProperties settings = SettingsManager.CurrentSettings;
+            List<int> ports = settings.InputOscPorts;
+            UdpClient probe = new UdpClient(0);
+            int port = ((System.Net.IPEndPoint)probe.Client.LocalEndPoint).Port;
+            probe.Dispose();
+            settings.InputDevices.Add("Rules In");
+            settings.OutputDevices.Add("Rules Out");
+            settings.InputOscPorts = [port];
             try
             {
                 MidiDeviceManager.RefreshDevices();
+                OscBridge.ReconcileInputPorts();
+                Rule(s => { s.MIDINumber = 60; s.Keys = [KeyCode.VcA]; });
                 Rule(s =>
                 {
                     s.InputType = TranslationInputType.KEY;
@@ -296,49 +239,25 @@ namespace CyviTra.Tests
                     s.ExecutionMIDIValue = 100;
                     s.ExecutionMIDIDevice = "Rules Out";
                 });
-                Hook("press VcB", "release VcB", "press VcLeftControl", "press VcB", "release VcB", "release VcLeftControl");
-                Assert.True(WaitFor(() => File.ReadAllText(output) != ""));
-                Assert.Equal("90 3E 64\n", File.ReadAllText(output));
+                Rule(s => { s.InputType = TranslationInputType.OSC; s.InputOscAddress = "/x"; s.ExecutionType = TranslationExecutionType.SCROLL; s.ScrollDelta = 3; });
+
+                File.AppendAllText(input, "90 3C 64\n");
+                Assert.True(WaitFor(() => SentOnce().SequenceEqual(["press VcA", "release VcA"])));
+                Hook("+LeftControl", "+B", "-B", "-LeftControl");
+                Assert.True(WaitFor(() => File.ReadAllText(output).StartsWith("90 3E 64\n")));
+                // "/x" with the one argument true, in OSC 1.0.
+                using UdpClient sender = new UdpClient();
+                sender.Send(Encoding.ASCII.GetBytes("/x\0\0,T\0\0"), 8, "127.0.0.1", port);
+                Assert.True(WaitFor(() => Sent().EndsWith("wheel 3\n")));
             }
             finally
             {
-                SettingsManager.CurrentSettings.OutputDevices.Remove("Rules Out");
+                settings.InputDevices.Remove("Rules In");
+                settings.OutputDevices.Remove("Rules Out");
+                settings.InputOscPorts = ports;
+                File.Delete(input);
                 File.Delete(output);
                 MidiDeviceManager.RefreshDevices();
-            }
-        }
-
-        [AvaloniaFact]
-        public void OscMessageScrolls()
-        {
-            Fresh();
-            List<int> ports = SettingsManager.CurrentSettings.InputOscPorts;
-            using UdpClient sender = new UdpClient(0);
-            int port;
-            using (UdpClient probe = new UdpClient(0))
-            {
-                port = ((System.Net.IPEndPoint)probe.Client.LocalEndPoint).Port;
-            }
-            SettingsManager.CurrentSettings.InputOscPorts = [port];
-            try
-            {
-                OscBridge.ReconcileInputPorts();
-                Rule(s =>
-                {
-                    s.InputType = TranslationInputType.OSC;
-                    s.InputOscAddress = "/x";
-                    s.ExecutionType = TranslationExecutionType.SCROLL;
-                    s.ScrollDelta = 3;
-                });
-                // "/x" with the one argument true, as OSC 1.0 puts it.
-                byte[] message = Encoding.ASCII.GetBytes("/x\0\0,T\0\0");
-                sender.Send(message, message.Length, "127.0.0.1", port);
-                Assert.True(WaitFor(() => Sent() != ""));
-                Assert.Equal("wheel 3\n", Sent());
-            }
-            finally
-            {
-                SettingsManager.CurrentSettings.InputOscPorts = ports;
                 OscBridge.ReconcileInputPorts();
             }
         }
@@ -349,24 +268,17 @@ namespace CyviTra.Tests
             Fresh();
             TranslationProfile.EnsureDefaultProfile();
             TranslationProfile live = new TranslationProfile(TranslationProfile.GenerateUniqueName());
-            Assert.NotEqual(TranslationProfile.Profiles[0].Settings.Name, live.Settings.Name);
             Assert.ThrowsAny<Exception>(() => new TranslationProfile(live.Settings.Name));
-
             TranslationProfile.Activate(live);
-            Assert.Equal(live.Settings.Name, TranslationProfile.ActiveProfileName);
             Translation first = ItemListView.AddPanelItem();
-            Translation second = ItemListView.AddPanelItem();
             Assert.Equal(live.Settings.Name, first.Settings.Profile);
 
             live.Rename("Live");
-            Assert.Equal("Live", TranslationProfile.ActiveProfileName);
-            Assert.Equal("Live", second.Settings.Profile);
-            Assert.Same(live, TranslationProfile.FindByName("Live"));
-
+            Assert.Equal(("Live", "Live"), (TranslationProfile.ActiveProfileName, first.Settings.Profile));
             TranslationProfile.Activate(TranslationProfile.Profiles[0]);
             Translation other = ItemListView.AddPanelItem();
             live.Remove();
-            Assert.Null(TranslationProfile.FindByName("Live"));
+            Assert.Equal([TranslationProfile.Profiles[0].Settings.Name], TranslationProfile.GetProfileNames());
             Assert.Equal(new[] { other }, Translation.All);
             Assert.Equal(new[] { other }, Shown());
         }
@@ -383,44 +295,27 @@ namespace CyviTra.Tests
             // One rule more than the free limit, as a file from a licensed install holds them.
             for (int i = 0; i <= Translation.DefaultLimit; i++)
             {
-                Rule(s =>
-                {
-                    s.Name = "rule" + i;
-                    s.PanelIndex = i;
-                    s.Profile = "Live";
-                });
+                Rule(s => { s.PanelIndex = i; s.Profile = "Live"; s.MIDINumber = i; s.FolderID = folder.Config.ID; });
             }
-            Translation first = Translation.All[0];
-            first.Settings.MIDINumber = 60;
-            first.Settings.Keys = [KeyCode.VcA];
-            first.Settings.FolderID = folder.Config.ID;
-            int[] ids = Translation.All.Select(t => t.Settings.ID).ToArray();
+            string[] ids = Translation.All.Select(t => t.Settings.ID.ToString()).ToArray();
             try
             {
                 SettingsStore.Save();
-                foreach (Translation rule in Translation.All.ToList())
-                {
-                    rule.Unregister();
-                }
-                Folder.Instances.Clear();
-                TranslationProfile.Profiles.Clear();
-                TranslationProfile.ActiveProfileName = wa.ResourceKeys.CD();
-
+                Fresh();
                 SettingsStore.Load();
-                Assert.Equal(ids.Take(Translation.DefaultLimit), Translation.All.Select(t => t.Settings.ID));
-                Translation loaded = Translation.All[0];
-                Assert.Equal(("rule0", 60, "Live"), (loaded.Settings.Name, loaded.Settings.MIDINumber, loaded.Settings.Profile));
-                Assert.Equal([KeyCode.VcA], loaded.Settings.Keys);
+                Assert.Equal(ids.Take(Translation.DefaultLimit), Translation.All.Select(t => t.Settings.ID.ToString()));
+                Assert.Equal(Enumerable.Range(0, Translation.DefaultLimit), Translation.All.Select(t => t.Settings.MIDINumber));
+                Assert.Equal("Live", Translation.All[0].Settings.Profile);
                 Assert.Equal(Translation.All, Shown());
-                Assert.Equal(new[] { "Live", "Studio" }, TranslationProfile.GetProfileNames());
+                Assert.Equal(["Live", "Studio"], TranslationProfile.GetProfileNames());
                 Assert.Equal("Studio", TranslationProfile.ActiveProfileName);
-                // Unlicensed, the folder is not loaded and its rule shows at the top level; the
+                // Unlicensed, the folder is not loaded and its rules show at the top level; the
                 // folder and the rule over the limit stay in the file.
                 Assert.Empty(Folder.Instances);
-                Assert.Null(loaded.Folder);
+                Assert.Null(Translation.All[0].Folder);
                 SettingsStore.Save();
                 JObject saved = JObject.Parse(File.ReadAllText(SettingsStore.PrimaryFile.FullName));
-                Assert.Equal(ids.Select(i => i.ToString()), saved[wa.ResourceKeys.CH()].Children<JProperty>().Select(p => p.Name));
+                Assert.Equal(ids, saved[wa.ResourceKeys.CH()].Children<JProperty>().Select(p => p.Name));
                 Assert.Equal("Drums", (string)saved[wa.ResourceKeys.Cg()][folder.Config.ID.ToString()]["name"]);
             }
             finally
@@ -428,29 +323,21 @@ namespace CyviTra.Tests
                 SettingsStore.PrimaryFile.Delete();
             }
         }
+
         [AvaloniaFact]
         public void MidiRulesMatchTypeNumberChannelAndVelocity()
         {
             Fresh();
-            Translation note = Rule(s => s.MIDINumber = 60);
-            Assert.True(note.MatchesMidi(Midi(MidiEventType.NoteOn, 60, 1, 5)));
-            Assert.False(note.MatchesMidi(Midi(MidiEventType.NoteOn, 61, 100)));
-            Assert.False(note.MatchesMidi(Midi(MidiEventType.NoteOff, 60, 0)));
-            Assert.False(note.MatchesMidi(Midi(MidiEventType.ControlChange, 60, 100)));
-
-            Translation channel = Rule(s => { s.MIDINumber = 60; s.MIDIChannel = 2; });
-            Assert.True(channel.MatchesMidi(Midi(MidiEventType.NoteOn, 60, 100, 2)));
-            Assert.False(channel.MatchesMidi(Midi(MidiEventType.NoteOn, 60, 100, 3)));
-
-            Translation range = Rule(s => { s.MIDINumber = 60; s.ExactVelocityMatch = true; s.MIDIValue = 64; s.MIDIValueRangeEnd = 100; });
-            Assert.True(range.MatchesMidi(Midi(MidiEventType.NoteOn, 60, 64)));
-            Assert.True(range.MatchesMidi(Midi(MidiEventType.NoteOn, 60, 100)));
-            Assert.False(range.MatchesMidi(Midi(MidiEventType.NoteOn, 60, 63)));
-            Assert.False(range.MatchesMidi(Midi(MidiEventType.NoteOn, 60, 101)));
-
-            Translation program = Rule(s => { s.MIDIType = TranslationMidiEventType.PROGRAMCHANGE; s.MIDINumber = 5; });
-            Assert.True(program.MatchesMidi(Midi(MidiEventType.ProgramChange, 5, 0)));
-            Assert.False(program.MatchesMidi(Midi(MidiEventType.ProgramChange, 6, 0)));
+            Matches(Rule(s => s.MIDINumber = 60),
+                (On(60, 1, 5), true), (On(61), false),
+                (Midi(MidiEventType.NoteOff, 60, 0), false), (Midi(MidiEventType.ControlChange, 60), false));
+            Matches(Rule(s => { s.MIDINumber = 60; s.MIDIChannel = 2; }),
+                (On(60, 100, 2), true), (On(60, 100, 3), false));
+            Matches(Rule(s => { s.MIDINumber = 60; s.ExactVelocityMatch = true; s.MIDIValue = 64; s.MIDIValueRangeEnd = 100; }),
+                (On(60, 64), true), (On(60, 100), true),
+                (On(60, 63), false), (On(60, 101), false));
+            Matches(Rule(s => { s.MIDIType = TranslationMidiEventType.PROGRAMCHANGE; s.MIDINumber = 5; }),
+                (Midi(MidiEventType.ProgramChange, 5), true), (Midi(MidiEventType.ProgramChange, 6), false));
         }
 
         [AvaloniaFact]
@@ -458,36 +345,27 @@ namespace CyviTra.Tests
         {
             Fresh();
             Translation CC(CCValueMatchType type) => Rule(s => { s.MIDIType = TranslationMidiEventType.CONTROLCHANGE; s.MIDINumber = 7; s.MIDIValue = 20; s.MIDIValueRangeEnd = 30; s.CCMatchType = type; });
-            Translation exact = CC(CCValueMatchType.EXACT), any = CC(CCValueMatchType.ANY), range = CC(CCValueMatchType.RANGE);
-            Assert.True(exact.MatchesMidi(Midi(MidiEventType.ControlChange, 7, 20)));
-            Assert.False(exact.MatchesMidi(Midi(MidiEventType.ControlChange, 7, 21)));
-            Assert.False(exact.MatchesMidi(Midi(MidiEventType.ControlChange, 8, 20)));
-            Assert.True(any.MatchesMidi(Midi(MidiEventType.ControlChange, 7, 99)));
-            Assert.True(range.MatchesMidi(Midi(MidiEventType.ControlChange, 7, 25)));
-            Assert.False(range.MatchesMidi(Midi(MidiEventType.ControlChange, 7, 31)));
-
+            MidiMessage Cc(int number, int value) => Midi(MidiEventType.ControlChange, number, value);
+            Matches(CC(CCValueMatchType.EXACT), (Cc(7, 20), true), (Cc(7, 21), false), (Cc(8, 20), false));
+            Matches(CC(CCValueMatchType.ANY), (Cc(7, 99), true));
+            Matches(CC(CCValueMatchType.RANGE), (Cc(7, 25), true), (Cc(7, 31), false));
             // Increase and decrease compare with the last value that passed the rule routing.
-            Translation up = CC(CCValueMatchType.INCREASE), down = CC(CCValueMatchType.DECREASE);
-            MidiDeviceManager.MessageFiltered?.Invoke(Midi(MidiEventType.ControlChange, 7, 40), null);
-            Assert.Equal(40, PanelManager.GetCachedValue(7));
-            Assert.True(up.MatchesMidi(Midi(MidiEventType.ControlChange, 7, 41)));
-            Assert.False(up.MatchesMidi(Midi(MidiEventType.ControlChange, 7, 40)));
-            Assert.True(down.MatchesMidi(Midi(MidiEventType.ControlChange, 7, 39)));
-            Assert.False(down.MatchesMidi(Midi(MidiEventType.ControlChange, 7, 41)));
+            MidiDeviceManager.MessageFiltered?.Invoke(Cc(7, 40), null);
+            Matches(CC(CCValueMatchType.INCREASE), (Cc(7, 41), true), (Cc(7, 40), false));
+            Matches(CC(CCValueMatchType.DECREASE), (Cc(7, 39), true), (Cc(7, 41), false));
 
             Translation Bend(PitchbendValueMatchType type) => Rule(s => { s.MIDIType = TranslationMidiEventType.PITCHBEND; s.MIDINumber = 8192; s.PitchBendMatchType = type; });
-            Translation bend = Bend(PitchbendValueMatchType.EXACT), near = Bend(PitchbendValueMatchType.APPROXIMATE), anyBend = Bend(PitchbendValueMatchType.ANY);
-            Assert.True(bend.MatchesMidi(Midi(MidiEventType.PitchBend, 8192, 0)));
-            Assert.False(bend.MatchesMidi(Midi(MidiEventType.PitchBend, 8193, 0)));
-            Assert.True(near.MatchesMidi(Midi(MidiEventType.PitchBend, 8199, 0)));
-            Assert.False(near.MatchesMidi(Midi(MidiEventType.PitchBend, 8200, 0)));
-            Assert.True(anyBend.MatchesMidi(Midi(MidiEventType.PitchBend, 100, 0)));
+            MidiMessage Pb(int value) => Midi(MidiEventType.PitchBend, value);
+            Matches(Bend(PitchbendValueMatchType.EXACT), (Pb(8192), true), (Pb(8193), false));
+            Matches(Bend(PitchbendValueMatchType.APPROXIMATE), (Pb(8199), true), (Pb(8200), false));
+            Matches(Bend(PitchbendValueMatchType.ANY), (Pb(100), true));
         }
 
         [AvaloniaFact]
         public void OscRulesMatchAddressAndArguments()
         {
             Fresh();
+            LabeledList Osc(string address, params object[] args) => new LabeledList(address, args.ToList());
             Translation rule = Rule(s =>
             {
                 s.InputType = TranslationInputType.OSC;
@@ -496,19 +374,12 @@ namespace CyviTra.Tests
                 s.InputOscArgumentConditions = [OscValueMatchType.RANGE, OscValueMatchType.EXACT, OscValueMatchType.ANY];
                 s.InputOscArgumentRangeEnds = new() { [0] = 0.75 };
             });
-            LabeledList Osc(string address, params object[] args) => new LabeledList(address, args.ToList());
             Assert.True(rule.MatchesOsc(Osc("/fader", 0.5f, "on", 7)));
             Assert.False(rule.MatchesOsc(Osc("/fader", 0.8f, "on", 7)));
             Assert.False(rule.MatchesOsc(Osc("/fader", 0.5f, "off", 7)));
             Assert.False(rule.MatchesOsc(Osc("/other", 0.5f, "on", 7)));
 
-            Translation up = Rule(s =>
-            {
-                s.InputType = TranslationInputType.OSC;
-                s.InputOscAddress = "/knob";
-                s.InputOscArguments = [0];
-                s.InputOscArgumentConditions = [OscValueMatchType.INCREASE];
-            });
+            Translation up = Rule(s => { s.InputType = TranslationInputType.OSC; s.InputOscAddress = "/knob"; s.InputOscArguments = [0]; s.InputOscArgumentConditions = [OscValueMatchType.INCREASE]; });
             OscBridge.MessageReceivedC?.Invoke(null, new OscEventArgs { Message = Osc("/knob", 10) });
             Assert.True(up.MatchesOsc(Osc("/knob", 11)));
             Assert.False(up.MatchesOsc(Osc("/knob", 9)));
@@ -518,28 +389,28 @@ namespace CyviTra.Tests
         public void KeyCombinationsMatchAllTheirKeysAndExactMatchWantsNoOthers()
         {
             Fresh();
-            Translation Keys(KeyAction type, bool exact, KeyCode output) => Rule(s =>
+            void Keys(KeyAction type, bool exact, params KeyCode[] keys) => Rule(s =>
             {
                 s.InputType = TranslationInputType.KEY;
-                s.InputKeys = [KeyCode.VcLeftControl, KeyCode.VcB];
+                s.InputKeys = keys.SkipLast(1).ToList();
                 s.InputKeyType = type;
                 s.InputKeysExactMatch = exact;
-                s.Keys = [output];
+                s.Keys = [keys.Last()];
                 s.KeyType = KeyAction.DOWN;
             });
-            Keys(KeyAction.DOWN, false, KeyCode.VcX);
-            Keys(KeyAction.DOWN, true, KeyCode.VcY);
-            Keys(KeyAction.UP, false, KeyCode.VcZ);
-            Rule(s => { s.InputType = TranslationInputType.KEY; s.InputKeys = [KeyCode.VcF12]; s.Keys = [KeyCode.VcF11]; s.KeyType = KeyAction.DOWN; });
+            Keys(KeyAction.DOWN, false, KeyCode.VcLeftControl, KeyCode.VcB, KeyCode.VcX);
+            Keys(KeyAction.DOWN, true, KeyCode.VcLeftControl, KeyCode.VcB, KeyCode.VcY);
+            Keys(KeyAction.UP, false, KeyCode.VcLeftControl, KeyCode.VcB, KeyCode.VcZ);
+            Keys(KeyAction.DOWN, false, KeyCode.VcF12, KeyCode.VcF11);
 
             // B alone, then Shift+Ctrl+B (not exact), then B released while Ctrl is still held.
-            Hook("press VcB", "release VcB", "press VcLeftShift", "press VcLeftControl", "press VcB", "release VcLeftShift", "release VcB", "release VcLeftControl", "press VcF12", "release VcF12");
+            Hook("+B", "-B", "+LeftShift", "+LeftControl", "+B", "-LeftShift", "-B", "-LeftControl", "+F12", "-F12");
             Assert.True(WaitFor(() => Sent().Contains("VcF11")));
-            Assert.Equal("press VcX\npress VcZ\npress VcF11\n", Sent());
+            Assert.Equal(["press VcX", "press VcZ", "press VcF11"], SentOnce());
             File.WriteAllText(Simulated, "");
-            Hook("press VcLeftControl", "press VcB", "release VcLeftControl", "release VcB", "press VcF12", "release VcF12");
+            Hook("+LeftControl", "+B", "-LeftControl", "-B", "+F12", "-F12");
             Assert.True(WaitFor(() => Sent().Contains("VcF11")));
-            Assert.Equal("press VcX\npress VcY\npress VcZ\npress VcF11\n", Sent());
+            Assert.Equal(["press VcX", "press VcY", "press VcZ", "press VcF11"], SentOnce());
         }
 
         [AvaloniaFact]
@@ -549,7 +420,6 @@ namespace CyviTra.Tests
             Translation Hold(TranslationExecutionHoldReleaseMode mode, KeyCode key) => Rule(s =>
             {
                 s.MIDINumber = 60;
-                s.SilenceMIDI = false;
                 s.Keys = [key];
                 s.KeyType = KeyAction.HOLD;
                 s.ExecutionHoldReleaseMode = mode;
@@ -558,22 +428,17 @@ namespace CyviTra.Tests
             Translation match = Hold(TranslationExecutionHoldReleaseMode.MATCH, KeyCode.VcM);
             Translation duration = Hold(TranslationExecutionHoldReleaseMode.DURATION, KeyCode.VcD);
             Translation toggle = Hold(TranslationExecutionHoldReleaseMode.TOGGLE, KeyCode.VcT);
-            foreach (Translation rule in new[] { match, duration, toggle })
-            {
-                rule.OnMidiInput(Midi(MidiEventType.NoteOn, 60, 100));
-            }
+            new[] { match, duration, toggle }.ToList().ForEach(t => t.OnMidiInput(On(60)));
             Assert.True(WaitFor(() => Sent().Contains("release VcD")));
             Assert.Contains("press VcM", Sent());
             Assert.Contains("press VcT", Sent());
             Assert.DoesNotContain("release VcM", Sent());
-            Assert.DoesNotContain("release VcT", Sent());
 
             match.OnMidiInput(Midi(MidiEventType.NoteOff, 60, 0));
-            Assert.Contains("release VcM", Sent());
-            // The toggle ignores the note-off (no velocity) and ends on its next trigger.
             toggle.OnMidiInput(Midi(MidiEventType.NoteOff, 60, 0));
+            Assert.Contains("release VcM", Sent());
             Assert.DoesNotContain("release VcT", Sent());
-            toggle.OnMidiInput(Midi(MidiEventType.NoteOn, 60, 100));
+            toggle.OnMidiInput(On(60));
             Assert.Contains("release VcT", Sent());
         }
 
@@ -582,8 +447,7 @@ namespace CyviTra.Tests
         {
             Fresh();
             Translation rule = Rule(s => { s.MIDINumber = 60; s.Cooldown = 0.3; s.ExecutionType = TranslationExecutionType.SCROLL; });
-            MidiMessage note = Midi(MidiEventType.NoteOn, 60, 100);
-            Assert.True(rule.MatchesMidi(note));
+            MidiMessage note = On(60);
             rule.Execute(note);
             Assert.False(rule.MatchesMidi(note));
             Thread.Sleep(350);

@@ -38,9 +38,11 @@ namespace App.Views
     {
         /// <summary>
         /// ArchiveFolder is a subfolder of RecordingsFolder, so LoadRecordings reads both, and a
-        /// Recording marks itself Archived by comparing its directory with ArchiveFolder.
+        /// Recording marks itself Archived by comparing its directory with ArchiveFolder. The
+        /// documents folder is not verified, as for the scripts folder: where it does not exist yet
+        /// (Linux) the check would give an empty path and put the takes in the working directory.
         /// </summary>
-        public static string RecordingsFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), ResourceKeys.M(), ResourceKeys.CA());
+        public static string RecordingsFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.DoNotVerify), ResourceKeys.M(), ResourceKeys.CA());
         public static string ArchiveFolder = Path.Combine(RecordingsFolder, ResourceKeys.Ca());
         /// <summary>
         /// Kept newest first: LoadRecordings sorts by descending creation time and SaveSession

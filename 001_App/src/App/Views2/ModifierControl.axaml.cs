@@ -112,7 +112,7 @@ namespace App.Views2
 
     private void DeleteButton_Click( Object sender, RoutedEventArgs e )
     {
-      MessageBoxWindow.Create( Constants.DeleteModifierConfirmationTitle, Constants.DeleteModifierConfirmation,
+      MessageBoxWindow.Create( Constants.DeleteModifierConfirmation, Constants.DeleteModifierConfirmationTitle,
           [ MessageBoxResult.Yes, MessageBoxResult.No ], ( r ) =>
           {
             if ( r == MessageBoxResult.Yes )
