@@ -18,6 +18,7 @@ using App.Model;
 using App.Views;
 using App.Views2;
 using c;
+using Melanchall.DryWetMidi.Core;
 using Newtonsoft.Json.Linq;
 using Views;
 using wa;
@@ -61,14 +62,18 @@ namespace CyviTra.Tests
 
             public void Dispose()
             {
-                // The notes sent here end the recorder's take, so none stays held for later tests.
-                Recorder.ResetSession();
                 Clear();
                 Ports.ToList().ForEach(port => File.Delete(Path.Combine(Midi, port)));
                 var s = SettingsManager.CurrentSettings;
                 (s.InputDevices, s.OutputDevices, s.KnownInputDevices, s.MaxMidiEventsPerSecond, s.SameDeviceThroughput) = (inputs, outputs, known, max, false);
                 MidiDeviceManager.RefreshDevices();
                 Dispatcher.UIThread.RunJobs();
+                // The recorder holds the notes played here until they are released.
+                for (int note = 0; note < 128; note++)
+                {
+                    Recorder.OnMidiEvent(new MidiMessage(MidiHelper.CreateEvent(MidiEventType.NoteOff, note, 0, 0), null), null);
+                }
+                Recorder.ResetSession();
             }
 
             private static void Clear()
