@@ -11,6 +11,9 @@ using App.Views;
 using CyviTra.Tests;
 
 [assembly: AvaloniaTestApplication(typeof(TestApp))]
+// One application for the whole run, as the program has: its background threads (devices, OSC,
+// timers) post to the UI thread at any time, which a reset between tests would race with.
+[assembly: AvaloniaTestIsolation(AvaloniaTestIsolationLevel.PerAssembly)]
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace CyviTra.Tests
@@ -30,6 +33,10 @@ namespace CyviTra.Tests
             Environment.SetEnvironmentVariable("CYVITRA_HOOK_OUTPUT", Path.Combine(Root, "simulated.txt"));
             File.WriteAllText(Path.Combine(Root, "hook.in"), "");
             Environment.SetEnvironmentVariable("CYVITRA_HOOK_EVENTS", Path.Combine(Root, "hook.in"));
+            // The program's UI thread never stops, but the test session's stops between tests and
+            // while a test waits; the program's timers then block a pool thread each (FrameScheduler
+            // sixty times a second) until it runs again, and the runner must still find a thread.
+            ThreadPool.SetMinThreads(1000, 1000);
         }
 
         /// <summary>

@@ -17,7 +17,6 @@ namespace CyviTra
         MidiOutput,
         CMS,
         CMSIn,
-        OscIn,
         Recording,
         DISCORD,
         UriScheme,

@@ -192,7 +192,7 @@ namespace A.j
                 }
                 catch (Exception ex)
                 {
-                    Logger.Log(DebugCategory.Unmarked, "Update check failed", ex);
+                    Logger.Log(DebugCategory.Unmarked, nameof(CheckForUpdates), ex);
                     SetStatus(UpdateStatus.None);
                 }
             });
@@ -233,7 +233,7 @@ namespace A.j
                 }
                 catch (Exception ex)
                 {
-                    Logger.Log(DebugCategory.Unmarked, "Update download failed", ex);
+                    Logger.Log(DebugCategory.Unmarked, nameof(StartUpdate), ex);
                     CurrentDownload = null;
                     SetStatus(UpdateStatus.Failed);
                 }
@@ -266,7 +266,7 @@ namespace A.j
             }
             catch (Exception ex)
             {
-                Logger.Log(DebugCategory.Unmarked, "Update install failed", ex);
+                Logger.Log(DebugCategory.Unmarked, nameof(ApplyUpdate), ex);
                 SetStatus(UpdateStatus.Failed);
             }
         }

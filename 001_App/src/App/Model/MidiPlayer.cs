@@ -7,6 +7,7 @@
  * the player stops, pauses or seeks are released.
  */
 using Melanchall.DryWetMidi.Core;
+using Melanchall.DryWetMidi.Interaction;
 
 namespace App.Model;
 
@@ -34,12 +35,7 @@ public class MidiPlayer
         List<(long Tick, MidiEvent Event)> all = new();
         foreach (TrackChunk track in file.Chunks.OfType<TrackChunk>())
         {
-            long tick = 0;
-            foreach (MidiEvent midiEvent in track.Events)
-            {
-                tick += midiEvent.DeltaTime;
-                all.Add((tick, midiEvent));
-            }
+            all.AddRange(track.GetTimedEvents().Select(e => (e.Time, e.Event)));
         }
         events = all.OrderBy(e => e.Tick).ToList();
         TotalTicks = events.Count == 0 ? 0 : events[^1].Tick;

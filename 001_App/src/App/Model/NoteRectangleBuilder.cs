@@ -9,6 +9,7 @@ using Avalonia;
 using Avalonia.Controls.Shapes;
 using Avalonia.Media;
 using Melanchall.DryWetMidi.Core;
+using Melanchall.DryWetMidi.Interaction;
 
 namespace App.Model;
 
@@ -41,12 +42,7 @@ public class NoteRectangleBuilder
         List<(long Tick, MidiMessage Message)> messages = new();
         foreach (TrackChunk track in file.Chunks.OfType<TrackChunk>())
         {
-            long tick = 0;
-            foreach (MidiEvent midiEvent in track.Events)
-            {
-                tick += midiEvent.DeltaTime;
-                messages.Add((tick, new MidiMessage(midiEvent, null)));
-            }
+            messages.AddRange(track.GetTimedEvents().Select(e => (e.Time, new MidiMessage(e.Event, null))));
         }
         List<NoteRect> rects = new();
         if (messages.Count == 0)
