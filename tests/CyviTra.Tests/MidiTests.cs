@@ -24,6 +24,7 @@ using Views;
 using wa;
 using Xunit;
 using MainWindow = App.Views.MainWindow;
+using static CyviTra.Tests.ViewActions;
 using SettingsStore = App.Model.SettingsStore;
 
 namespace CyviTra.Tests
@@ -87,34 +88,11 @@ namespace CyviTra.Tests
 
         private static string[] Out(string output) => File.ReadAllLines(Path.Combine(Midi, output + ".out"));
 
-        private static bool WaitFor(Func<bool> done)
-        {
-            for (int i = 0; i < 150 && !done(); i++)
-            {
-                Dispatcher.UIThread.RunJobs();
-                Thread.Sleep(20);
-            }
-            return done();
-        }
-
         // What reached the output, once it holds at least count lines.
         private static string[] Received(string output, int count)
         {
             Assert.True(WaitFor(() => Out(output).Length >= count), string.Join("|", Out(output)));
             return Out(output);
-        }
-
-        private static void Click(Control control) => control.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
-
-        private static T Opened<T>(Action open) where T : Control
-        {
-            T found = null;
-            using (Window.WindowOpenedEvent.AddClassHandler<FloatingWindow>((w, e) => found ??= w.GetLogicalDescendants().OfType<T>().FirstOrDefault()))
-            {
-                open();
-                Dispatcher.UIThread.RunJobs();
-            }
-            return found;
         }
 
         private static Button AddButton() => ScriptBrowserView.Instance.GetLogicalDescendants().OfType<Button>().First(b => Equals(b.Content, "Add"));

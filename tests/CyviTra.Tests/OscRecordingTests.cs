@@ -27,6 +27,7 @@ using Views;
 using Xunit;
 using MainWindow = App.Views.MainWindow;
 using NAudioMidi = NAudio.Midi;
+using static CyviTra.Tests.ViewActions;
 
 namespace CyviTra.Tests
 {
@@ -41,32 +42,6 @@ namespace CyviTra.Tests
             window.MainTabs.SelectedIndex = (int)page;
             Dispatcher.UIThread.RunJobs();
             return window;
-        }
-
-        private static bool WaitFor(Func<bool> done, int ms = 3000)
-        {
-            Stopwatch clock = Stopwatch.StartNew();
-            while (!done() && clock.ElapsedMilliseconds < ms)
-            {
-                MainWindow.Instance.UpdateLayout();
-                Dispatcher.UIThread.RunJobs();
-                Thread.Sleep(10);
-            }
-            return done();
-        }
-
-        private static void Click(Control control) => control.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
-
-        private static T Opened<T>(Action open, Func<T, bool> match) where T : Control
-        {
-            T found = null;
-            using (Avalonia.Controls.Window.WindowOpenedEvent.AddClassHandler<FloatingWindow>((w, e) => found ??= w.GetLogicalDescendants().OfType<T>().FirstOrDefault(match)))
-            {
-                open();
-                Dispatcher.UIThread.RunJobs();
-            }
-            Assert.NotNull(found);
-            return found;
         }
 
         private static void AnswerYes(Action ask) => Click(Opened<Button>(ask, b => Equals(b.Content, MessageBoxResult.Yes)));
@@ -177,7 +152,7 @@ namespace CyviTra.Tests
             Assert.Equal(new[] { rig.Input }, SettingsManager.CurrentSettings.InputOscPorts);
             Assert.Equal(new[] { rig.Output }, SettingsManager.CurrentSettings.OutputOscPorts);
 
-            DebugLogWindow log = Opened<DebugLogWindow>(() => Click(tab.GetLogicalDescendants().OfType<Button>().Single(b => Equals(b.Content, "PrintAllOscDebug"))), x => true);
+            DebugLogWindow log = Opened<DebugLogWindow>(() => Click(tab.GetLogicalDescendants().OfType<Button>().Single(b => Equals(b.Content, "PrintAllOscDebug"))));
             rig.Send(Osc("/tab/fader", 5));
             Assert.Single(Receive(rig.Listener, 1));
             Assert.True(WaitFor(() => log.logEditor.Text.Split('\n').Count(line => line.Contains("/tab/fader")) == 2), log.logEditor.Text);

@@ -25,6 +25,7 @@ using CyviTra.UI.Generic;
 using Views;
 using Xunit;
 using MainWindow = App.Views.MainWindow;
+using static CyviTra.Tests.ViewActions;
 
 namespace CyviTra.Tests
 {
@@ -46,9 +47,6 @@ namespace CyviTra.Tests
             Dispatcher.UIThread.RunJobs();
             return ScriptExplorerView.Instance;
         }
-
-        private static void Click(Control control) =>
-            control.RaiseEvent(new RoutedEventArgs(control is MenuItem ? MenuItem.ClickEvent : Button.ClickEvent));
 
         private static void Menu(ScriptExplorerView page, string header) =>
             Click(page.GetLogicalDescendants().OfType<MenuItem>().First(item => (string)item.Header == header));
@@ -74,15 +72,7 @@ namespace CyviTra.Tests
                 new PointerPointProperties(RawInputModifiers.LeftMouseButton, PointerUpdateKind.LeftButtonPressed), KeyModifiers.None));
 
         // Runs the UI thread's jobs until the condition holds (background fetches post back to it).
-        private static void Until(Func<bool> condition)
-        {
-            for (int i = 0; i < 500 && !condition(); i++)
-            {
-                Dispatcher.UIThread.RunJobs();
-                Thread.Sleep(10);
-            }
-            Assert.True(condition());
-        }
+        private static void Until(Func<bool> condition) => Assert.True(WaitFor(condition, 5000));
 
         [AvaloniaFact]
         public void G1_NewScriptTypedSavedClosedAndReopenedFromTheTree()

@@ -20,6 +20,7 @@ using Newtonsoft.Json.Linq;
 using Xunit;
 using wa;
 using MainWindow = App.Views.MainWindow;
+using static CyviTra.Tests.ViewActions;
 using LicenseActivationResponseCode = Licensing.LicenseResponses.LicenseActivationResponseCode;
 using UpdateStatus = A.j.UpdateStatus;
 using Tool = CyviTra.Updater;
@@ -267,25 +268,7 @@ namespace CyviTra.Tests
             return MainWindow.Instance;
         }
 
-        private static void Click(Control control) => control.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
-
-        /// <summary>
-        /// Runs what other threads invoke on the UI thread (not layout) until done or time is up.
-        /// </summary>
-        private static bool Until(Func<bool> done, int milliseconds = 5000, int step = 10)
-        {
-            DateTime end = DateTime.UtcNow.AddMilliseconds(milliseconds);
-            while (!done())
-            {
-                if (DateTime.UtcNow > end)
-                {
-                    return false;
-                }
-                Dispatcher.UIThread.RunJobs(DispatcherPriority.Send);
-                Thread.Sleep(step);
-            }
-            return true;
-        }
+        private static bool Until(Func<bool> done, int milliseconds = 5000, int step = 10) => WaitFor(done, milliseconds, step);
 
         private static MarketingPanel Banner(MainWindow window, string id) =>
             window.NoticePanel.Children.OfType<MarketingPanel>().FirstOrDefault(panel => panel.GetMarketingData()?.ID == id);

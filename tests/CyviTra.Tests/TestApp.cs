@@ -3,11 +3,17 @@
  * writes to (settings, data, scripts) and every stand-in file (virtual MIDI ports, the key hook's events, simulated keys)
  * moved into one fresh temporary folder before any of the program's classes is touched.
  */
+using System.Diagnostics;
 using System.Runtime.CompilerServices;
 using Xunit;
 using Avalonia;
+using Avalonia.Controls;
 using Avalonia.Headless;
+using Avalonia.Interactivity;
+using Avalonia.LogicalTree;
+using Avalonia.Threading;
 using App.Views;
+using App.Views2;
 using CyviTra.Tests;
 
 [assembly: AvaloniaTestApplication(typeof(TestApp))]
@@ -47,6 +53,45 @@ namespace CyviTra.Tests
             Program.Args = Array.Empty<string>();
             SettingsManager.Initialize();
             return AppBuilder.Configure<MainApp>().UseSkia().WithInterFont().UseHeadless(new AvaloniaHeadlessPlatformOptions { UseHeadlessDrawing = false });
+        }
+    }
+
+    /// <summary>
+    /// What the tests do to the program's views, as the user would.
+    /// </summary>
+    public static class ViewActions
+    {
+        public static void Click(Control control) =>
+            control.RaiseEvent(new RoutedEventArgs(control is MenuItem ? MenuItem.ClickEvent : Button.ClickEvent));
+
+        /// <summary>
+        /// Runs the UI thread's layout and jobs (other threads post back to it) until done or time is up.
+        /// </summary>
+        public static bool WaitFor(Func<bool> done, int milliseconds = 3000, int step = 10)
+        {
+            Stopwatch clock = Stopwatch.StartNew();
+            while (!done() && clock.ElapsedMilliseconds < milliseconds)
+            {
+                MainWindow.Instance?.UpdateLayout();
+                Dispatcher.UIThread.RunJobs();
+                Thread.Sleep(step);
+            }
+            return done();
+        }
+
+        /// <summary>
+        /// The first control of type T, meeting match, in a window that open opens.
+        /// </summary>
+        public static T Opened<T>(Action open, Func<T, bool> match = null) where T : Control
+        {
+            T found = null;
+            using (Window.WindowOpenedEvent.AddClassHandler<FloatingWindow>((w, e) => found ??= w.GetLogicalDescendants().OfType<T>().FirstOrDefault(match ?? (_ => true))))
+            {
+                open();
+                Dispatcher.UIThread.RunJobs();
+            }
+            Assert.NotNull(found);
+            return found;
         }
     }
 }

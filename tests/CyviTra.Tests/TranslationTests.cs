@@ -22,6 +22,7 @@ using SharpHook.Data;
 using Views;
 using Xunit;
 using MainWindow = App.Views.MainWindow;
+using static CyviTra.Tests.ViewActions;
 using SettingsStore = App.Views.SettingsStore;
 
 namespace CyviTra.Tests
@@ -59,16 +60,6 @@ namespace CyviTra.Tests
 
         private static void Matches(Translation rule, params (MidiMessage message, bool match)[] cases) => Assert.All(cases, c => Assert.Equal(c.match, rule.MatchesMidi(c.message)));
 
-        private static bool WaitFor(Func<bool> done)
-        {
-            for (int i = 0; i < 150 && !done(); i++)
-            {
-                Dispatcher.UIThread.RunJobs();
-                Thread.Sleep(20);
-            }
-            return done();
-        }
-
         private static string Sent() => File.ReadAllText(Simulated);
 
         private static IEnumerable<string> SentOnce() => Sent().Split('\n', StringSplitOptions.RemoveEmptyEntries).Distinct();
@@ -77,8 +68,6 @@ namespace CyviTra.Tests
         private static void Hook(params string[] keys) => File.AppendAllText(HookEvents, string.Concat(keys.Select(k => (k[0] == '+' ? "press Vc" : "release Vc") + k[1..] + "\n")));
 
         private static List<Translation> Shown() => ItemListView.Current.ItemsPanel.Children.OfType<TranslationEditorControl>().Select(c => c.Profile).ToList();
-
-        private static void Click(Control control) => control.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
 
         private static TranslationEditor Editor(Translation rule)
         {
