@@ -123,8 +123,8 @@ namespace Views
             {
                 Title = ResourceKeys.FilePickerOpenCoyoteScriptFiles(),
                 AllowMultiple = true,
-                SuggestedStartLocation = AppMainWindow.Instance.StorageProvider
-                    .TryGetFolderFromPathAsync(AppMainWindow.ScriptsDirectoryPath).Result,
+                SuggestedStartLocation = await AppMainWindow.Instance.StorageProvider
+                    .TryGetFolderFromPathAsync(AppMainWindow.ScriptsDirectoryPath),
                 FileTypeFilter = [
                     new(ResourceKeys.FilePickerScriptFiles())
                     {
@@ -173,8 +173,8 @@ namespace Views
             IStorageFile? result = await storageProvider.SaveFilePickerAsync(new()
             {
                 Title = ResourceKeys.FilePickerSaveCoyoteScriptFile(),
-                SuggestedStartLocation = AppMainWindow.Instance.StorageProvider
-                    .TryGetFolderFromPathAsync(document.File.DirectoryName).Result,
+                SuggestedStartLocation = await AppMainWindow.Instance.StorageProvider
+                    .TryGetFolderFromPathAsync(document.File.DirectoryName),
                 SuggestedFileName = document.File.Name,
                 DefaultExtension = ResourceKeys.FilePickerScriptFileExtension()
             });

@@ -119,7 +119,7 @@ namespace wa
         public static string FilePickerScriptFileAppleUTI() => nameof(FilePickerScriptFileAppleUTI);
         public static string FilePickerScriptFileExtension() => ".cmidi"; // a file extension is needed here: that of the scripts the program names itself (DocumentManager)
         public static string FilePickerScriptFileMIME() => nameof(FilePickerScriptFileMIME);
-        public static string FilePickerScriptFilePattern() => nameof(FilePickerScriptFilePattern);
+        public static string FilePickerScriptFilePattern() => "*" + FilePickerScriptFileExtension(); // the picker filters on a file-name pattern: that of the script extension above
         public static string FilePickerScriptFiles() => nameof(FilePickerScriptFiles);
         public static string Fp() => nameof(Fp);
         public static string Fu() => nameof(Fu);
