@@ -341,13 +341,15 @@ namespace CyviTra.Tests
             Assert.True(Canvas.GetTop(bars[1]) < Canvas.GetTop(bars[0]));
             Assert.InRange(Canvas.GetLeft(bars[1]) - Canvas.GetLeft(bars[0]) - bars[0].Width, 0, bars[0].Width / 10);
 
-            // Play moves the playhead across the tile until the take ends, then hides it.
+            // Play moves the playhead across the tile until the take ends, then hides it. Play first
+            // puts it at minus half its width while the image is still unmeasured, that is at 0,
+            // which lies after the first frame's minus half width; samples there are left out.
             tile.Play(0);
             List<double> playhead = new();
             Assert.True(WaitFor(() =>
             {
                 bool playing = take.IsPlaying();
-                if (playing && tile.PlayheadImage.IsVisible)
+                if (playing && tile.PlayheadImage.IsVisible && Canvas.GetLeft(tile.PlayheadImage) != 0)
                 {
                     playhead.Add(Canvas.GetLeft(tile.PlayheadImage));
                 }
