@@ -39,6 +39,10 @@ public class StreamAudioSource: MixerChannel
         {
             sampleProvider = new NAudio.Wave.SampleProviders.WdlResamplingSampleProvider(fileReader, AudioMixer.SampleRate);
         }
+        if (sampleProvider.WaveFormat.Channels == 1)
+        {
+            sampleProvider = new NAudio.Wave.SampleProviders.MonoToStereoSampleProvider(sampleProvider);
+        }
     }
 
     public void Register()
