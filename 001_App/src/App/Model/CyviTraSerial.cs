@@ -56,15 +56,18 @@ namespace App.Model
             {
                 try
                 {
-                    foreach (OscBridge.OutputPort outputPort in new List<OscBridge.OutputPort>(OscBridge.OutputPorts))
+                    lock (OscBridge.outputLock)
                     {
-                        System.DateTime? expiry = outputPort.ExpiresAt;
-                        System.DateTime now = DateTime.Now;
-                        // Ports with no ExpiresAt, which are the ones opened by
-                        // ReconcileOutputPorts, are never closed here.
-                        if (expiry.HasValue ? expiry.GetValueOrDefault() < now : false)
+                        foreach (OscBridge.OutputPort outputPort in new List<OscBridge.OutputPort>(OscBridge.OutputPorts))
                         {
-                            OscBridge.CloseOutputPort(outputPort.Port);
+                            System.DateTime? expiry = outputPort.ExpiresAt;
+                            System.DateTime now = DateTime.Now;
+                            // Ports with no ExpiresAt, which are the ones opened by
+                            // ReconcileOutputPorts, are never closed here.
+                            if (expiry.HasValue ? expiry.GetValueOrDefault() < now : false)
+                            {
+                                OscBridge.CloseOutputPort(outputPort.Port);
+                            }
                         }
                     }
                 }
@@ -94,23 +97,26 @@ namespace App.Model
             // unchanged, and Prefix becomes the OSC address.
             CoreOSC.OscMessage oscMessage = new CoreOSC.OscMessage(new CoreOSC.Address(message.Prefix), (from o in message.Items
                                                                                                          select (o is bool b && b) ? CoreOSC.OscTrue.True : ((o is bool b2 && !b2) ? CoreOSC.OscFalse.False : o)).ToList<object>());
-            filter.TargetPorts = message.Indices ?? new System.Collections.Generic.List<int>(SettingsManager.CurrentSettings.OutputOscPorts);
-            foreach (OscBridge.OutputPort outputPort in OscBridge.OutputPorts.Where<OscBridge.OutputPort>(new Func<OscBridge.OutputPort, bool>(filter.IsTargetPort)).ToList<OscBridge.OutputPort>())
+            filter.TargetPorts = new System.Collections.Generic.List<int>((message.Indices ?? SettingsManager.CurrentSettings.OutputOscPorts).Distinct());
+            lock (OscBridge.outputLock)
             {
-                // Ports that are already open get the message and are struck from the target list,
-                // so the next loop only sees ports that still need opening.
-                filter.TargetPorts.Remove(outputPort.Port);
-                outputPort.Send(oscMessage);
-            }
-            foreach (int port in filter.TargetPorts)
-            {
-                // A port that fails to open gives null and is skipped. A port opened here gets an
-                // idle expiry, which each later Send pushes forward.
-                OscBridge.OutputPort? openedPort = OscBridge.OpenOutputPort(port);
-                if (openedPort != null)
+                foreach (OscBridge.OutputPort outputPort in OscBridge.OutputPorts.Where<OscBridge.OutputPort>(new Func<OscBridge.OutputPort, bool>(filter.IsTargetPort)).ToList<OscBridge.OutputPort>())
                 {
-                    openedPort.ExpiresAt = new DateTime?(DateTime.Now.Add(OscBridge.OutputIdleTimeout));
-                    openedPort.Send(oscMessage);
+                    // Ports that are already open get the message and are struck from the target list,
+                    // so the next loop only sees ports that still need opening.
+                    filter.TargetPorts.Remove(outputPort.Port);
+                    outputPort.Send(oscMessage);
+                }
+                foreach (int port in filter.TargetPorts)
+                {
+                    // A port that fails to open gives null and is skipped. A port opened here gets an
+                    // idle expiry, which each later Send pushes forward.
+                    OscBridge.OutputPort? openedPort = OscBridge.OpenOutputPort(port);
+                    if (openedPort != null)
+                    {
+                        openedPort.ExpiresAt = new DateTime?(DateTime.Now.Add(OscBridge.OutputIdleTimeout));
+                        openedPort.Send(oscMessage);
+                    }
                 }
             }
         }
@@ -125,17 +131,20 @@ namespace App.Model
         {
             OscBridge.ExcludedOutputFilter filter = new OscBridge.ExcludedOutputFilter();
             filter.ExcludedPorts = SettingsManager.CurrentSettings.OutputOscPorts;
-            List<OscBridge.OutputPort> list = OscBridge.OutputPorts.Where<OscBridge.OutputPort>(new Func<OscBridge.OutputPort, bool>(filter.IsNotExcludedOutput)).ToList<OscBridge.OutputPort>();
-            List<int> list2 = filter.ExcludedPorts.Where<int>((int port) => !OscBridge.OutputPorts.Select((OscBridge.OutputPort c) => c.Port).Contains(port)).ToList<int>();
-            foreach (OscBridge.OutputPort outputPort in list)
+            lock (OscBridge.outputLock)
             {
-                OscBridge.CloseOutputPort(outputPort.Port);
-            }
-            foreach (int port2 in list2)
-            {
-                // A port whose socket fails is logged by OpenOutputPort and stays closed until the
-                // next reconcile. Ports opened here have no ExpiresAt.
-                OscBridge.OpenOutputPort(port2);
+                List<OscBridge.OutputPort> list = OscBridge.OutputPorts.Where<OscBridge.OutputPort>(new Func<OscBridge.OutputPort, bool>(filter.IsNotExcludedOutput)).ToList<OscBridge.OutputPort>();
+                List<int> list2 = filter.ExcludedPorts.Where<int>((int port) => !OscBridge.OutputPorts.Select((OscBridge.OutputPort c) => c.Port).Contains(port)).ToList<int>();
+                foreach (OscBridge.OutputPort outputPort in list)
+                {
+                    OscBridge.CloseOutputPort(outputPort.Port);
+                }
+                foreach (int port2 in list2)
+                {
+                    // A port whose socket fails is logged by OpenOutputPort and stays closed until
+                    // the next reconcile. Ports opened here have no ExpiresAt.
+                    OscBridge.OpenOutputPort(port2);
+                }
             }
         }
 
@@ -145,11 +154,14 @@ namespace App.Model
         /// </summary>
         public static void CloseAllOutputs()
         {
-            foreach (OscBridge.OutputPort outputPort in new List<OscBridge.OutputPort>(OscBridge.OutputPorts))
+            lock (OscBridge.outputLock)
             {
-                OscBridge.CloseOutputPort(outputPort.Port);
+                foreach (OscBridge.OutputPort outputPort in new List<OscBridge.OutputPort>(OscBridge.OutputPorts))
+                {
+                    OscBridge.CloseOutputPort(outputPort.Port);
+                }
+                OscBridge.ReconcileOutputPorts();
             }
-            OscBridge.ReconcileOutputPorts();
         }
 
         /// <summary>
@@ -278,6 +290,10 @@ namespace App.Model
 
         private static DateTime windowStart = DateTime.Now;
 
+        private static readonly object rateLock = new object();
+
+        private static readonly object outputLock = new object();
+
         public static List<OscBridge.OutputPort> OutputPorts = new List<OscBridge.OutputPort>();
 
         /// <summary>
@@ -323,21 +339,24 @@ namespace App.Model
                         // after the window restarts it with a count of 1. Example with a limit of
                         // 3: messages 1 to 3 pass, and the 4th and later are dropped until the
                         // second is over.
-                        if (DateTime.Now - OscBridge.windowStart < TimeSpan.FromSeconds(1.0))
+                        lock (OscBridge.rateLock)
                         {
-                            if (OscBridge.eventsInWindow >= SettingsManager.CurrentSettings.MaxOscEventsPerSecond)
+                            if (DateTime.Now - OscBridge.windowStart < TimeSpan.FromSeconds(1.0))
                             {
-                                global::A.Logger.A(DebugCategory.CMSIn, wa.ResourceKeys.Uw(), new ValueTuple<string, object>(wa.ResourceKeys.TZ(), received), new ValueTuple<string, object>(wa.ResourceKeys.cM(), this.Port()));
-                                // In a do-while loop, continue jumps to the loop condition, so the
-                                // loop keeps running after a drop.
-                                continue;
+                                if (OscBridge.eventsInWindow >= SettingsManager.CurrentSettings.MaxOscEventsPerSecond)
+                                {
+                                    global::A.Logger.A(DebugCategory.CMSIn, wa.ResourceKeys.Uw(), new ValueTuple<string, object>(wa.ResourceKeys.TZ(), received), new ValueTuple<string, object>(wa.ResourceKeys.cM(), this.Port()));
+                                    // In a do-while loop, continue jumps to the loop condition, so the
+                                    // loop keeps running after a drop.
+                                    continue;
+                                }
+                                OscBridge.eventsInWindow++;
                             }
-                            OscBridge.eventsInWindow++;
-                        }
-                        else
-                        {
-                            OscBridge.windowStart = DateTime.Now;
-                            OscBridge.eventsInWindow = 1;
+                            else
+                            {
+                                OscBridge.windowStart = DateTime.Now;
+                                OscBridge.eventsInWindow = 1;
+                            }
                         }
                         global::A.Logger.A(DebugCategory.CMSIn, wa.ResourceKeys.UX(), new ValueTuple<string, object>(wa.ResourceKeys.FC(), address), new ValueTuple<string, object>(wa.ResourceKeys.tC(), string.Join(wa.ResourceKeys.BH(), data)), new ValueTuple<string, object>(wa.ResourceKeys.cM(), this.Port()));
                         OscEventArgs parsedEv = new OscEventArgs
