@@ -250,6 +250,11 @@ namespace CyviTra.Tests
                 Assert.Equal(new[] { "B0 01 40" }, Received("Midi Out A", 1));
                 Assert.True(WaitFor(() => seen.Count == 10));
                 Assert.Equal(order.Concat(order), seen);
+
+                // A listener that writes a pitch bend's value back keeps the bend as it was.
+                MidiMessage bend = new MidiMessage(MidiHelper.CreateEvent(MidiEventType.PitchBend, 8192, 8192, 0), null);
+                bend.SetData2(bend.Data2);
+                Assert.Equal(8192, ((PitchBendEvent)bend.Event).PitchValue);
             }
             finally
             {

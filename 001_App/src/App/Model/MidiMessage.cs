@@ -186,8 +186,8 @@ namespace App.Model
         }
 
         /// <summary>
-        /// The int is cast to byte first, keeping only its low 8 bits (e.g. 300 becomes 44), before
-        /// conversion to SevenBitNumber. Data1 still stores the int as given, so it may differ from
+        /// Except for pitch bend, the int is cast to byte first, keeping only its low 8 bits (e.g. 300
+        /// becomes 44), before conversion to SevenBitNumber. Data1 still stores the int as given, so it may differ from
         /// what the event holds. NoteEvent matches both NoteOn and NoteOff.
         /// </summary>
         public void SetData1(int dataOneByte)
@@ -209,9 +209,9 @@ namespace App.Model
             }
             else if (Event is PitchBendEvent pEvent)
             {
-                // For pitch bend the value passes through SevenBitNumber, so only 0–127 can reach
-                // the 14-bit PitchValue, e.g. 100 sets PitchValue 100, far below the 8192 centre.
-                pEvent.PitchValue = (ushort)(Melanchall.DryWetMidi.Common.SevenBitNumber)(byte)dataOneByte;
+                // For pitch bend the full 14-bit value is written to PitchValue, e.g. 8192 is the
+                // centre.
+                pEvent.PitchValue = (ushort)dataOneByte;
                 Event = pEvent;
             }
             else if (Event is NoteAftertouchEvent pAEvent)
@@ -249,7 +249,7 @@ namespace App.Model
             }
             else if (Event is PitchBendEvent pEvent)
             {
-                pEvent.PitchValue = (ushort)(Melanchall.DryWetMidi.Common.SevenBitNumber)(byte)dataTwoByte;
+                pEvent.PitchValue = (ushort)dataTwoByte;
                 Event = pEvent;
             } else if (Event is NoteAftertouchEvent pAEvent)
             {
