@@ -9,6 +9,7 @@
  */
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 using App.Views;
 using App.Views2;
@@ -244,20 +245,20 @@ namespace App.Model
         public static void SetPanelIndex(object panel, int position)
         {
             // The peer set decides whose indices shift: a folder or a modifier without a folder
-            // shifts among all modifiers and all folders, and a foldered modifier shifts only
-            // among its folder's modifiers. For any other object the list stays empty and no index
-            // changes.
+            // shifts among the modifiers without a folder and all folders, and a foldered modifier
+            // shifts only among its folder's modifiers. For any other object the list stays empty
+            // and no index changes.
             List<object> items = new();
             if (panel is ModifierFolder)
             {
-                items.AddRange(new List<object>(Modifier.All)); // get all modifiers
+                items.AddRange(new List<object>(Modifier.All.Where(m => m.GetFolder() == null))); // get all modifiers without a folder
                 items.AddRange(new List<object>(ModifierFolder.All)); // get all folders
             }
             else if (panel is Modifier output)
             {
                 if (output.GetFolder() == null)
                 {
-                    items.AddRange(new List<object>(Modifier.All)); // get all modifiers
+                    items.AddRange(new List<object>(Modifier.All.Where(m => m.GetFolder() == null))); // get all modifiers without a folder
                     items.AddRange(new List<object>(ModifierFolder.All)); // get all folders
                 }
                 else
@@ -348,8 +349,9 @@ namespace App.Model
         {
             // Callers always get a copy, so Dispatch can iterate while another call clears or
             // rebuilds the cache.
-            if (SortedModifiers != null)
-                return new List<Modifier>(SortedModifiers);
+            List<Modifier> cached = SortedModifiers;
+            if (cached != null)
+                return new List<Modifier>(cached);
 
             List<Modifier> outputs = new List<Modifier>(Modifier.All);
             outputs.Sort(CompareByFolderIndex);
