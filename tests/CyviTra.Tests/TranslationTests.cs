@@ -429,6 +429,14 @@ namespace CyviTra.Tests
             Assert.DoesNotContain("release VcT", Sent());
             toggle.OnMidiInput(On(60));
             Assert.Contains("release VcT", Sent());
+
+            // An OSC hold starts on true.
+            Translation osc = Rule(s => { s.InputType = TranslationInputType.OSC; s.InputOscAddress = "/hold"; s.Keys = [KeyCode.VcO]; s.KeyType = KeyAction.HOLD; s.ExecutionHoldReleaseMode = TranslationExecutionHoldReleaseMode.MATCH; });
+            osc.OnOscInput(new LabeledList("/hold", [true]));
+            Assert.True(WaitFor(() => Sent().Contains("press VcO")));
+            osc.Settings.ExecutionHoldReleaseMode = TranslationExecutionHoldReleaseMode.TOGGLE;
+            osc.Execute();
+            Assert.True(WaitFor(() => Sent().Contains("release VcO")));
         }
 
         [AvaloniaFact]

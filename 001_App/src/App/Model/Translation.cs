@@ -278,7 +278,7 @@ public class Translation : ScheduledTask
             // Only hold executions report the combined execution type and release mode entry.
             if (translation.IsHoldExecution())
             {
-                MainWindow.DiagnosticsCollector.A(new MetricEntry(ResourceKeys.Tj() + translation.Settings.ExecutionType.ToString().ToLower() + ResourceKeys.TK() + translation.Settings.ExecutionHoldReleaseMode.ToString(), 1, true));
+                MainWindow.DiagnosticsCollector.A(new MetricEntry(ResourceKeys.Tj() + translation.Settings.ExecutionType.ToString().ToLower() + ResourceKeys.TK() + translation.Settings.ExecutionHoldReleaseMode.ToString().ToLower(), 1, true));
             }
         }
 
@@ -694,7 +694,7 @@ public class Translation : ScheduledTask
                     this.Settings.MIDIType == TranslationMidiEventType.CONTROLCHANGE && this.Settings.MIDINumber == 64 &&
                     this.Settings.CCMatchType == CCValueMatchType.EXACT && this.Settings.MIDIValue == 127;
             case TranslationInputType.OSC:
-                return this.Settings.InputOscArguments.FirstOrDefault() == (object)true;
+                return this.Settings.InputOscArguments.FirstOrDefault() is true;
             default:
                 return false;
         }
@@ -800,6 +800,11 @@ public class Translation : ScheduledTask
                     // DURATION arms a timer; with ExecutionHoldDuration 1.5 the hold fires 1.5
                     // seconds later and runs the Completed action that the output method assigns
                     // below.
+                    while (this.pendingHolds.TryPeek(out var queued) && !queued.IsArmed())
+                    {
+                        this.pendingHolds.TryDequeue(out _);
+                    }
+
                     hold.FireAfter(TimeSpan.FromSeconds(this.Settings.ExecutionHoldDuration));
                     break;
                 case TranslationExecutionHoldReleaseMode.TOGGLE:
@@ -880,7 +885,7 @@ public class Translation : ScheduledTask
     {
         Logger.A(DebugCategory.TRANSLATIONS, ResourceKeys.TT(), new(ResourceKeys.Tl(), this.Settings.ID), new(ResourceKeys.hA(), string.Join(ResourceKeys.fK(), this.Settings.Keys)), new(ResourceKeys.Tt(), this.Settings.KeyType));
 
-        if (this.Settings.Keys.Count < 0)
+        if (this.Settings.Keys.Count == 0)
         {
             Logger.A(DebugCategory.TRANSLATIONS, ResourceKeys.TU(), (ResourceKeys.Tl(), this.Settings.ID));
             return;
