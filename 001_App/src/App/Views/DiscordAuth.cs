@@ -93,7 +93,12 @@ namespace App.Views
             Logger.A(DebugCategory.DISCORD, wa.ResourceKeys.A());
             // The link comes from RequestOAuthLink, which also makes sure a passphrase exists
             // before the polling starts.
-            ProcessHelper.StartProcess(RequestOAuthLink(), wa.ResourceKeys.a());
+            var link = RequestOAuthLink();
+            if (link == null)
+            {
+                return;
+            }
+            ProcessHelper.StartProcess(link, wa.ResourceKeys.a());
 
             Task.Factory.StartNew(async () =>
             {
