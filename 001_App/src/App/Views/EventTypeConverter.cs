@@ -95,8 +95,8 @@ namespace App.Views
 			// Upper-casing makes the match case-insensitive, so "midi" gives MIDI. An unknown name
 			// throws ArgumentException, which is logged together with the default that is then
 			// returned. Enum.Parse also accepts numeric strings, and a null s throws
-			// NullReferenceException from ToUpper, which this catch does not handle.
-			try { re = (TranslationInputType)Enum.Parse(typeof(TranslationInputType), s.ToUpper()); }
+			// NullReferenceException from ToUpperInvariant, which this catch does not handle.
+			try { re = (TranslationInputType)Enum.Parse(typeof(TranslationInputType), s.ToUpperInvariant()); }
 			catch (ArgumentException) { Console.WriteLine(s + ResourceKeys.CE() + re); }
 			return re;
 		}
