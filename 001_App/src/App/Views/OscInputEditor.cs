@@ -91,6 +91,7 @@ public partial class OscInputEditor : UserControl
         if (UpdatingUI) { return; }
 
         string textBoxString = ArgumentBox.Text;
+        int caretIndex = ArgumentBox.CaretIndex;
         object newInput = textBoxString; //A string by default
         // Text ending in that suffix stays a string. Otherwise a number is tried before a boolean,
         // so "1" becomes a double, "true" a bool and "abc" stays a string.
@@ -108,9 +109,13 @@ public partial class OscInputEditor : UserControl
 
         SyncedScript.Settings.InputOscArguments = new List<object>() { newInput };
         UpdateSynchronizedScript();
-        // Rewrites the box from the stored value, so a parsed number shows in double's own format,
-        // e.g. "1.50" appears as "1.5".
+        // Refreshes the controls from the stored value, then puts back the typed text and caret so
+        // partly typed numbers such as "1." are kept.
         RefreshFromSettings();
+        UpdatingUI = true;
+        ArgumentBox.Text = textBoxString;
+        ArgumentBox.CaretIndex = caretIndex;
+        UpdatingUI = false;
     }
 
     private void OnInputOscEqualsToValueChanged(object? sender, RoutedEventArgs e)
