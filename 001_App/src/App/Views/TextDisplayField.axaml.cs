@@ -117,7 +117,7 @@ public partial class NumberListView : UserControl
         var args = new RoutedEventArgs(NumberAddedEvent, this);
         RaiseEvent(args);
 
-        inputBox.Text = Strings.PlaceHolder;
+        inputBox.Text = string.Empty;
         // The new number is appended last, so scrolling to the end brings its row into view.
         listScroller.ScrollToEnd();
     }
