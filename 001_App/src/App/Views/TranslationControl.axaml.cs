@@ -112,12 +112,13 @@ public partial class TranslationEditorControl : UserControl
         UpdateIndicatorTooltip();
         ApplyColor();
         InputPanel.LoadTranslation(Profile);
-        // Only KEY and MIDI map to an input type; any other execution type, such as OSC, leaves
-        // the execution panel with null.
+        // Only KEY, MIDI and OSC map to an input type; any other execution type leaves the
+        // execution panel with null.
         ExecutionPanel.Settings.InputType = Profile.Settings.ExecutionType switch
         {
             TranslationExecutionType.KEY => TranslationInputType.KEY,
             TranslationExecutionType.MIDI => TranslationInputType.MIDI,
+            TranslationExecutionType.OSC => TranslationInputType.OSC,
             _ => null
         };
         ExecutionPanel.SetOverrideText(Profile.GetDescription());
