@@ -290,13 +290,14 @@ public class TutorialOverlay : UserControl
         Grid.SetRow(BodyText, 2);
         grid.Children.Add(BodyText);
 
+        using var closeIconStream = AssetLoader.Open(new Uri(ResourceKeys.Cw(), UriKind.RelativeOrAbsolute), new Uri(ResourceKeys.fH()));
         CloseButton = new Button
         {
             Width = 12.0,
             Height = 12.0,
             OpacityMask = new ImageBrush
             {
-                Source = new Bitmap(AssetLoader.Open(new Uri(ResourceKeys.Cw(), UriKind.RelativeOrAbsolute), new Uri(ResourceKeys.fH())))
+                Source = new Bitmap(closeIconStream)
             }
         };
         Grid.SetColumn(CloseButton, 5);
