@@ -53,6 +53,10 @@ public partial class FloatingWindow : Window {
     
     MainWindow.VisibilityChanged += OnVisibilityChanged;
     MainWindow.ShuttingDown += OnShuttingDown;
+    Closed += (s, args) => {
+      MainWindow.VisibilityChanged -= OnVisibilityChanged;
+      MainWindow.ShuttingDown -= OnShuttingDown;
+    };
     
     if (OperatingSystem.IsMacOS() && TitleBar.IsControlStackHidden()) {
       SystemDecorations = SystemDecorations.Full;
@@ -221,8 +225,8 @@ public partial class FloatingWindow : Window {
 
   public void SetHeight(double height) {
     Height = height;
-    // Subtracts HeaderGrid.Height even when the header is hidden, unlike GetHeaderHeight.
-    ContentPanel.Height = height - HeaderGrid.Height;
+    // Subtracts the header height, which is zero when the header is hidden.
+    ContentPanel.Height = height - GetHeaderHeight();
   }
 
   public void SetWidth(double width) {
