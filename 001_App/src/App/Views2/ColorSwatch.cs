@@ -21,7 +21,10 @@ public partial class ColorSwatch : UserControl
     public ColorSwatch()
     {
         InitializeComponent();
-        Icon.Source = new Bitmap(AssetLoader.Open(new Uri(ResourceKeys.Ds(), UriKind.RelativeOrAbsolute), new Uri(ResourceKeys.pS())));
+        using (var iconStream = AssetLoader.Open(new Uri(ResourceKeys.Ds(), UriKind.RelativeOrAbsolute), new Uri(ResourceKeys.pS())))
+        {
+            Icon.Source = new Bitmap(iconStream);
+        }
         ColorDot.Fill = Application.Current?.FindResource(ResourceKeys.aJ()) as IBrush;
         // The designer previewer keeps the dots visible with the resource brush, so a sample color
         // shows at design time.
