@@ -13,6 +13,8 @@ public class DelayedOneShot
 
 	private bool armed = true;
 
+	private readonly object gate = new object();
+
 	public bool IsArmed()
 	{
 		return armed;
@@ -29,9 +31,14 @@ public class DelayedOneShot
 
 	public void Fire()
 	{
-		if (armed)
+		bool fire;
+		lock (gate)
 		{
+			fire = armed;
 			armed = false;
+		}
+		if (fire)
+		{
 			Completed?.Invoke();
 		}
 	}
