@@ -86,6 +86,16 @@ public partial class FileGalleryView : Avalonia.Controls.UserControl {
 
             SongTimelineControl OldRightClone = CreateMidiCard(OldRight.Song, SubThumbWidth, ItemSize);
             OldRightClone.Margin = ItemMargin;
+            int OldIndex = selectedItems.IndexOf(OldRight);
+            if (OldIndex != -1)
+            {
+                OldRightClone.SetChecked(true, true);
+                selectedItems[OldIndex] = OldRightClone;
+            }
+            if (anchorItem == OldRight)
+            {
+                anchorItem = OldRightClone;
+            }
 
             itemsPanel.Children.RemoveAt(0);
 
@@ -134,6 +144,16 @@ public partial class FileGalleryView : Avalonia.Controls.UserControl {
             SongTimelineControl NewRight = itemsPanel.Children[0] as SongTimelineControl;
 
             SongTimelineControl NewRightClone = CreateMidiCard(NewRight.Song, ExpandedItemSize, ItemSize);
+            int NewIndex = selectedItems.IndexOf(NewRight);
+            if (NewIndex != -1)
+            {
+                NewRightClone.SetChecked(true, true);
+                selectedItems[NewIndex] = NewRightClone;
+            }
+            if (anchorItem == NewRight)
+            {
+                anchorItem = NewRightClone;
+            }
 
             itemsPanel.Children.RemoveAt(0);
             itemsPanel.Children.Insert(0, NewRightClone);
@@ -485,7 +505,7 @@ public partial class FileGalleryView : Avalonia.Controls.UserControl {
 
     /// <summary>
     /// Only a Yes answer passes the selected songs to Recorder.DeleteRecordings. Afterwards
-    /// selectedItems is emptied, but the cards are not unchecked and anchorItem is not reset.
+    /// selectedItems is emptied and anchorItem is reset, but the cards are not unchecked.
     /// </summary>
     private void OnRemoveConfirmed(MessageBoxResult result)
     {
@@ -500,6 +520,7 @@ public partial class FileGalleryView : Avalonia.Controls.UserControl {
         }
         Recorder.DeleteRecordings(recordings);
         selectedItems.Clear();
+        anchorItem = null;
     }
 }
 }
