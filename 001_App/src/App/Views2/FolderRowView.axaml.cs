@@ -129,7 +129,7 @@ namespace App.Views2
             // "Drums", a blank line, then the drag hint; a blank or whitespace-only description
             // inserts a fixed key string instead.
             ControlExtensions2.SetTooltipText(NameText, ViewModel.Settings.Name + Environment.NewLine + 
-                Environment.NewLine + (string.IsNullOrWhiteSpace(ViewModel.Settings.Description) ? "TimelineEvent.Tooltip.NoDescription" : ViewModel.Settings.Description + Environment.NewLine + Environment.NewLine) + 
+                Environment.NewLine + (string.IsNullOrWhiteSpace(ViewModel.Settings.Description) ? "TimelineEvent.Tooltip.NoDescription" : ViewModel.Settings.Description) + Environment.NewLine + Environment.NewLine + 
                 ControlExtensions2.FindThemeResourceString("MouseControl.TimelineEvent.DragTooltip"));
         }
 
