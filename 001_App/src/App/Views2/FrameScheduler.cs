@@ -25,6 +25,8 @@ public class FrameScheduler
 
 	private static List<ScheduledTask> tasks = new List<ScheduledTask>();
 
+	private static readonly object tasksLock = new object();
+
 	public static void Start()
 	{
 		timer = new Timer(FrameInterval);
@@ -37,9 +39,12 @@ public class FrameScheduler
 		FramesPerSecond = d;
 		FrameInterval = 1000 / d;
 		timer.Interval = FrameInterval;
-		foreach (ScheduledTask item in tasks)
+		lock (tasksLock)
 		{
-			item.RecalculateFramePeriod();
+			foreach (ScheduledTask item in tasks)
+			{
+				item.RecalculateFramePeriod();
+			}
 		}
 	}
 
@@ -51,12 +56,20 @@ public class FrameScheduler
 		}
 
 		// Loops over a copy so finished tasks can be removed during the loop.
-		foreach (ScheduledTask item in new List<ScheduledTask>(tasks))
+		List<ScheduledTask> snapshot;
+		lock (tasksLock)
 		{
-			if (item.ElapsedFrames > item.FramePeriod)
+			snapshot = new List<ScheduledTask>(tasks);
+		}
+		foreach (ScheduledTask item in snapshot)
+		{
+			lock (tasksLock)
 			{
-				tasks.Remove(item);
-				continue;
+				if (item.ElapsedFrames > item.FramePeriod)
+				{
+					tasks.Remove(item);
+					continue;
+				}
 			}
 			Dispatcher.UIThread.Invoke(() =>
 			{
@@ -65,25 +78,34 @@ public class FrameScheduler
 					item.OnFrame(new FrameProgress(item.FramePeriod, item.ElapsedFrames));
 				}
 			});
-			item.ElapsedFrames++;
+			lock (tasksLock)
+			{
+				item.ElapsedFrames++;
+			}
 		}
 	}
 
 	public static void Schedule(ScheduledTask d, int e = 0)
 	{
-		d.RecalculateFramePeriod();
-		d.ElapsedFrames = e;
-		if (!tasks.Contains(d))
+		lock (tasksLock)
 		{
-			tasks.Add(d);
+			d.RecalculateFramePeriod();
+			d.ElapsedFrames = e;
+			if (!tasks.Contains(d))
+			{
+				tasks.Add(d);
+			}
 		}
 	}
 
 	public static void Unschedule(ScheduledTask d)
 	{
-		if (tasks.Contains(d))
+		lock (tasksLock)
 		{
-			tasks.Remove(d);
+			if (tasks.Contains(d))
+			{
+				tasks.Remove(d);
+			}
 		}
 	}
 }
