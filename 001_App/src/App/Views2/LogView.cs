@@ -97,7 +97,7 @@ namespace App.Views2
             // scroll.
             if (!App.Model.MouseHookMonitor.LeftPressed)
             {
-                Editor.TextArea.Caret.Position = new(System.Math.Min(maxLines, appendedCount) + 1, 0);
+                Editor.TextArea.Caret.Position = new(count + 1, 0);
 				Editor.TextArea.Caret.BringCaretToView();
             }
 
