@@ -19,7 +19,7 @@ public partial class DeviceListView : UserControl
 {
 
 	public static readonly RoutedEvent<RoutedEventArgs> SelectionChangedEvent =
-            RoutedEvent.Register<DeviceSelectorView, RoutedEventArgs>("DoubleClicked", RoutingStrategies.Bubble);
+            RoutedEvent.Register<DeviceListView, RoutedEventArgs>("SelectionChanged", RoutingStrategies.Bubble);
 
     public event EventHandler<RoutedEventArgs> SelectionChanged
     {
