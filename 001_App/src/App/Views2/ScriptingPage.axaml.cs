@@ -167,7 +167,7 @@ namespace App.Views2
             {
                 Height = SampleTextBlock.Height,
                 Width = SampleTextBlock.Width,
-                FontFamily = (FontFamily = SampleTextBlock.FontFamily),
+                FontFamily = SampleTextBlock.FontFamily,
                 FontSize = SampleTextBlock.FontSize,
                 Margin = SampleTextBlock.Margin,
                 VerticalAlignment = SampleTextBlock.VerticalAlignment
@@ -323,13 +323,13 @@ namespace App.Views2
             }
         }
 
-        private void OnExportColorsButtonClick(Object? sender, RoutedEventArgs e)
+        private async void OnExportColorsButtonClick(Object? sender, RoutedEventArgs e)
         {
             try
             {
                 // Puts the working scheme on the main window's clipboard as JSON and then confirms
                 // with a message box. An exception thrown here shows the failure message instead.
-                MainWindow.Instance.Clipboard.SetTextAsync(CurrentScheme.ToJson());
+                await MainWindow.Instance.Clipboard.SetTextAsync(CurrentScheme.ToJson());
                 MessageBoxWindow.Create(App.Views2.Resources.str15, App.Views2.Resources.str16, new MessageBoxResult[] { MessageBoxResult.Ok }, null);
             }
             catch
@@ -338,12 +338,12 @@ namespace App.Views2
             }
         }
 
-        private void OnImportColorsButtonClick(Object? sender, RoutedEventArgs e)
+        private async void OnImportColorsButtonClick(Object? sender, RoutedEventArgs e)
         {
             IClipboard Clipboard = MainWindow.Instance.Clipboard;
-            // Reads the clipboard text synchronously; with no clipboard, Data is null and is still
+            // Reads the clipboard text; with no clipboard, Data is null and is still
             // passed to TryParse.
-            string? Data = Clipboard?.TryGetTextAsync().Result;
+            string? Data = Clipboard == null ? null : await Clipboard.TryGetTextAsync();
             Console.WriteLine(Data);
             // Only a successfully parsed theme is stored. LoadSettings then rebuilds CurrentScheme
             // and the rows from settings. On failure settings stay unchanged and an error message
