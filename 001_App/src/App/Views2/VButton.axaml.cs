@@ -726,11 +726,14 @@ namespace App.Views2
             // Blocks until the player stops. The registration check skips the stop when Stop
             // already ran or another tile took over the file.
             Song.WaitUntilStopped();
-            if (!ActiveViews.ContainsKey(Song.File.Name))
-                return;
 
-            // Invoke runs Stop on the UI thread because Stop touches controls.
-            Dispatcher.UIThread.Invoke(DoneAndError);
+            // Invoke runs the check and Stop on the UI thread because Stop touches controls.
+            Dispatcher.UIThread.Invoke(() =>
+            {
+                if (!ActiveViews.ContainsKey(Song.File.Name))
+                    return;
+                DoneAndError();
+            });
         }
 
         /// <summary>
