@@ -19,6 +19,7 @@ namespace App.Views2
         public volatile bool isRunning = false;
         public volatile string? processName;
         public Avalonia.Media.Color pixelColor = Avalonia.Media.Color.FromArgb(0, 0, 0, 0);
+        private readonly object colorLock = new object();
 
         public InfoPanel()
         {
@@ -73,7 +74,9 @@ namespace App.Views2
             // the window at (510, 310).
             overlayWindow.SetClampedPosition(new Point(mp.X + 10, mp.Y + 10), false);
             coordinatesText.Text = ResourceKeys.Qy() + mp.X.ToString() + ResourceKeys.fK() + mp.Y.ToString();
-            colorText.Text = ResourceKeys.QZ() + pixelColor.R.ToString() + ResourceKeys.Qz() + pixelColor.G.ToString() + ResourceKeys.qA() + pixelColor.B.ToString();
+            Avalonia.Media.Color color;
+            lock (colorLock) color = pixelColor;
+            colorText.Text = ResourceKeys.QZ() + color.R.ToString() + ResourceKeys.Qz() + color.G.ToString() + ResourceKeys.qA() + color.B.ToString();
             processText.Text = ResourceKeys.qa() + processName;
             // Falls back to the ResourceKeys.Lw() text when no SharedKeyHook is set.
             string strTest = global::Views.SettingsView.SharedKeyHook?.M() ?? ResourceKeys.Lw();
@@ -86,9 +89,17 @@ namespace App.Views2
             // isRunning is still true.
             while (isRunning && !global::App.Views.MainWindow.IsShuttingDown)
             {
-                processName = global::App.Views.ProcessHelper.GetCurrentPlatformProcess().ProcessName;
-                CyviTra.MouseCoordinates mp = global::App.Views.MouseInput.PlatformScreenBounds();
-                pixelColor = global::Views.ScreenSampler.SampleScreenColor(new Point(mp.X, mp.Y));
+                try
+                {
+                    processName = global::App.Views.ProcessHelper.GetCurrentPlatformProcess().ProcessName;
+                    CyviTra.MouseCoordinates mp = global::App.Views.MouseInput.PlatformScreenBounds();
+                    Avalonia.Media.Color sampled = global::Views.ScreenSampler.SampleScreenColor(new Point(mp.X, mp.Y));
+                    lock (colorLock) pixelColor = sampled;
+                }
+                catch (Exception)
+                {
+                    // Skip this sample; the next iteration tries again.
+                }
 
                 await Task.Delay(10);
             }
