@@ -2,7 +2,7 @@
  * Checks whether the running executable sits in the standard install folder. If it does not, shows
  * a warning window, then copies the program there and starts the installed copy. The old location
  * is saved in SettingsManager.CurrentSettings.IncorrectLocationToClean, so a later
- * CheckInstallLocation can refresh shortcuts and auto-start and delete that folder. Windows and
+ * CheckInstallLocation can refresh shortcuts and auto-start and delete that old copy. Windows and
  * macOS take separate paths throughout, and most checks throw NotImplementedException on other
  * systems.
  */
@@ -142,7 +142,8 @@ namespace Views
         }
 
         /// <summary>
-        /// Returns true without deleting anything when the folder is gone or its path is a prefix
+        /// On Windows only the saved executable file is deleted, never a folder. Otherwise returns
+        /// true without deleting anything when the folder is gone or its path is a prefix
         /// of the running executable's path, so the current copy is never removed. Errors,
         /// including a null saved path, are logged and return false.
         /// </summary>
@@ -150,6 +151,17 @@ namespace Views
         {
             try
             {
+                if (OperatingSystem.IsWindows())
+                {
+                    var oldExe = new FileInfo(SettingsManager.CurrentSettings.IncorrectLocationToClean);
+                    if (oldExe.Exists && oldExe.FullName != new FileInfo(Environment.ProcessPath).FullName)
+                    {
+                        oldExe.Delete();
+                    }
+
+                    return true;
+                }
+
                 var dir = new DirectoryInfo(SettingsManager.CurrentSettings.IncorrectLocationToClean);
                 if (!dir.Exists || Environment.ProcessPath.StartsWith(dir.FullName))
                 {
@@ -215,7 +227,7 @@ namespace Views
                     }
 
                     var exeFile = new FileInfo(Environment.ProcessPath);
-                    SettingsManager.CurrentSettings.IncorrectLocationToClean = exeFile.Directory.FullName;
+                    SettingsManager.CurrentSettings.IncorrectLocationToClean = exeFile.FullName;
                     // Only the executable file is copied, and it overwrites any file of the same
                     // name.
                     exeFile.CopyTo(Path.Combine(ProgramInstallDir.FullName, ResourceKeys.fM()), true);
