@@ -276,8 +276,8 @@ namespace CyviTra.Tests
         public void RulesFoldersAndProfilesAreSavedAndLoadedWithTheFreeLimit()
         {
             Fresh();
-            Folder folder = new Folder(PanelManager.NextFolderId());
-            folder.Config.Name = "Drums";
+            Folder folder = ItemListView.AddPanelGroup("Drums");
+            Assert.Contains(folder.Header, ItemListView.Current.ItemsPanel.Children);
             new TranslationProfile("Live");
             new TranslationProfile("Studio");
             TranslationProfile.ActiveProfileName = "Studio";

@@ -260,6 +260,8 @@ public partial class ItemListView : UserControl
             {
                 Folder group = (Folder)column;
 
+                controls.Add(group.bindings);
+
                 // Folder children are listed only when the folder is expanded, or always when the
                 // licence is not enforced.
                 if (group.Config.IsExpanded || !LicenseManager.EnforceLicense)
