@@ -347,7 +347,10 @@ namespace Views
         private static Bitmap LoadBitmap( string path )
         {
             // Relative asset paths are resolved against the base URI from ResourceKeys.GE().
-            return new Bitmap( AssetLoader.Open( new Uri( path, UriKind.RelativeOrAbsolute ), new Uri( ResourceKeys.GE() ) ) );
+            using( System.IO.Stream stream = AssetLoader.Open( new Uri( path, UriKind.RelativeOrAbsolute ), new Uri( ResourceKeys.GE() ) ) )
+            {
+                return new Bitmap( stream );
+            }
         }
 
         #endregion
