@@ -37,6 +37,11 @@ public partial class RecordingPanel : UserControl
     public RecordingPanel()
     {
         InitializeComponent(true);
+        if (Instance != null)
+        {
+            Recorder.RecordingsChanged -= Instance.OnRecordingsChanged;
+            Recorder.RecordingMoved -= Instance.OnRecordingMoved;
+        }
         Instance = this;
         Recorder.RecordingsChanged += OnRecordingsChanged;
         Recorder.RecordingMoved += OnRecordingMoved;
