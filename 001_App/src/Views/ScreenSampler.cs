@@ -22,7 +22,8 @@ namespace Views
         {
             // Captures a 1×1 region at point and reads its only pixel; the Windows path truncates
             // the coordinates to integers.
-            var pixel = CaptureScreenRegion(new SKRect((float)point.X, (float)point.Y, (float)point.X + 1, (float)point.Y + 1)).GetPixel(0, 0);
+            using var captured = CaptureScreenRegion(new SKRect((float)point.X, (float)point.Y, (float)point.X + 1, (float)point.Y + 1));
+            var pixel = captured.GetPixel(0, 0);
             return new Color(pixel.Alpha, pixel.Red, pixel.Green, pixel.Blue);
         }
 
@@ -30,7 +31,8 @@ namespace Views
         {
             if (OperatingSystem.IsWindows())
             {
-                return ConvertToSkiaBitmap(X.A(new Rectangle((int)rect.Left, (int)rect.Top, (int)rect.Width, (int)rect.Height)));
+                using var captured = X.A(new Rectangle((int)rect.Left, (int)rect.Top, (int)rect.Width, (int)rect.Height));
+                return ConvertToSkiaBitmap(captured);
             }
             else if (OperatingSystem.IsMacOS())
             {
