@@ -61,6 +61,7 @@ namespace Views
             // Hides the loading spinner and its text; once any list has been shown, nothing in
             // this class shows them again.
             this.headerPanel.IsVisible = false;
+            this.noMatchText.IsVisible = false;
             // Old cards are discarded along with their PointerPressed handlers, so highlighting
             // starts from scratch.
             this.listItemsPanel.Children.Clear();
@@ -221,8 +222,7 @@ namespace Views
                     {
                         // Only online matches are highlighted and stored as the selection here; a
                         // local match just records its position and stops the scan.
-                        scriptHubControl.FrameBorder.Background = GetBrushResource("HighlightBrush");
-                        selectedScript = s;
+                        SelectScript(s);
                         posY = totalOffset;
                     }
                 }
