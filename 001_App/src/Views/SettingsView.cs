@@ -401,6 +401,7 @@ namespace Views
                 // different brush.
                 progressStartTime = null;
                 UpdateButton.Content = ResourceKeys.mP();
+                UpdateButton.IsVisible = true;
                 ProgressText.Text = ResourceKeys.mP();
                 UpdateProgressBar.Foreground = (IBrush)ControlExtensions2.GetBrushResource(ResourceKeys.aK());
             });
