@@ -7,6 +7,7 @@
  * GetSection wraps a nested map without copying it, so writes through a section change the parent,
  * and ToYaml serializes Data as it stands.
  */
+using System.Globalization;
 using StringResources;
 using YamlDotNet.Serialization;
 
@@ -138,7 +139,7 @@ namespace Licensing
 			var valueObj = ((Dictionary<object, object>)currentDict)[keys[index]];
 			// Boxed numbers are unboxed by their exact type, since a boxed int cannot be cast
 			// straight to double; anything else falls back to double.TryParse on its text with the
-			// current culture, so "2.5" gives 2.5 and "abc" gives defaultValue.
+			// invariant culture, so "2.5" gives 2.5 and "abc" gives defaultValue.
 			if (valueObj is double)
 			{
 				return (double)valueObj;
@@ -155,7 +156,7 @@ namespace Licensing
 			{
 				return (int)valueObj;
 			}
-			if (valueObj != null && double.TryParse(valueObj.ToString(), out double result))
+			if (valueObj != null && double.TryParse(valueObj.ToString(), NumberStyles.Float, CultureInfo.InvariantCulture, out double result))
 			{
 				return result;
 			}
@@ -326,7 +327,7 @@ namespace Licensing
 			}
 
 			var results = new List<string>();
-			foreach (var item in ((Dictionary<object, object>)potentialMap).Keys)
+			foreach (var item in ((Dictionary<string, object>)potentialMap).Keys)
 				results.Add(item?.ToString() ?? StringTable.GetString0());
 			return results;
 		}
