@@ -12,9 +12,11 @@ static class AccessibilityCheck {
     const string ApplicationServicesLibrary = "/System/Library/Frameworks/ApplicationServices.framework/ApplicationServices";
 
     [DllImport(ApplicationServicesLibrary, EntryPoint = "AXIsProcessTrusted")]
+    [return: MarshalAs(UnmanagedType.U1)]
     private static extern bool AXIsProcessTrusted();
 
     [DllImport(ApplicationServicesLibrary, EntryPoint = "AXIsProcessTrustedWithOptions")]
+    [return: MarshalAs(UnmanagedType.U1)]
     private static extern bool AXIsProcessTrustedWithOptions(IntPtr options);
 
     public static readonly CFStringHandle PromptOptionKey;
@@ -28,9 +30,9 @@ static class AccessibilityCheck {
     /// </summary>
     /// <seealso href="https://developer.apple.com/documentation/applicationservices/1459186-axisprocesstrustedwithoptions/"/>
     public static bool IsProcessTrustedWithPrompt() {
-        return AXIsProcessTrustedWithOptions(CoreFoundationNative.CreateDictionary(
+        using var options = CoreFoundationNative.CreateDictionary(
             [PromptOptionKey],
-            [CoreFoundationNative.TrueValue])
-            .DangerousGetHandle());
+            [CoreFoundationNative.TrueValue]);
+        return AXIsProcessTrustedWithOptions(options.DangerousGetHandle());
     }
 }
