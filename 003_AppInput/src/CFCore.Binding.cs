@@ -23,10 +23,17 @@ class CFStringHandle : NativeHandleBase {
     public override string ToString() {
         if (IsInvalid) return string.Empty;
 
-        var buffer = new System.Text.StringBuilder(64);
+        var maxSize = CFStringGetMaximumSizeForEncoding(CFStringGetLength(this), (uint)CFStringBuiltInEncodings.kCFStringEncodingUTF8);
+        var buffer = new System.Text.StringBuilder(System.Math.Max(64, (int)maxSize + 1));
         return CoreFoundationNative.CFStringGetCString(this, buffer, buffer.Capacity, CFStringBuiltInEncodings.kCFStringEncodingUTF8)
             ? buffer.ToString() : null;
     }
+
+    [System.Runtime.InteropServices.DllImport("/System/Library/Frameworks/CoreFoundation.framework/CoreFoundation")]
+    private static extern nint CFStringGetLength(CFStringHandle theString);
+
+    [System.Runtime.InteropServices.DllImport("/System/Library/Frameworks/CoreFoundation.framework/CoreFoundation")]
+    private static extern nint CFStringGetMaximumSizeForEncoding(nint length, uint encoding);
 }
 
 class CFDictionaryHandle : NativeHandleBase {
