@@ -25,7 +25,7 @@ static class CoreFoundationNative {
     internal static extern int CFArrayGetCount(CFArrayHandle array);
 
     [DllImport(CoreFoundationLibrary, EntryPoint = "CFArrayGetValueAtIndex")]
-    internal static extern nint CFArrayGetValueAtIndex(CFArrayHandle array, int index);
+    internal static extern nint CFArrayGetValueAtIndex(CFArrayHandle array, nint index);
 
     /// <summary>CFDictionaries.</summary>
     /// <see href="https://developer.apple.com/documentation/corefoundation/cfdictionary-rt0/"/>
@@ -34,7 +34,7 @@ static class CoreFoundationNative {
         nint allocator,
         nint[] keys,
         nint[] values,
-        int numValues,
+        nint numValues,
         nint keyCallBacks,
         nint valueCallBacks);
 
@@ -47,10 +47,11 @@ static class CoreFoundationNative {
         nint numChars);
 
     [DllImport(CoreFoundationLibrary, EntryPoint = "CFStringGetCString", CharSet = CharSet.Ansi)]
+    [return: MarshalAs(UnmanagedType.U1)]
     internal static extern bool CFStringGetCString(
         CFStringHandle str,
         StringBuilder buffer,
-        int bufferSize,
+        nint bufferSize,
         CFStringBuiltInEncodings encoding);
 
     [DllImport(CoreFoundationLibrary, EntryPoint = "CFDataGetBytePtr")]
@@ -58,7 +59,7 @@ static class CoreFoundationNative {
 
     static CoreFoundationNative() {
         using var library = DynamicLibraryHandle.Open(CoreFoundationLibrary, DLOpenMode.Lazy);
-        TrueValue = library.LoadRetainedSymbol<CFConstantHandle>("kAXTrustedCheckOptionPrompt");
+        TrueValue = library.LoadRetainedSymbol<CFConstantHandle>("kCFBooleanTrue");
 
         DefaultValue = library.LoadRetainedSymbol<CFConstantHandle>("kCTFontApplicationLanguagesAttribute");
     }
