@@ -13,6 +13,7 @@ namespace App.Input
         private static extern IOHIDAccessType IOHIDCheckAccess(IOHIDRequestType requestType);
 
         [DllImport(IOKitLibrary, EntryPoint = "IOHIDRequestAccess")]
+        [return: MarshalAs(UnmanagedType.I1)]
         private static extern bool IOHIDRequestAccess(IOHIDRequestType requestType);
 
         // Request types
