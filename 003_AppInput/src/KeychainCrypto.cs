@@ -78,7 +78,10 @@ namespace App.Input
                     Account,
                     newKey.Length,
                     newKey,
-                    out _);
+                    out nint addedItem);
+
+                if (addedItem != nint.Zero)
+                    CFRelease(addedItem);
 
                 if (addStatus != 0)
                     throw new Exception($"Failed to add key to keychain: {addStatus}");
