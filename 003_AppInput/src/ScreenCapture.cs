@@ -18,7 +18,7 @@ public static class ScreenCapture
 
         var file = new FileInfo(fileFullPath);
 
-        string region = $"{rect.Left},{rect.Top},{rect.Width},{rect.Height}";
+        string region = FormattableString.Invariant($"{rect.Left},{rect.Top},{rect.Width},{rect.Height}");
 
         using var process = Process.Start("screencapture", $"-x -R{region} \"{file.FullName}\"");
         process.WaitForExit();
