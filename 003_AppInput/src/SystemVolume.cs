@@ -32,6 +32,7 @@ public static class SystemVolume {
     IntPtr propertyData);
 
     [DllImport("/System/Library/Frameworks/CoreAudio.framework/CoreAudio", EntryPoint = "AudioObjectHasProperty")]
+    [return: MarshalAs(UnmanagedType.I1)]
     private static extern bool AudioObjectHasProperty(
     uint objectId,
     ref PropertyAddress address);
