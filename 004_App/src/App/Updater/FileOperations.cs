@@ -86,6 +86,6 @@ public static class FileOperations
         startInfo.ArgumentList.Add("-e");
         startInfo.ArgumentList.Add("end run");
         startInfo.ArgumentList.Add(path);
-        Process.Start(startInfo);
+        Process.Start(startInfo)?.Dispose();
     }
 }
