@@ -34,8 +34,8 @@ public static class MetadataExporter
             throw new Exception("Error: path to the comms engine dll is invalid!");
         }
 
-        var mainAssembly = AssemblyDefinition.ReadAssembly(mainDLL);
-        var commsAssembly = AssemblyDefinition.ReadAssembly(commsDLL);
+        using var mainAssembly = AssemblyDefinition.ReadAssembly(mainDLL);
+        using var commsAssembly = AssemblyDefinition.ReadAssembly(commsDLL);
 
         // Cecil's GetTypes includes nested types, so those are scanned too, and types from both
         // assemblies are searched together.
