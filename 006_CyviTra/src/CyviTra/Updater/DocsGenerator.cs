@@ -31,8 +31,8 @@ namespace CyviTra.Updater
                 Console.WriteLine(CoyoteScriptDLLFile.FullName);
                 throw new Exception("Unable to locate CoyoteScript DLL to generate docs with!");
             }
-            var CyviTraAssembly = AssemblyDefinition.ReadAssembly(CyviTraDLLFile.FullName);
-            var CoyoteScriptAssembly = AssemblyDefinition.ReadAssembly(CoyoteScriptDLLFile.FullName);
+            using var CyviTraAssembly = AssemblyDefinition.ReadAssembly(CyviTraDLLFile.FullName);
+            using var CoyoteScriptAssembly = AssemblyDefinition.ReadAssembly(CoyoteScriptDLLFile.FullName);
             var CyviTraTypes = CyviTraAssembly.MainModule.GetTypes().ToList();
             CyviTraTypes.AddRange(CoyoteScriptAssembly.MainModule.GetTypes());
 
