@@ -246,6 +246,7 @@ namespace CyviTra.Updater
                 catch (Exception exp)
                 {
                     Console.WriteLine(exp);
+                    UpdateIsDownloading = false;
                     ChangeUpdateStatus(UpdateStatus.UpdateDownloadFailed);
                     return false;
                 }
@@ -340,7 +341,7 @@ namespace CyviTra.Updater
         {
             if (!File.Exists(UpdateFileName)) return;
             CleanBackupFile();
-            Task.Factory.StartNew(() =>
+            Task installTask = Task.Factory.StartNew(() =>
             {
                 try
                 {
@@ -353,7 +354,7 @@ namespace CyviTra.Updater
                 }
             });
             Thread.Sleep(1000);
-            while (File.Exists(UpdateFileName)) Thread.Sleep(100);
+            while (File.Exists(UpdateFileName) && !installTask.IsCompleted) Thread.Sleep(100);
         }
     }
 }
