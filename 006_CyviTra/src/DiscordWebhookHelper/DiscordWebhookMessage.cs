@@ -10,7 +10,7 @@ namespace DiscordWebhookHelper
     public class DiscordWebhookMessage
     {
         private readonly string WebhookURL;
-        private HttpClient Client = new HttpClient();
+        private static readonly HttpClient Client = new HttpClient();
         private List<AttachmentFileContent> Attachments = new List<AttachmentFileContent>();
         private List<EmbedContent> Embeds = new List<EmbedContent>();
 
@@ -41,6 +41,16 @@ namespace DiscordWebhookHelper
             if (embed.Image != null && embed.Image is AttachmentFileContent attachmentFileContent)
             {
                 attachmentFileContent.FileID = AttachmentCount;
+                AttachmentCount += 1;
+            }
+            if (embed.Thumbnail is AttachmentFileContent thumbnailFileContent)
+            {
+                thumbnailFileContent.FileID = AttachmentCount;
+                AttachmentCount += 1;
+            }
+            if (embed.Footer != null && embed.Footer.Image is AttachmentFileContent footerFileContent)
+            {
+                footerFileContent.FileID = AttachmentCount;
                 AttachmentCount += 1;
             }
             Embeds.Add(embed);
@@ -150,7 +160,7 @@ namespace DiscordWebhookHelper
 
                             if (embed.Footer.Image != null)
                             {
-                                footerObject.Add("url", AddImageContent(embed.Footer.Image, data));
+                                footerObject.Add("icon_url", AddImageContent(embed.Footer.Image, data));
                             }
 
                             embedObject.Add("footer", footerObject);
