@@ -83,7 +83,7 @@ namespace App.Views2
       string mainToolTip = string.IsNullOrWhiteSpace( Entry.Settings().Name ) ? Entry.Unschedule() :
           Entry.Settings().Name;
 
-      string descriptionToolTip = string.IsNullOrWhiteSpace( Entry.Settings().Description ) ? Constants.NoDescriptionToolTip : Entry.Settings().Description + System.Environment.NewLine + System.Environment.NewLine;
+      string descriptionToolTip = ( string.IsNullOrWhiteSpace( Entry.Settings().Description ) ? Constants.NoDescriptionToolTip : Entry.Settings().Description ) + System.Environment.NewLine + System.Environment.NewLine;
       string whatToUseToolTip = ControlExtensions2.FindThemeResourceString( Constants.WhatToUseModifierToolTip );
 
       ControlExtensions2.SetTooltipText( TitleText, mainToolTip + System.Environment.NewLine + System.Environment.NewLine + descriptionToolTip + whatToUseToolTip );
