@@ -221,7 +221,7 @@ namespace Views
             else
             {
                 // The dialog title is a resource prefix followed by the script title.
-                new ScriptParameterDialog(ResourceKeys.Ej() + m_ExistingScriptData.Title, scriptID).Dismiss();
+                new ScriptParameterDialog(ResourceKeys.Ej() + m_ExistingScriptData.Title, scriptID).ShowWindow();
             }
         }
 

@@ -230,7 +230,7 @@ namespace Views
                 MessageBoxWindow.Create(ResourceKeys.NoScriptParametersMessage(), ResourceKeys.NoScriptParametersTitle(), [MessageBoxResult.Ok], null);
                 return;
             }
-            new ScriptParameterDialog(ResourceKeys.ScriptParametersTitlePrefix() + scriptPath, scriptPath).Dismiss();
+            new ScriptParameterDialog(ResourceKeys.ScriptParametersTitlePrefix() + scriptPath, scriptPath).ShowWindow();
         }
         private void OnMenuFileRefreshClick(object? o, RoutedEventArgs? p)
         {

@@ -84,7 +84,7 @@ namespace App.Views
 				MessageBoxWindow.Create(Localisable_Strings.Parameter_ScriptHasNoParameters, Localisable_Strings.Parameter_ScriptParameterNotNeeded, new MessageBoxResult[] { MessageBoxResult.Ok }, (Action<MessageBoxResult>)null);
                 return;
             }
-            new ScriptParameterDialog(Localisable_Strings.Script_Title + scriptPath, scriptPath).Dismiss();
+            new ScriptParameterDialog(Localisable_Strings.Script_Title + scriptPath, scriptPath).ShowWindow();
 		}
         [System.CodeDom.Compiler.GeneratedCode("Avalonia.Generators.NameGenerator.InitializeComponentCodeGenerator", "12.0.4.0")]
         [System.Diagnostics.CodeAnalysis.ExcludeFromCodeCoverage]

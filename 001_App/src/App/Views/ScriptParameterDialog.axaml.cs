@@ -31,7 +31,7 @@ public partial class ScriptParameterDialog : Avalonia.Controls.UserControl
 		this.ParameterWindow.Closed += this.OnWindowClosed;
 	}
 	
-	public void Dismiss()
+	public void ShowWindow()
 	{
 		this.ParameterWindow.Display();
 	}
