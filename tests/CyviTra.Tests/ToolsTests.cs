@@ -457,7 +457,7 @@ namespace CyviTra.Tests
             var events = new List<string>();
             picker.AddAccepted((s, e) => events.Add(picker.GetColor().ToString()));
             picker.AddCancelled((s, e) => events.Add("cancel"));
-            picker.CloseDialog();
+            picker.ShowWindow();
             Click(picker.ResetButton);
             Click(picker.OkButton);
             Assert.Equal(new[] { Colors.Blue.ToString(), "cancel" }, events);

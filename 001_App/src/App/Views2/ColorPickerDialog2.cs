@@ -70,7 +70,7 @@ public partial class ColorPickerDialog2 : UserControl
         Dialog.Closed += (s, d) => RaiseEvent(new(CancelledEvent, this));
     }
 
-    public void CloseDialog()
+    public void ShowWindow()
     {
         Dialog.Display();
     }

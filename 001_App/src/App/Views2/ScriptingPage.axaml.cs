@@ -235,7 +235,7 @@ namespace App.Views2
                     SettingsChanged?.Invoke(null, null);
                 });
 
-                p.CloseDialog();
+                p.ShowWindow();
             }
 
             ColorRectangle.PointerReleased += OnPickerClickEventHandler;
