@@ -80,7 +80,7 @@ namespace CyviTra.Tests
             private static void Clear()
             {
                 Modifier.All.ToList().ForEach(modifier => modifier.Remove());
-                ModifierFolder.All.ToList().ForEach(folder => folder.RecalculateFramePeriod());
+                ModifierFolder.All.ToList().ForEach(folder => folder.Remove());
             }
         }
 

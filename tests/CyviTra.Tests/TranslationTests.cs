@@ -50,7 +50,7 @@ namespace CyviTra.Tests
         {
             Translation rule = new Translation(PanelManager.NextTrackId());
             set(rule.Settings);
-            rule.Unschedule();
+            rule.CreateEditor();
             return rule;
         }
 

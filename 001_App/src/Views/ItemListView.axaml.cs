@@ -141,15 +141,15 @@ public partial class ItemListView : UserControl
 
         column.Settings.Profile = TranslationProfile.ActiveProfileName;
 
-        // The entry is unscheduled before the refresh and scroll request, and only scheduled again
-        // with 0 afterwards.
-        column.Unschedule();
+        // The entry's editor is created before the refresh and scroll request, and the entry is
+        // scheduled with 0 afterwards.
+        column.CreateEditor();
 
         Current!.RefreshItems();
 
         ScrollItemIntoView(column.InputHandler);
 
-        ((ScheduledTask)column).Schedule(0);
+        column.Schedule(0);
 
         MainWindow.DiagnosticsCollector.AddEvent(new MetricEntry(EventType.ProfileAdded, 1, true, true, false));
 
@@ -168,12 +168,12 @@ public partial class ItemListView : UserControl
             }
         };
 
-        group.Unschedule();
+        group.CreateHeader();
 
         Current!.RefreshItems();
         ScrollItemIntoView(group.bindings);
 
-        ((ScheduledTask)group).Schedule(0);
+        group.Schedule(0);
 
         return group;
     }

@@ -40,7 +40,7 @@ namespace Views
             // it.
             newPanel.Settings.PanelIndex = ModifierRegistry.GetPanelIndex(SelectedItem) + 1;
             RebuildItems();
-            ((ScheduledTask)newPanel).Schedule(0);
+            newPanel.Schedule(0);
         }
         private void AddMessagePanel(object sender, RoutedEventArgs e)
         {

@@ -614,7 +614,7 @@ namespace Views
                         translation.Folder.Header.SetExpanded(true);
                     translation.InputHandler.SetHighlighted(true);
                     ItemListView.ScrollItemIntoView(translation.InputHandler);
-                    ((ScheduledTask)translation).Schedule(0);
+                    translation.Schedule(0);
                     return;
                 }
             }

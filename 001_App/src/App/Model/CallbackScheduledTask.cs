@@ -19,10 +19,10 @@ public class CallbackScheduledTask : ScheduledTask
 	}
 
 	/// <summary>
-	/// Hides the base method: it only replaces the period and schedules nothing, and FramePeriod
-	/// changes at the next recalculation.
+	/// Only replaces the period and schedules nothing; FramePeriod changes at the next
+	/// recalculation.
 	/// </summary>
-	public new void ScheduleAfter(TimeSpan d)
+	public void SetPeriod(TimeSpan d)
 	{
 		period = d;
 	}

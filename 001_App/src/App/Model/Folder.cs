@@ -2,8 +2,8 @@
  * Keeps every mapping folder in one static list, finds a folder by its ID, gathers the mappings
  * whose folder ID matches, and turns the stored RGB channels into an optional colour. Creating a
  * folder or removing one updates the two diagnostics counts. Removing one also clears the
- * sorted-mapping cache and refreshes the item list. Unschedule must run before OnFrame, because
- * OnFrame fades the two overlay lines of the view that Unschedule creates.
+ * sorted-mapping cache and refreshes the item list. CreateHeader must run before OnFrame, because
+ * OnFrame fades the two overlay lines of the view that CreateHeader creates.
  */
 using App.Views;
 using App.Views2;
@@ -45,17 +45,17 @@ namespace App.Model
 			Config.ID = ID;
 
 			Instances.Add(this);
-			RecalculateFramePeriod(); //Update label now
+			ReportMetrics(); //Update label now
 		}
 
 		// Initialize the folder's view
-		public void Unschedule()
+		public void CreateHeader()
 		{
 			bindings = new PropertyRowView(this);
 		}
 
 		// Report the number of folders, and the number of folders with a colour
-		public static void RecalculateFramePeriod()
+		public static void ReportMetrics()
 		{
 			// Sends two metrics, the folder count first and then how many folders have a colour,
 			// both as doubles.
@@ -79,11 +79,11 @@ namespace App.Model
 			PanelManager.InvalidateTrackCache();
 			ItemListView.Current.RefreshItems(); // Refresh the list
 
-			RecalculateFramePeriod();
+			ReportMetrics();
 		}
 
 		// Get a folder by its ID
-		public static Folder Schedule(int ID)
+		public static Folder Find(int ID)
 		{
 			foreach (Folder folder in Instances)
 			{

@@ -40,7 +40,7 @@ namespace App.Model
         /// <summary>
         /// Linear search by settings ID that returns the first match or null.
         /// </summary>
-        public static new Modifier? Schedule(int id)
+        public static Modifier? Find(int id)
         {
             foreach (Modifier mod in Modifier.All)
             {
@@ -75,7 +75,7 @@ namespace App.Model
         }
 
         /// <summary>
-        /// Reports the total count, then one metric per distinct Unschedule() name. For example,
+        /// Reports the total count, then one metric per distinct GetName() name. For example,
         /// two modifiers named X and one named Y report 3, then X: 2 and Y: 1.
         /// </summary>
         public static void UpdateCounts()
@@ -84,13 +84,13 @@ namespace App.Model
             Dictionary<string, int> modCounts = new Dictionary<string, int>();
             foreach (Modifier mod in Modifier.All)
             {
-                if (modCounts.ContainsKey(mod.Unschedule()))
+                if (modCounts.ContainsKey(mod.GetName()))
                 {
-                    modCounts[mod.Unschedule()]++;
+                    modCounts[mod.GetName()]++;
                 }
                 else
                 {
-                    modCounts.Add(mod.Unschedule(), 1);
+                    modCounts.Add(mod.GetName(), 1);
                 }
             }
             foreach (string key in modCounts.Keys)
@@ -139,13 +139,13 @@ namespace App.Model
         public abstract bool TryHandle(List<ChangeRequest> p0);
 
         [global::System.Runtime.CompilerServices.SpecialName]
-        public new string Unschedule()
+        public string GetName()
         {
             return this.name;
         }
 
         [global::System.Runtime.CompilerServices.SpecialName]
-        public new string RecalculateFramePeriod()
+        public string GetDescription()
         {
             return this.description;
         }
@@ -175,7 +175,7 @@ namespace App.Model
             // touching its members.
             if (this.Settings().FolderID != -1)
             {
-                return ModifierFolder.Schedule(this.Settings().FolderID);
+                return ModifierFolder.Find(this.Settings().FolderID);
             }
             return null;
         }

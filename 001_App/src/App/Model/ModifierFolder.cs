@@ -1,7 +1,7 @@
 /*
  * Groups modifiers by ID. Each folder adds itself to the static All list on construction and
  * reports folder and coloured-folder counts. Membership is stored on the modifiers as FolderID,
- * not here. RecalculateFramePeriod removes the folder and rebuilds the browser items, and its
+ * not here. Remove removes the folder and rebuilds the browser items, and its
  * modifiers keep their stale FolderID, which then resolves to no folder.
  */
 using Avalonia.Media;
@@ -36,7 +36,7 @@ namespace App.Model
             this.Settings = settings;
             this.Binding = new FolderRowView(this);
             ModifierFolder.All.Add(this);
-            ModifierFolder.Unschedule();
+            ModifierFolder.ReportMetrics();
         }
 
         public ModifierFolder() : this(new ModifierFolderSettings
@@ -47,7 +47,7 @@ namespace App.Model
         /// <summary>
         /// Reports the folder count and how many folders have a FolderColor set.
         /// </summary>
-        public static new void Unschedule()
+        public static void ReportMetrics()
         {
             MainWindow.DiagnosticsCollector.A(new MetricEntry(wa.ResourceKeys.UH(), (double)ModifierFolder.All.Count, false, false, false));
             int c = 0;
@@ -61,18 +61,18 @@ namespace App.Model
             MainWindow.DiagnosticsCollector.A(new MetricEntry(wa.ResourceKeys.Uh(), (double)c, false, false, false));
         }
 
-        public new void RecalculateFramePeriod()
+        public void Remove()
         {
             ModifierFolder.All.Remove(this);
             ModifierRegistry.InvalidateModifierCache();
             global::Views.ScriptBrowserView.Instance.RebuildItems();
-            ModifierFolder.Unschedule();
+            ModifierFolder.ReportMetrics();
         }
 
         /// <summary>
         /// Linear search by settings ID that returns the first match or null.
         /// </summary>
-        public static new ModifierFolder? Schedule(int id)
+        public static ModifierFolder? Find(int id)
         {
             foreach (ModifierFolder folder in ModifierFolder.All)
             {

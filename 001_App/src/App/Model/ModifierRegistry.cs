@@ -149,9 +149,9 @@ namespace App.Model
                 // triggers scheduling and the release sweep.
                 if (output.IsEffectivelyActive() && output.TryHandle(list1))
                 {
-                    ((ScheduledTask)output).Schedule(0);
+                    output.Schedule(0);
                     if (output.GetFolder() != null)
-                        ((ScheduledTask)output.GetFolder()).Schedule(0);
+                        output.GetFolder().Schedule(0);
 
                     // Iterates a copy because removing from list1 inside its own foreach would
                     // throw InvalidOperationException.

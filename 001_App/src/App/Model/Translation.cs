@@ -6,7 +6,7 @@
  * cooldown and schedules frame updates for itself and its folder. It then dispatches to a
  * per-output method, which attaches the release action to the hold; holds wait in pendingHolds
  * until ReleaseHolds drains them. MIDI and OSC matching needs InputHandler, which this class
- * assigns only in Unschedule.
+ * assigns only in CreateEditor.
  */
 namespace App.Model;
 
@@ -80,7 +80,7 @@ public class Translation : ScheduledTask
     public Translation()
     {
         // Every constructor adds the instance to All and invalidates the track cache, so a new
-        // translation is found at once by Schedule(int) and counted by RecalculateFramePeriod.
+        // translation is found at once by Find(int) and counted by ReportMetrics.
         this.Settings.ID = PanelManager.NextTrackId();
         Translation.All.Add(this);
         PanelManager.InvalidateTrackCache();
@@ -93,7 +93,7 @@ public class Translation : ScheduledTask
     public Translation(int id)
     {
         // The given ID is used as is; nothing here checks whether another entry in All already has
-        // it, and with duplicates Schedule(int) returns the earliest registered one.
+        // it, and with duplicates Find(int) returns the earliest registered one.
         this.Settings.ID = id;
         Translation.All.Add(this);
         PanelManager.InvalidateTrackCache();
@@ -119,7 +119,7 @@ public class Translation : ScheduledTask
     /// </summary>
     /// <param name="id">The ID of the translation to find.</param>
     /// <returns>The resulting translation or null if nothing found.</returns>
-    public static Translation? Schedule(int id)
+    public static Translation? Find(int id)
     {
         // Linear search over All that returns the first translation whose Settings.ID equals id;
         // an empty list or no match gives null.
@@ -134,7 +134,7 @@ public class Translation : ScheduledTask
         return null;
     }
 
-    public void Unschedule()
+    public void CreateEditor()
     {
         // Builds a new editor control bound to this translation, replacing any previous one. While
         // InputHandler is null, MatchesMidiInput and MatchesOscInput reject every event and
@@ -228,7 +228,7 @@ public class Translation : ScheduledTask
     /// <summary>
     /// Reports the usage metrics of all translations.
     /// </summary>
-    public static void RecalculateFramePeriod()
+    public static void ReportMetrics()
     {
         // Every metric is first written with 0, covering every input type, every execution type
         // and every execution and release-mode pair by enum name. The loop below then reports 1
@@ -299,7 +299,7 @@ public class Translation : ScheduledTask
         global::Views.ItemListView.Current.RefreshItems();
         this.InputHandler?.InputPanel?.A();
         PanelManager.UpdateActiveFlag();
-        Translation.RecalculateFramePeriod();
+        Translation.ReportMetrics();
     }
 
     /// <summary>
@@ -833,7 +833,7 @@ public class Translation : ScheduledTask
         // over GetPeriod, 0.85 seconds. The folder is scheduled through its ScheduledTask base.
         if (this.Folder is not null)
         {
-            ((ScheduledTask)this.Folder).Schedule(0);
+            this.Folder.Schedule(0);
         }
 
         // Only key and MIDI inputs have their own trigger counter; OSC triggers show up only in

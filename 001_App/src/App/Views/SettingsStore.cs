@@ -109,7 +109,7 @@ namespace App.Views
 						JsonConvert.PopulateObject(prop.Value.ToString(), folder.Config, JsonSettings);
 
 						// Extra work
-						folder.Unschedule();
+						folder.CreateHeader();
 					}
 					else { skippedFolders.Add(prop); }
 				}
@@ -136,13 +136,13 @@ namespace App.Views
 						JsonConvert.PopulateObject(prop.Value.ToString(), mapping.Settings, JsonSettings);
 						// Returns null when the folder ID was not loaded, as with -1 or a skipped
 						// folder, which leaves the mapping at root level.
-						mapping.Folder = Folder.Schedule(mapping.Settings.FolderID);
+						mapping.Folder = Folder.Find(mapping.Settings.FolderID);
 
 						// Do the rest
 						mapping.LoadFromJson((JObject)prop.Value, min_index);
 
 						// Extra work
-						mapping.Unschedule();
+						mapping.CreateEditor();
 					}
 					else { skippedMappings.Add(prop); } //for when you downgrade
 
@@ -173,7 +173,7 @@ namespace App.Views
 			ItemListView.Current.RefreshItems();
 			ItemListView.Current.Reset();
 
-			Translation.RecalculateFramePeriod();
+			Translation.ReportMetrics();
 			// Set last, so Save writes nothing before the first load finishes.
 			isLoaded = true; // Now you can save
 		}

@@ -63,7 +63,7 @@ public partial class ModifierBrowser : UserControl
             ScriptBrowserView.Instance.RebuildItems();
             ControlExtensions2.RunAfterDelay(15, ScriptBrowserView.Instance.ScrollArea!.ScrollToEnd);
 
-            ((ScheduledTask)modifier).Schedule(0);
+            modifier.Schedule(0);
         }
     }
 

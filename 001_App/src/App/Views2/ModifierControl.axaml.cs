@@ -80,7 +80,7 @@ namespace App.Views2
     /// </summary>
     private void UpdateToolTipText()
     {
-      string mainToolTip = string.IsNullOrWhiteSpace( Entry.Settings().Name ) ? Entry.Unschedule() :
+      string mainToolTip = string.IsNullOrWhiteSpace( Entry.Settings().Name ) ? Entry.GetName() :
           Entry.Settings().Name;
 
       string descriptionToolTip = ( string.IsNullOrWhiteSpace( Entry.Settings().Description ) ? Constants.NoDescriptionToolTip : Entry.Settings().Description ) + System.Environment.NewLine + System.Environment.NewLine;
@@ -94,7 +94,7 @@ namespace App.Views2
       ActiveCheckBox.IsChecked = Entry.Settings().IsActive;
       SetExpanded( Entry.Settings().IsExpanded );
 
-      TitleText.Text = string.IsNullOrWhiteSpace( Entry.Settings().Name ) ? Entry.Unschedule() : Entry.Settings().Name;
+      TitleText.Text = string.IsNullOrWhiteSpace( Entry.Settings().Name ) ? Entry.GetName() : Entry.Settings().Name;
     }
 
     private void CollapseExpandButton_Click( Object sender, RoutedEventArgs e )
@@ -155,8 +155,8 @@ namespace App.Views2
       modifierSettingsWindow.HexInput.TextChanged += delegate ( Object textSender, TextChangedEventArgs textArgs )
       {
         Entry.Settings().Name = modifierSettingsWindow.HexInput.Text;
-        // The title falls back to the Unschedule text while the name field is blank or whitespace.
-        TitleText.Text = string.IsNullOrWhiteSpace( modifierSettingsWindow.HexInput.Text ) ? Entry.Unschedule() : modifierSettingsWindow.HexInput.Text;
+        // The title falls back to the GetName text while the name field is blank or whitespace.
+        TitleText.Text = string.IsNullOrWhiteSpace( modifierSettingsWindow.HexInput.Text ) ? Entry.GetName() : modifierSettingsWindow.HexInput.Text;
         UpdateToolTipText();
       };
 
@@ -228,7 +228,7 @@ namespace App.Views2
       // The grid copies the child's Height. A child that leaves Height unset passes on NaN, which
       // Avalonia treats as automatic sizing.
       ContentGrid.Height = c.Height;
-      TitleText.Text = Entry.Settings().Name == null ? Entry.Unschedule() : Entry.Settings().Name;
+      TitleText.Text = Entry.Settings().Name == null ? Entry.GetName() : Entry.Settings().Name;
     }
 
     public void SetExpanded( Boolean showButtons )

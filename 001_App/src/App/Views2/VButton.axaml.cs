@@ -376,7 +376,7 @@ namespace App.Views2
             if (state)
             {
                 OuterBorder.BorderBrush = new SolidColorBrush(AccentColor, 1);
-                ((ScheduledTask)FlashAnimation).Schedule(0);
+                FlashAnimation.Schedule(0);
             }
             else
             {
@@ -559,11 +559,11 @@ namespace App.Views2
         {
             // The second call passes the played fraction of PlaybackTime: tick 4800 of 9600 with a
             // 20 s total passes 10 s. Math.Max keeps a zero-tick recording from dividing by zero.
-            animIndicatorC.ScheduleAfter(PlaybackTime());
+            animIndicatorC.SetPeriod(PlaybackTime());
             Canvas.SetLeft(PlayheadImage, PlayheadImage.Bounds.Width / 2 * -1);
             PlayheadImage.IsVisible = true;
 
-            ((ScheduledTask)animIndicatorC).ScheduleAfter((double)ticks / (double)Math.Max(Song.Playback.TotalTicks, 1L) * PlaybackTime());
+            animIndicatorC.ScheduleAfter((double)ticks / (double)Math.Max(Song.Playback.TotalTicks, 1L) * PlaybackTime());
         }
 
         /// <summary>
