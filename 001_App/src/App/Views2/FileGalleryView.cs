@@ -86,16 +86,7 @@ public partial class FileGalleryView : Avalonia.Controls.UserControl {
 
             SongTimelineControl OldRightClone = CreateMidiCard(OldRight.Song, SubThumbWidth, ItemSize);
             OldRightClone.Margin = ItemMargin;
-            int OldIndex = selectedItems.IndexOf(OldRight);
-            if (OldIndex != -1)
-            {
-                OldRightClone.SetChecked(true, true);
-                selectedItems[OldIndex] = OldRightClone;
-            }
-            if (anchorItem == OldRight)
-            {
-                anchorItem = OldRightClone;
-            }
+            CarrySelection(OldRight, OldRightClone);
 
             itemsPanel.Children.RemoveAt(0);
 
@@ -144,16 +135,7 @@ public partial class FileGalleryView : Avalonia.Controls.UserControl {
             SongTimelineControl NewRight = itemsPanel.Children[0] as SongTimelineControl;
 
             SongTimelineControl NewRightClone = CreateMidiCard(NewRight.Song, ExpandedItemSize, ItemSize);
-            int NewIndex = selectedItems.IndexOf(NewRight);
-            if (NewIndex != -1)
-            {
-                NewRightClone.SetChecked(true, true);
-                selectedItems[NewIndex] = NewRightClone;
-            }
-            if (anchorItem == NewRight)
-            {
-                anchorItem = NewRightClone;
-            }
+            CarrySelection(NewRight, NewRightClone);
 
             itemsPanel.Children.RemoveAt(0);
             itemsPanel.Children.Insert(0, NewRightClone);
@@ -161,6 +143,23 @@ public partial class FileGalleryView : Avalonia.Controls.UserControl {
 
         ScheduleLayout();
         ScheduleVisibilityCheck();
+    }
+
+    /// <summary>
+    /// A clone that replaces a card takes over its place in the selection and as the anchor.
+    /// </summary>
+    private void CarrySelection(SongTimelineControl card, SongTimelineControl clone)
+    {
+        int index = selectedItems.IndexOf(card);
+        if (index != -1)
+        {
+            clone.SetChecked(true, true);
+            selectedItems[index] = clone;
+        }
+        if (anchorItem == card)
+        {
+            anchorItem = clone;
+        }
     }
     #endregion
 
