@@ -18,6 +18,7 @@ using Avalonia.Media;
 using Avalonia.Threading;
 using CyviTra.UI.Generic;
 using Newtonsoft.Json.Linq;
+using SharpHook.Data;
 using Views;
 using Xunit;
 using MainWindow = App.Views.MainWindow;
@@ -361,6 +362,11 @@ namespace CyviTra.Tests
             Click(view, "Inspector");
             Pump();
             Assert.False(overlay.IsVisible);
+
+            // A hotkey stored in the older form, with trigger detection on, matches its keys.
+            var older = new InputRecorderControl().LoadSettings(wa.ResourceKeys.Qs() + wa.ResourceKeys.aZ() + "True", 0, [KeyCode.VcI]);
+            Assert.True(older.MatchesKeys([KeyCode.VcI]));
+            older.Detach();
         }
 
         [AvaloniaFact]

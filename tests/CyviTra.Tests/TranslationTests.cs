@@ -367,6 +367,11 @@ namespace CyviTra.Tests
             Assert.False(rule.MatchesOsc(Osc("/fader", 0.8f, "on", 7)));
             Assert.False(rule.MatchesOsc(Osc("/fader", 0.5f, "off", 7)));
             Assert.False(rule.MatchesOsc(Osc("/other", 0.5f, "on", 7)));
+            Assert.False(rule.MatchesOsc(Osc("/fader", 0.5f, "on")));
+            // With exact port matching, only the recorded receiving port matches.
+            Translation port = Rule(s => { s.InputType = TranslationInputType.OSC; s.InputOscAddress = "/pad"; s.InputOscPort = 9000; s.ExactOscPortMatch = true; });
+            Assert.True(port.MatchesOsc(new LabeledList("/pad", [true]) { Index = 9000 }));
+            Assert.False(port.MatchesOsc(new LabeledList("/pad", [true]) { Index = 9001 }));
 
             Translation up = Rule(s => { s.InputType = TranslationInputType.OSC; s.InputOscAddress = "/knob"; s.InputOscArguments = [0]; s.InputOscArgumentConditions = [OscValueMatchType.INCREASE]; });
             OscBridge.MessageReceivedC?.Invoke(null, new OscEventArgs { Message = Osc("/knob", 10) });
@@ -430,13 +435,16 @@ namespace CyviTra.Tests
             toggle.OnMidiInput(On(60));
             Assert.Contains("release VcT", Sent());
 
-            // An OSC hold starts on true.
+            // An OSC hold starts on true, and the next true ends it; as that true also matches, it
+            // presses again, and a toggle ends that hold.
             Translation osc = Rule(s => { s.InputType = TranslationInputType.OSC; s.InputOscAddress = "/hold"; s.Keys = [KeyCode.VcO]; s.KeyType = KeyAction.HOLD; s.ExecutionHoldReleaseMode = TranslationExecutionHoldReleaseMode.MATCH; });
             osc.OnOscInput(new LabeledList("/hold", [true]));
             Assert.True(WaitFor(() => Sent().Contains("press VcO")));
+            osc.OnOscInput(new LabeledList("/hold", [true]));
+            Assert.True(WaitFor(() => Sent().Contains("release VcO")));
             osc.Settings.ExecutionHoldReleaseMode = TranslationExecutionHoldReleaseMode.TOGGLE;
             osc.Execute();
-            Assert.True(WaitFor(() => Sent().Contains("release VcO")));
+            Assert.True(WaitFor(() => Sent().Split("release VcO").Length == 3));
         }
 
         [AvaloniaFact]

@@ -652,7 +652,7 @@ public class Translation : ScheduledTask
             return false;
         }
 
-        return message.Items?.FirstOrDefault() == (object)true;
+        return message.Items?.FirstOrDefault() is true;
     }
 
     /// <summary>

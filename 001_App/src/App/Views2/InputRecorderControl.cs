@@ -171,12 +171,14 @@ public partial class InputRecorderControl : UserControl
 
     /// <summary>
     /// Counterpart of the constructor: without it the instance keeps reacting to every MIDI and OSC
-    /// message and stays in ActiveRecorders, where StopAllRecorders keeps calling it.
+    /// message and to its key combination, and stays in ActiveRecorders, where StopAllRecorders
+    /// keeps calling it.
     /// </summary>
     public void Detach()
     {
         MidiDeviceManager.MessageInspected -= OnMidiMessageInspected;
         OscBridge.MessageReceivedB -= OnOscMessageReceived;
+        _keyComboTrigger?.Unregister();
         ActiveRecorders.Remove(this);
     }
     
@@ -629,7 +631,9 @@ public partial class InputRecorderControl : UserControl
     }
 
     /// <summary>
-    /// Incoming arguments beyond the recorded ones are ignored.
+    /// Incoming arguments beyond the recorded ones are ignored; a message with fewer arguments than
+    /// are checked does not match. With exact port matching the receiving port must be the recorded
+    /// one.
     /// </summary>
     public bool MatchesOsc(LabeledList e)
     {
@@ -638,6 +642,7 @@ public partial class InputRecorderControl : UserControl
         if (Settings.InputType != TranslationInputType.OSC) return false;
 
         if (Settings.OscAddress != e.Prefix) return false; // OSC addresses must match.
+        if (Settings.ShouldConsiderOscPort && Settings.OscPort != e.Index) return false;
         var args = e.Items.ToList();
         for (var i = 0; i < Settings.OscArguments.Count; i++)
         {
@@ -650,6 +655,7 @@ public partial class InputRecorderControl : UserControl
                 break;
             }
             var matchType = Settings.ActiveOscMatchTypes[i];
+            if (args.Count <= i) return false;
             var oscArgument = args[i];
     
             var argMatchSuccess = false;
@@ -803,7 +809,7 @@ public partial class InputRecorderControl : UserControl
 
         if (bool.TryParse(eventDict.GetValueOrDefault(ResourceKeys.Qs(), ResourceKeys.a()), out var shouldDetectTriggers))
         {
-            this._inputSuspended = shouldDetectTriggers;
+            Settings.ShouldDetectTriggers = shouldDetectTriggers;
         }
 
         if (bool.TryParse(eventDict.GetValueOrDefault(ResourceKeys.QT(), ResourceKeys.a()), out var incdec))
