@@ -384,6 +384,10 @@ namespace CyviTra.Tests
             Mouse(view.PlotCanvas, PointerUpdateKind.LeftButtonReleased, new Point(508, 150));
             string drawn = view.YToValue(150).ToString("X2");
             Assert.Equal(view.YToValue(150), curve.Settings.Curve[100]);
+            // A later left-drag elsewhere in the page leaves the curve as it is.
+            Mouse(ScriptBrowserView.Instance, PointerUpdateKind.Other, new Point(1, 1));
+            Assert.Equal(view.YToValue(150), curve.Settings.Curve[1]);
+            Assert.Equal(view.YToValue(150), curve.Settings.Curve[127]);
             Send("Midi In A", "90 3C 64", "90 3C 01");
             Assert.Equal(new[] { "90 3C " + drawn, "90 3C " + drawn }, Received("Midi Out A", 2));
         }

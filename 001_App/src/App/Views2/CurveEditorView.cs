@@ -243,6 +243,9 @@ namespace App.Views2
 
         void curveLayerPointerReleased(object sender, PointerReleasedEventArgs e)
         {
+            // Any release ends a bar drag.
+            IsDragging = false;
+
             // pos2 is set only by a right-drag move, so a right click without movement applies
             // nothing.
             if (pos1 == null || pos2 == null)
