@@ -369,6 +369,18 @@ namespace CyviTra.Tests
             Assert.DoesNotContain(take, Recorder.Recordings);
             Assert.NotEqual(take, page.LeftTrackView.GetFirstItem()?.Song);
             Assert.NotEqual(take, page.RightTrackView.GetFirstItem()?.Song);
+
+            // A file whose two tracks play together lasts as long as its longer one: 320 ticks of 6.25 ms.
+            string both = Path.Combine(TestApp.Root, "two tracks.mid");
+            TrackChunk Track()
+            {
+                MidiEvent off = MidiHelper.CreateEvent(MidiEventType.NoteOff, 60, 0);
+                off.DeltaTime = 320;
+                return new TrackChunk { Events = { MidiHelper.CreateEvent(MidiEventType.NoteOn, 60, 100), off } };
+            }
+            new MidiFile { Chunks = { Track(), Track() } }.Write(both, true);
+            tile.LoadSong(new Recording(new FileInfo(both)));
+            Assert.Equal(wa.ResourceKeys.Zero() + "0" + wa.ResourceKeys.Colon() + wa.ResourceKeys.Zero() + "2", tile.DurationText.Text);
         }
 
         [AvaloniaFact]

@@ -64,9 +64,9 @@ namespace App.Model
         }
 
         /// <summary>
-        /// Adds up the delta times of every event in every chunk and converts the total with one
-        /// ms-per-tick factor. Returns 0 for a null file or a file with no chunks. Each chunk is
-        /// cast to TrackChunk.
+        /// Adds up the delta times of the events in each chunk and converts the longest total with
+        /// one ms-per-tick factor, as the tracks play at the same time. Returns 0 for a null file or
+        /// a file with no chunks. Each chunk is cast to TrackChunk.
         /// </summary>
         public static double GetFileDurationMs(MidiFile midiFile)
         {
@@ -81,10 +81,12 @@ namespace App.Model
             double num = GetMsPerTick(-1.0, -1.0);
             foreach (MidiChunk midiChunk in midiFile.Chunks)
             {
+                double track = 0.0;
                 foreach (MidiEvent midiEvent in ((TrackChunk)midiChunk).Events)
                 {
-                    d += midiEvent.DeltaTime * num;
+                    track += midiEvent.DeltaTime * num;
                 }
+                d = Math.Max(d, track);
             }
 
             return d;
@@ -101,10 +103,9 @@ namespace App.Model
             {
                 case MidiEventType.NoteOff:
                 case MidiEventType.NoteOn:
-                    // The event class is chosen by velocity, not by the requested type. Velocity 0
-                    // always gives a NoteOffEvent, and any other velocity gives a NoteOnEvent,
-                    // even when NoteOff was asked for.
-                    if (data2 == 0)
+                    // NoteOff, or velocity 0, gives a NoteOffEvent; a NoteOn with any other
+                    // velocity gives a NoteOnEvent.
+                    if (data2 == 0 || eventType == MidiEventType.NoteOff)
                     {
                         NoteOffEvent noteOffEvent = new NoteOffEvent();
                         noteOffEvent.NoteNumber = (SevenBitNumber)(byte)Math.Clamp(data1, 0, 127);
